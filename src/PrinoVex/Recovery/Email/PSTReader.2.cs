@@ -1,0 +1,928 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Collections;
+using System.Data;
+using PrinoVex.Email;
+
+namespace PrinoVex.Recovery.Email
+{
+    public partial class PSTReader
+    {
+        #region Methods
+
+        #region readNameIdMap
+
+        /// <summary>
+        /// Builds the named-property map from one node: the descriptor at wrdAttDesc gives the
+        /// property list, and the optional subnode at wrdAttNid gives the subnode records. Returns
+        /// true only when exactly one entry stream and one name stream were found and every mapping
+        /// was added to uYrw3FD47l.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool readNameIdMap(ref ItemWrapper.AttachmentDetail nameIdNode)
+        {
+            DescriptorEntry.Properties cProps;
+            FileOffsetEntry descEntry, nidEntry;
+            DescriptorEntry.Properties.PropertyEntry eProperty;
+            byte[] arrEntry = null;
+            byte[] arrNames = null;
+            Stream s2 = null;
+            BinaryReader br2 = null;
+            Stream s3 = null;
+            BinaryReader br3 = null;
+            int cntEntry = 0, cntNames = 0, itemClass = 0, blockType = 0, noOfMappings = 0;
+            long descOffset = 0, nidOffset = 0;
+            object objValue = new object();
+
+            descOffset = nameIdNode.wrdAttDesc;
+            nidOffset = nameIdNode.wrdAttNid;
+            cProps = new DescriptorEntry.Properties();
+            arrEntry = new Byte[0];
+            arrNames = new Byte[0];
+            // cf is cleared before any read, so it is already false on every early return below.
+            cf = false;
+
+            /* read properties */
+            if (descOffset > 0 && cj.TryGetValue(descOffset, out descEntry) &&
+                descEntry.DataBlockOffset + descEntry.DataSize <= cg.Length)
+            {
+                if (!recoverData(ref itemClass, ref blockType, ref descEntry, ref cProps))
+                    return false;
+            }
+            else
+                return false;
+
+            // A zero subnode offset means the node has no subnode and is allowed. A non-zero
+            // offset that cannot be resolved, or that runs past the end of the file, rejects the
+            // whole map.
+            if (nidOffset > 0 && cj.TryGetValue(nidOffset, out nidEntry) &&
+                nidEntry.DataBlockOffset + nidEntry.DataSize <= cg.Length)
+            {
+                // HeaderRecords must exist before readBTreeBlock runs, because it adds one record
+                // per index entry.
+                cProps.HeaderRecords = new Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
+                if (!readBTreeBlock(ref blockType, ref nidEntry, ref cProps))
+                    return false;
+            }
+            else
+            {
+                if (nidOffset != 0)
+                    return false;
+            }
+
+            foreach (DescriptorEntry.Properties.PropertyEntry property in cProps.eProperties)
+            {
+                eProperty = property;
+                // TypeCode 0x0003 holds the 8-byte mapping entries and 0x0004 holds the
+                // length-prefixed name strings. Each is counted so that a node carrying either one
+                // twice can be rejected below.
+                if (eProperty.TypeCode == 0x0003)
+                {
+                    this.GetItemValue(ref cProps, ref eProperty, ref objValue);
+                    // This cast needs the property's value code to be 0x102. Any other value code
+                    // makes GetItemValue return a string or null instead of a byte array.
+                    arrEntry = (byte[])objValue;
+                    cntEntry = cntEntry + 1;
+                }
+                if (eProperty.TypeCode == 0x0004)
+                {
+                    this.GetItemValue(ref cProps, ref eProperty, ref objValue);
+                    arrNames = (byte[])objValue;
+                    cntNames = cntNames + 1;
+                }
+            }
+            {
+                // The entry stream must hold at least two whole 8-byte entries, so a 16-byte
+                // stream gives 2 mappings and a 12-byte one is rejected.
+                if (arrEntry != null && arrNames != null && arrEntry.Length > 8 &&
+                    arrNames.Length > 1 && cntEntry == 1 && cntNames == 1 && arrEntry.Length % 8 == 0)
+                {
+                    noOfMappings = arrEntry.Length / 8;
+
+                    s2 = new MemoryStream(arrEntry);
+                    br2 = new BinaryReader(s2);
+                    s3 = new MemoryStream(arrNames);
+                    br3 = new BinaryReader(s3);
+
+                    s2.Position = 0;
+                    s3.Position = 0;
+
+                    for (int cntr = 0; cntr < noOfMappings; cntr++)
+                    {
+                        MapInfo rpilength;
+                        rpilength = new MapInfo();
+
+                        // Each entry is laid out as a 2-byte reference, 2 bytes that are skipped,
+                        // a 2-byte type word and a 2-byte index.
+                        rpilength.refIdCode = br2.ReadUInt16() & 0xffff;
+                        s2.Position = s2.Position + 2;
+                        rpilength.refTypeCode = br2.ReadUInt16() & 0xffff;
+                        // Stored indexes are relative to 0x8000, so a stored word of 5 becomes map
+                        // key 0x8005.
+                        rpilength.MapIndex = (br2.ReadUInt16() & 0xffff) + 32768;
+                        // When bit 0 of the type word is set, refIdCode is a byte offset into the
+                        // name stream. When it is clear, refIdCode is kept as a numeric value in
+                        // itemSize.
+                        if ((rpilength.refTypeCode & 0x0001) == 0x0001)
+                        {
+                            int datalen = 0;
+                            // The 4-byte length prefix is read only when all of it lies inside the
+                            // name stream. Otherwise datalen stays 0 and no name is set.
+                            if (rpilength.refIdCode >= 0 && rpilength.refIdCode + 4 < arrNames.Length)
+                            {
+                                s3.Position = rpilength.refIdCode;
+                                datalen = br3.ReadInt32();
+                            }
+
+                            // The name is UTF-16, and datalen is its length in bytes. For example,
+                            // an offset of 8 with a length of 10 needs 22 bytes in the stream and
+                            // yields 5 characters read from byte 12.
+                            if (datalen > 0 && rpilength.refIdCode >= 0 && rpilength.refIdCode + datalen + 4 <= arrNames.Length)
+                            {
+                                rpilength.sItemResult = String.Empty;
+                                rpilength.itemSize = -1;
+                                rpilength.sItemResult = Encoding.Unicode.GetString(arrNames, rpilength.refIdCode + 4, datalen);
+                            }
+                        }
+                        else
+                        {/* itemReference.wRefIdCode contains the variable type attribute */
+                            rpilength.itemSize = rpilength.refIdCode;
+                        }
+                        // Dictionary.Add throws on a repeated MapIndex. That exception is not
+                        // caught in this method.
+                        uYrw3FD47l.Add(rpilength.MapIndex, rpilength);
+                    }
+                    // The CSV trace is written only when the debug folder exists. Any failure
+                    // while writing it is ignored, so it never changes the result.
+                    try
+                    {
+                        if (System.IO.Directory.Exists("c:\\Prinovex-Debug-Point-AddressBook"))
+                        {
+                            System.IO.FileInfo fi = new System.IO.FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Name-To-ID mapping.csv");
+                            System.IO.StreamWriter sw = fi.CreateText();
+                            sw.WriteLine("Name-To-ID mapping");
+                            sw.WriteLine("Sr. No,ID,Map,Type,Data/Value");
+                            int cnt = 0;
+                            foreach (KeyValuePair<int, MapInfo> itr in uYrw3FD47l)
+                            {
+                                if (itr.Value.sItemResult != null)
+                                    sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.sItemResult);
+                                else
+                                    sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.itemSize.ToString("x"));
+                            }
+                            sw.Close();
+                        }
+                    }
+                    catch (System.Exception)
+                    { }
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+        }
+
+        #endregion
+
+        #region initializeAllTables
+
+        /// <summary>
+        /// This method initializes the contact, mail, calendar, task and notes tables of this class.
+        /// </summary>
+        /// <returns>true: successful execution</returns>
+        /// <returns>false: unsuccessful execution</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Boolean initializeAllTables() {
+            // Every table is attempted even after an earlier one fails. The result is false if any
+            // of them failed.
+            bool retValue = true;
+            try {
+                bool initContactTablePass = initContactTable();
+                if (initContactTablePass == false)
+                { retValue = false; }
+
+                bool initMailTablePass = initMailTable();
+                if (initMailTablePass == false)
+                { retValue = false; }
+
+                bool initCalenderTablePass = initCalenderTable();
+                if (initCalenderTablePass == false)
+                { retValue = false; }
+
+                bool initTaskTablePass = initTaskTable();
+                if (initTaskTablePass == false)
+                { retValue = false; }
+
+                bool initNotesTablePass = initNotesTable();
+                if (initNotesTablePass == false)
+                { retValue = false; }
+
+                // This line is logged whenever no exception occurs, even when retValue is false.
+                m_objLogFile.Info("initializeAllTables : All tables initialized successfully");
+                return retValue;
+            } catch (Exception e) {
+                m_objLogFile.Fatal("initializeAllTables : Exception Initializing All Tables; Exception : " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// This method initializes the notes table.
+        /// </summary>
+        /// <returns>true: successful execution</returns>
+        /// <returns>false: unsuccessful execution</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Boolean initNotesTable() {
+            try {
+                ci = new DataTable("Notes"); vArwbuFuuj = 0;
+                ci.Columns.Clear(); ci.Rows.Clear();
+                // The column count is read before the column is added, so it is always 0 here. The
+                // same holds for the other tables.
+                vArwbuFuuj = ci.Columns.Count;
+                // Unlike the contact table, the notes, task, calendar and mail tables each start
+                // with one "IPM Class" string column.
+                ci.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initNotesTable : note table initialized successfully; MaxNotesCols = " + vArwbuFuuj);
+                return true;
+            } catch (Exception e) {
+                m_objLogFile.Fatal("initNotesTable : Exception initializing note table; Exception : " + e.Message);
+                return false;
+            }
+        }
+        /// <summary>
+        /// This method initializes the task table.
+        /// </summary>
+        /// <returns>true: successful execution</returns>
+        /// <returns>false: unsuccessful execution</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Boolean initTaskTable() {
+            try {
+                FyUwyaF1A3 = new DataTable("Task"); ce = 0;
+                FyUwyaF1A3.Columns.Clear(); FyUwyaF1A3.Rows.Clear();
+                ce = FyUwyaF1A3.Columns.Count;
+                FyUwyaF1A3.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initTaskTable : task table initialized successfully; MaxTaskCols = " + ce);
+                return true;
+            } catch (Exception e) {
+                m_objLogFile.Fatal("initTaskTable : Exception initializing task table; Exception : " + e.Message);
+                return false;
+            }
+        }
+        /// <summary>
+        /// This method initializes the calendar table.
+        /// </summary>
+        /// <returns>true: successful execution</returns>
+        /// <returns>false: unsuccessful execution</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Boolean initCalenderTable() {
+            try{
+                xDbwi4C8GK = new DataTable("Calendar"); cd = 0;
+                xDbwi4C8GK.Columns.Clear(); xDbwi4C8GK.Rows.Clear();
+                cd = xDbwi4C8GK.Columns.Count;
+                xDbwi4C8GK.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initCalenderTable : calendar table initialized successfully; MaxCalendarCols = " + cd);
+                return true;
+            } catch (Exception e) {
+                m_objLogFile.Fatal("initCalenderTable : Exception initializing calendar table; Exception : " + e.Message);
+                return false;
+            }
+        }
+        /// <summary>
+        /// This method initializes the mail table.
+        /// </summary>
+        /// <returns>true: successful execution</returns>
+        /// <returns>false: unsuccessful execution</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Boolean initMailTable(){
+            try {
+                Z4mwI1A2mm = new DataTable("Email"); PRfzvTOq7 = 0;
+                Z4mwI1A2mm.Columns.Clear(); Z4mwI1A2mm.Rows.Clear();
+                PRfzvTOq7 = Z4mwI1A2mm.Columns.Count;
+                Z4mwI1A2mm.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initMailTable : Mail table initialized successfully; MaxEmailCols = " + PRfzvTOq7);
+                return true;
+            } catch (Exception e) {
+                m_objLogFile.Fatal("initMailTable : Exception initializing mail table; Exception : " + e.Message);
+                return false;
+            }
+        }
+        /// <summary>
+        /// This method initializes the contact table.
+        /// </summary>
+        /// <returns>true: successful execution</returns>
+        /// <returns>false: unsuccessful execution</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Boolean initContactTable(){
+            try {
+                // The contact table starts with no columns at all.
+                xBywK90EJ7 = new DataTable("Contact"); fMfm1n2Ya = 0;
+                xBywK90EJ7.Rows.Clear(); xBywK90EJ7.Columns.Clear();
+                fMfm1n2Ya = xBywK90EJ7.Columns.Count;
+                m_objLogFile.Info("initContactTable : contact table initialized successfully; MaxContactCols = " + fMfm1n2Ya);
+                return true;
+            } catch (Exception e) {
+                m_objLogFile.Fatal("initContactTable : Exception initializing contact table; Exception : " + e.Message);
+                return false;
+            }
+        }
+
+
+        #endregion
+
+        #region recoverData
+        /// <summary>
+        /// Reads a node's property data by first finding its block type, then handing it to the
+        /// reader for that layout: 0 is normal, 1 is single item, 2 is multi item and 3 is array.
+        /// Any other type fails.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool recoverData(ref int itemClass, ref int blockType, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        {
+            bool retValue = true;
+            try
+            {
+                // A failure here still lets dispatch go ahead on whatever value blockType now
+                // holds. The final result is still false.
+                if (!recoverItemDataType(ref blockType, ref entry))
+                {
+                    retValue = false;
+                }
+                if (blockType == 3)
+                {
+                    if (!readArrayBlock(ref itemClass, ref entry, ref crops))
+                    {
+                        retValue = false;
+                    }
+                }
+                else if (blockType == 0)
+                {
+                    if (!recoverNormal(ref itemClass, ref entry, ref crops))
+                    {
+                        retValue = false;
+                    }
+                }
+                else if (blockType == 1)
+                {
+                    if (!readSingleItemBlock(ref itemClass, ref entry, ref crops))
+                    {
+                        retValue = false;
+                    }
+                }
+                else if (blockType == 2)
+                {
+                    if (!readMultiItemBlock(ref itemClass, ref entry, ref crops))
+                    {
+                        retValue = false;
+                    }
+                }
+                else
+                {
+                    retValue = false;
+                }
+            }
+            catch (System.Exception e)
+            {
+                // The whole node is reported as one failure, identified by its block offset.
+                m_objLogFile.Fatal("recoverContacts : Exception recovering item(offset)=" + entry.DataBlockOffset + "; Exception : " + e.Message);
+                retValue = false;
+            }
+            return retValue;
+        } 
+        #endregion
+
+        #region readNormalBCBlock
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool recoverNormal(ref int itemClass, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        {
+            try
+            {
+                crops.itemProperties = new ArrayList();
+                // A normal block has a single page, so both the value data and the record offsets
+                // are read from page 0.
+                if (recoverPropertyValueDataArray(0, entry, ref crops) == false)
+                    return false;
+
+                crops.recordCount = 0;
+                crops.propertyRecord = new ArrayList();
+                if (readPropertyRecordDataArray(0, ref crops) == false)
+                    return false;
+
+                // recordCount is set to 1 for the single page. extractDataFromPropertyRecord then
+                // replaces it with the number of property entries.
+                crops.recordCount += 1;
+
+                if (extractDataFromPropertyRecord(ref itemClass, ref crops) == false)
+                    return false;
+                return true;
+            }
+            catch (System.Exception exp)
+            {
+                m_objLogFile.Fatal("readNormalBCBlock : Exception recovering Normal BC Block(offset)=" + entry.DataBlockOffset + "; Exception : " + exp.Message);
+                return false;
+            }
+        } 
+        #endregion
+
+        #region readBTreeBlock
+
+        /// <summary>
+        /// Parses a subnode index block into crops.indexEntries and crops.HeaderRecords. passCount
+        /// is passed by ref, so a reset made here is also seen by the caller.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool readBTreeBlock(ref int passCount, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        {
+            cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+            ch.ReadByte();
+            ch.ReadByte();
+            cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+            int wPSig = ch.ReadUInt16() & 0xffff;
+            int cLevel = ch.ReadUInt16() & 0xffff;
+            int dwPadding = ch.ReadInt32();
+            // Accepts only a block with signature 2, zero padding and a level from 1 to 339.
+            // Anything else returns false without reading entries.
+            if (wPSig == 2 && dwPadding == 0 && cLevel > 0 && cLevel < 340)
+            {
+                cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+                ch.ReadInt16();
+                // The second header word is read again, this time as the entry count. The same
+                // word was checked above as cLevel.
+                int cEnt = ch.ReadInt16() & 0xffff;
+                ch.ReadInt32();
+
+                int cntLevel = 0;
+                FileOffsetEntry wrdDataRec;
+                wrdDataRec = new FileOffsetEntry();
+                FileOffsetEntry wrdDescRec;
+                wrdDescRec = new FileOffsetEntry();
+
+                crops.indexEntries = new ArrayList();
+                ArrayList arl = crops.indexEntries;
+                bool blnData = false, blnDesc = false;
+
+                long pos = entry.DataBlockOffset + 8;
+
+                // Each entry is 24 bytes: a 4-byte id, 4 skipped bytes, an 8-byte data offset and
+                // an 8-byte descriptor offset. For example, entry 2 starts at block offset + 8 +
+                // 48.
+                for (cntLevel = 0; cntLevel < cEnt && pos + 24 < cg.Length; cntLevel++)
+                {
+                    cg.Seek(pos, SeekOrigin.Begin);
+
+                    RecordPropertyIndexEntry index = new RecordPropertyIndexEntry();
+                    index.offset = cg.Position;
+                    index.propertyID = ch.ReadInt32();
+                    ch.ReadInt32();
+                    index.dataOffset = ch.ReadInt64();
+                    index.descOffset = ch.ReadInt64();
+
+                    pos +=  24;
+                    
+                    blnData = (index.dataOffset > 0) ? cj.TryGetValue(index.dataOffset, out wrdDataRec) : false;
+                    // A descriptor offset of 0 is accepted. A data offset that does not resolve
+                    // ends the scan, and the entries before it are kept.
+                    blnDesc = (index.descOffset != 0) ? cj.TryGetValue(index.descOffset, out wrdDescRec) : true;
+                    if (!blnData || !blnDesc)
+                    {
+                        break;
+                    }
+                    arl.Add(index);
+                    DescriptorEntry.Properties.RecordPropertyIndexData wPropValue = new DescriptorEntry.Properties.RecordPropertyIndexData();
+                    // Only ids whose low nibble is 0xf get their value read now. The others are
+                    // stored with a null recordValue.
+                    if ((index.propertyID & 0xf) == 0xf)
+                    {
+                        wPropValue.recordValue = null;
+                        // A passCount of 3 or 4 is reset to 1 before the value is read.
+                        if (passCount == 3 || passCount == 4)
+                            passCount = 1;
+
+                        int datItemType = 0;
+                        recoverItemDataType(ref datItemType, ref wrdDataRec);
+                        if (datItemType == 3)
+                        {
+                            readArrayValue(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
+                        }
+                        else
+                            readExtendedAnsiType(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
+                    }
+                    // HeaderRecords.Add throws on a repeated property id.
+                    crops.HeaderRecords.Add(index.propertyID, wPropValue);
+                }
+                // Returns true even when the scan stopped early, as long as the header was valid.
+                return true;
+            }
+            return false;
+        } 
+        #endregion
+
+        #region readArrayBlock
+        /// <summary>
+        /// Reads an array block that lists cLevel child block references. All children are read
+        /// with the layout type of the first child.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool readArrayBlock(ref int itemClass, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        {
+            FileOffsetEntry wrd, wrd3;
+            ArrayList wRA = null;
+            int cLevel = 0, cEnt = 0;
+            long bidRef = 0;
+            int tmp2 = 0, tmp3 = 0;
+            try {
+                cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+
+                ch.ReadInt16();
+                // Here the second header word is the number of child references, and the next 4
+                // bytes are the entry count stored in nEntries.
+                cLevel = ch.ReadInt16() & 65535;
+                cEnt = ch.ReadInt32();
+                crops.nEntries = cEnt;
+                crops.blockList = new ArrayList();
+                wRA = crops.blockList;
+
+                for (tmp2 = 0; tmp2 < cLevel && cg.Position + 8 < cg.Length; tmp2++)
+                {
+                    bidRef = 0;
+                    wrd = new FileOffsetEntry();
+                    bidRef = ch.ReadInt64();
+                    if (bidRef <= 0 || !cj.TryGetValue(bidRef, out wrd))
+                        break;                    
+                    wRA.Add(wrd);
+                }
+                // The item is rejected unless every one of the cLevel references resolved.
+                if (wRA != null && wRA.Count != cLevel)
+                {
+                    return false;
+                }
+                if ((wRA != null) && (wRA.Count >= 1))
+                {
+                    wrd3 = (FileOffsetEntry)wRA[0];
+                    recoverItemDataType(ref tmp3, ref wrd3); 
+                }
+                else
+                {
+                    return false;
+                }
+                // Only layouts 0, 1 and 2 are read from child pages. A nested array block is
+                // rejected.
+                if (tmp3 != 1 && tmp3 != 2 && tmp3 != 0)
+                {
+                    return false;
+                }
+                if (crops.itemProperties == null)
+                {
+                    crops.itemProperties = new ArrayList();
+                }
+                if (cLevel == wRA.Count)
+                {
+                    foreach (FileOffsetEntry wref in wRA)
+                    {
+                        if (!recoverPropertyValueDataArray(tmp3, wref, ref crops))
+                            return false;
+                    }
+                }
+
+                if (wRA.Count == cLevel)
+                {
+                    crops.recordCount = 0;
+                    crops.propertyRecord = new ArrayList();
+                    // One record-offset list is built for each page loaded above, in the same
+                    // order, so page n's offsets sit at propertyRecord[n].
+                    for (int cntRec = 0; cntRec < crops.itemProperties.Count; cntRec++)
+                    {
+                        if (readPropertyRecordDataArray(cntRec, ref crops) == false)
+                            return false;
+                        crops.recordCount += 1;
+                    }
+
+                    if (extractDataFromPropertyRecord(ref itemClass, ref crops) == false)
+                        return false;
+                    return true;
+                }
+            }
+            catch (System.Exception exp)
+            {
+                m_objLogFile.Fatal("readArrayBlock : Exception recovering Array bloack(offset)=" + entry.DataBlockOffset + "; Exception : " + exp.Message);
+                return false;
+            }
+            return false;
+        }
+        
+        #endregion
+
+        #region extractDataFromPropertyRecord
+
+        /// <summary>
+        /// This method reads the property entries of the current map record and determines the item's IPM class.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool extractDataFromPropertyRecord(ref int itemClass, ref DescriptorEntry.Properties crops)
+        {
+            int tmp1 = 0;
+            int tmp2 = 0;
+            int tmp3 = 0;
+            int tmp4 = 0;
+
+            byte[] tmp_array = null;
+            Stream ss_p = null;
+            BinaryReader br_p = null;
+
+            try
+            {
+                if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.itemProperties.Count && crops.mapPageNo < crops.propertyRecord.Count)
+                {
+                    if (crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets.Count)
+                    {
+                        tmp_array = (byte[])crops.itemProperties[crops.mapPageNo];
+                        ss_p = new MemoryStream(tmp_array);
+                        br_p = new BinaryReader(ss_p);
+
+                        tmp1 = 0;
+                        tmp2 = 0;
+                        tmp3 = 0;
+
+                        ss_p.Position = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                        tmp2 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                        // The end of the record is the next record's start offset. For the last
+                        // record tmp3 stays 0, so the count is not positive and no entries are
+                        // read.
+                        if (crops.mapRecordNo + 1 < ((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets.Count)
+                        {
+                            tmp3 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo + 1];
+                        }
+
+                        // Each entry takes 8 bytes. For example, offsets 12 and 60 give 6 entries.
+                        tmp1 = (tmp3 - tmp2) / 8;
+                        crops.recordCount = tmp1;
+
+                        crops.eProperties = new System.Collections.ArrayList();
+                        System.IO.StreamWriter p_objClassTrace = null;
+                        // The trace file is opened only when the debug folder exists.
+                        if (System.IO.Directory.Exists("c:\\Prinovex-Debug-Point-AddressBook"))
+                        {
+                            string p_strFileName = "C:\\Prinovex-Debug-Point-AddressBook\\temp_MapRecord" + crops.nodeId.ToString("x") + ".csv";
+                            System.IO.FileInfo p_objFileInfoTrace = new System.IO.FileInfo(p_strFileName);
+                            p_objClassTrace = p_objFileInfoTrace.CreateText();
+                            if (p_objClassTrace != null)
+                            {
+                                p_objClassTrace.WriteLine("index,itemType, refType, itemSize");
+                            }
+                        }
+
+                        // itemClass starts at 0. When several 0x1A entries are present, the last
+                        // one decides the class.
+                        itemClass = 0;
+                        for (int tmp22 = 0; tmp22 < tmp1; tmp22++)
+                        {
+                            tmp2 = 0;
+                            tmp3 = 0;
+
+                            DescriptorEntry.Properties.PropertyEntry popt = new DescriptorEntry.Properties.PropertyEntry();
+                            popt.IndexNo = (short)(tmp22 & 0xffff);
+                            // The entry layout is a 2-byte type code, a 2-byte value code and 4
+                            // bytes of inline value or reference.
+                            popt.TypeCode = br_p.ReadInt16();
+                            popt.valueCode = br_p.ReadInt16();
+                            tmp4 = br_p.ReadInt32();
+                            popt.refValue = tmp4;
+                            crops.eProperties.Add(popt);
+                            if (popt.TypeCode == 0x1A)
+                            {
+                                ClassifyIPMFolders(ref itemClass, ref crops, ref popt);
+                            }
+                        }
+                        if (p_objClassTrace != null)
+                        {
+                            p_objClassTrace.Close();
+                        }
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                m_objLogFile.Fatal("readMappingRecord : Exception reading Map record(MapPageNo,MapRecordNo)=(" + crops.mapPageNo + "," + crops.mapRecordNo + "); Exception : " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// This method maps the IPM message class of an item to its item class code.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ClassifyIPMFolders(ref int itemClass, ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry popt)
+        {
+            string tmps = String.Empty;
+            object obj = new object();
+            itemClass = 0;
+            try
+            {
+                GetItemValue(ref crops, ref popt, ref obj);
+                tmps = (String)obj;
+                string p_strIPMClassType = tmps;
+                switch (p_strIPMClassType)
+                {
+                    case "IPM.Contact":
+                        itemClass = 1;
+                        break;
+                    case "IPM.Appointment":
+                        itemClass = 2;
+                        break;
+                    case "IPM.DistList":
+                        itemClass = 3;
+                        break;
+                    case "IPM.Note":
+                        itemClass = 4;
+                        break;
+                    case "IPM.StickyNote":
+                        itemClass = 5;
+                        break;
+                    case "IPM.Task":
+                        itemClass = 6;
+                        break;
+                    case "IPM.MessageManager":
+                        itemClass = 7;
+                        break;
+                    case "IPM.Microsoft.MigrationStatus":
+                        itemClass = 8;
+                        break;
+                    case "IPM.RuleOrganizer":
+                        itemClass = 9;
+                        break;
+                    case "IPM.Rule.Message":
+                        itemClass = 10;
+                        break;
+                    case "IPM.ExtendedRule.Message":
+                        itemClass = 11;
+                        break;
+                    case "IPM.Configuration.RssRule":
+                        itemClass = 12;
+                        break;
+                    default:
+                        itemClass = 0;
+                        break;
+                }
+            }
+            catch (System.Exception) {
+            }
+        }
+
+        #endregion
+
+        #region getItemValue
+
+        /// <summary>
+        /// This method gets the value of the passed property from the properties stream passed.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void GetItemValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref object valueObject)
+        {
+            String sTypeCodeValue = String.Empty;
+            valueObject = null;
+
+            try
+            {
+                if (pOption.valueCode == 0x02)
+                {
+                    // Codes 0x02, 0x03 and 0x0A are stored inline in refValue, so no data is read
+                    // for them.
+                    valueObject = pOption.refValue.ToString();
+                }
+                else if (pOption.valueCode == 0x03)
+                {
+                    valueObject = pOption.refValue.ToString();
+                }
+                else if (pOption.valueCode == 0x04)
+                {
+                    GetOffsetValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x05)
+                {
+                    GetBinaryValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x06)
+                {
+                    GetVariableValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x07)
+                {
+                    GetAppTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x0A)
+                {
+                    valueObject = pOption.refValue.ToString();
+                }
+                else if (pOption.valueCode == 0x0B)
+                {
+                    // Only bit 0 of the inline value is used as the boolean, giving "1" or "0".
+                    if ((pOption.refValue & 1) == 1)
+                        sTypeCodeValue = "1";
+                    else
+                        sTypeCodeValue = "0";
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x14)
+                {
+                    GetLongValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x1E)
+                {
+                    GetAnsiStringValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x1F)
+                {
+                    GetUnicodeStringValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x40)
+                {
+                    GetSystemTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x48)
+                {
+                    GetGuidValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    valueObject = sTypeCodeValue;
+                }
+                else if (pOption.valueCode == 0x102)
+                {
+                    byte[] binaryValue = new byte[0];
+                    GetBinaryArrayValue(ref crops, ref pOption, ref binaryValue);
+                    valueObject = binaryValue;
+                }
+            }
+            catch (System.Exception e)
+            {
+                string sDebugInfo = "Page No = " + pOption.DataEntryOffset;
+                sDebugInfo = sDebugInfo + ", Begin Offset = " + pOption.DataBeginOffset;
+                sDebugInfo = sDebugInfo + ", RefValue = " + pOption.refValue.ToString("x");
+                m_objLogFile.Fatal("getItemValue : Exception reading item value; param(" + sDebugInfo + "); Exception : " + e.Message);
+                valueObject = String.Empty;
+            }
+        }
+        /// <summary>
+        /// Reads a float from the last 4 bytes of the property's own 8-byte entry. Returns "0" when
+        /// the record or entry is out of range.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void GetOffsetValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        {
+            float temp_val_flt = 0;
+            if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.itemProperties.Count && crops.mapPageNo < crops.propertyRecord.Count &&
+                 crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets.Count)
+            {
+                int dataBegin = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                if ((dataBegin + pOption.IndexNo * 8) >= 0 &&
+                    (dataBegin + pOption.IndexNo * 8) + 8 < ((Byte[])crops.itemProperties[crops.mapPageNo]).Length)
+                {
+                    // With a record start of 16 and IndexNo 3, the entry starts at 40 and the
+                    // float is read from 44.
+                    temp_val_flt = BitConverter.ToSingle(((Byte[])crops.itemProperties[crops.mapPageNo]),
+                        dataBegin + pOption.IndexNo * 8 + 4);
+                }
+            }
+            sTypeCodeValue = temp_val_flt.ToString();
+        }
+
+
+        /// <summary>
+        /// Reads a double from page DataEntryOffset at DataBeginOffset, but only when ReadBigValue
+        /// left bigValue null. Otherwise, or when the position is out of range, the result is "0".
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void GetBinaryValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        {
+            double lvalue = 0;
+
+            sTypeCodeValue = String.Empty;
+            ReadBigValue(ref crops, ref pOption);
+            if (pOption.bigValue == null && pOption.DataEntryOffset >= 0 && pOption.DataEntryOffset < crops.itemProperties.Count &&
+                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])crops.itemProperties[(int)pOption.DataEntryOffset]).Length)
+            {
+                lvalue = System.BitConverter.ToDouble((byte[])crops.itemProperties[(int)pOption.DataEntryOffset], (int)pOption.DataBeginOffset);
+            }
+
+            sTypeCodeValue = lvalue.ToString();
+        }
+        #endregion
+
+        #endregion
+    }
+}

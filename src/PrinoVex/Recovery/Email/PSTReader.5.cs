@@ -1,0 +1,1088 @@
+using System;
+using System.IO;
+using System.Resources;
+using System.Collections;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Runtime.CompilerServices;
+
+using log4net;
+
+namespace PrinoVex.Recovery.Email
+{
+    public partial class PSTReader
+    {
+        #region Functions
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool readPageMetaData(int p_Index, ref Contact p_Contact)
+        {
+            int HeapSig, TableClientSig, intTest = 0, dwRootIndex, intHid, intBlockIndex = 0, intHeapIndex = 0;
+            byte[] arr;
+            Stream p_ContactDataStream;
+            BinaryReader p_ContactDataReader;
+            try
+            {
+                if (p_Index < 0 || p_Index >= p_Contact.CollPages.Count)
+                {
+                    return false;
+                }
+                arr = (byte[])p_Contact.CollPages[p_Index];
+                p_ContactDataStream = new MemoryStream(arr);
+                p_ContactDataReader = new BinaryReader(p_ContactDataStream);
+                // Pages shorter than 8 bytes cannot hold the signature words and heap id read
+                // below.
+                if (arr != null && arr.Length < 8)
+                {
+                    return false;
+                }
+                Contact.PageInfo pageinfoHeapPage = new Contact.PageInfo();
+
+                p_ContactDataStream.Seek(0, SeekOrigin.Begin);
+                p_ContactDataReader.ReadByte();
+                p_ContactDataReader.ReadByte();
+
+                p_ContactDataStream.Seek(0, SeekOrigin.Begin);
+                // The first word is the offset of the allocation table inside this page. It is
+                // also kept as the heap signature.
+                pageinfoHeapPage.ibData = (short)(p_ContactDataReader.ReadUInt16() & 0xffff);
+                HeapSig = pageinfoHeapPage.ibData;
+                // The second word is the client signature. Only 0xBCEC pages fill the contact
+                // header further down.
+                TableClientSig = p_ContactDataReader.ReadUInt16() & 0xffff;
+                intHid = p_ContactDataReader.ReadInt32();
+
+
+                // The table offset must leave room for the 16-bit count read at it. Otherwise the
+                // page is rejected before anything else is parsed.
+                if (pageinfoHeapPage.ibData >= 0 && pageinfoHeapPage.ibData < arr.Length - 1 - 2)
+                {
+                    p_ContactDataStream.Seek(pageinfoHeapPage.ibData, SeekOrigin.Begin);
+                    pageinfoHeapPage.cAlloc = (short)(p_ContactDataReader.ReadInt16() & 0xffff);
+                }
+                else
+                {
+                    // Heap page is invalid
+                    return false;
+                } 
+
+                // Parse Heap Header.
+
+                pageinfoHeapPage.rgibAlloc = new ArrayList();
+                // Entries start 4 bytes after the table offset. A leading 0 is added first, so
+                // entry n lines up with heap index n.
+                if (pageinfoHeapPage.ibData + 4 < arr.Length)
+                {
+                    p_ContactDataStream.Seek((pageinfoHeapPage.ibData + 4), SeekOrigin.Begin);
+                    pageinfoHeapPage.rgibAlloc.Add(0);
+                }
+                else
+                {
+                    return false;
+                }
+
+                // Reads up to cAlloc+1 further words and stops early at the end of the page. With
+                // cAlloc = 3 the list should end with 5 entries.
+                for (int intCheck = 1; intCheck < (pageinfoHeapPage.cAlloc + 2) && p_ContactDataStream.Position + 2 <= p_ContactDataStream.Length; intCheck++)
+                {
+                    dwRootIndex = p_ContactDataReader.ReadInt16() & 0xffff;
+                    if (intCheck == 1)
+                    {
+                        intTest = dwRootIndex;
+                    }
+                    // After the first word, an entry is kept only if it is positive, no greater
+                    // than the table offset, and not smaller than the last kept entry. Rejected
+                    // words still use up a loop slot.
+                    if (dwRootIndex > 0 && dwRootIndex <= pageinfoHeapPage.ibData && intTest <= dwRootIndex || intCheck == 1)
+                    {
+                        intTest = dwRootIndex;
+                        pageinfoHeapPage.rgibAlloc.Add(dwRootIndex);
+                    }
+                }
+                // Any dropped or missing entry leaves the count short, and the whole page is
+                // rejected.
+                if (pageinfoHeapPage.rgibAlloc.Count != pageinfoHeapPage.cAlloc + 2)
+                {
+                    return false;
+                }
+                // The last allocation offset must equal the table offset or sit one byte below it.
+                // This ties the end of the heap data to the start of the table.
+                if (pageinfoHeapPage.ibData != (int)pageinfoHeapPage.rgibAlloc[pageinfoHeapPage.rgibAlloc.Count - 1] && pageinfoHeapPage.ibData != ((int)pageinfoHeapPage.rgibAlloc[pageinfoHeapPage.rgibAlloc.Count - 1] + 1))
+                {
+                    return false;
+                }
+                // See if the heap is ready for extraction.
+                if (TableClientSig == 0xBCEC)
+                {
+                    p_Contact.HeapSig = HeapSig;
+                    p_Contact.TableClientSig = TableClientSig;
+                    p_Contact.hNID = intHid;
+
+                    // Normal Contact's BC Header.
+                    splitHeapID(p_Contact.hNID, ref intBlockIndex, ref intHeapIndex);
+                    // The header is read only when both split indices are in range. Otherwise the
+                    // header keeps whatever values it already held, and only the signature check
+                    // below decides.
+                    if (intBlockIndex >= 0 && intBlockIndex < p_Contact.CollPages.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.rgibAlloc.Count)
+                    {
+                        // The heap index is mapped to a byte offset through the allocation list
+                        // built above.
+                        p_ContactDataStream.Position = (int)pageinfoHeapPage.rgibAlloc[intHeapIndex];
+                        p_Contact.objNormalBCHeader.dwSig = p_ContactDataReader.ReadByte();
+                        p_Contact.objNormalBCHeader.cIndexSize = p_ContactDataReader.ReadByte();
+                        p_Contact.objNormalBCHeader.bIndexLevel = p_ContactDataReader.ReadByte();
+                        p_Contact.objNormalBCHeader.bFiller = p_ContactDataReader.ReadByte();
+                        p_Contact.objNormalBCHeader.dwHidRoot = p_ContactDataReader.ReadInt32();
+                    }
+
+                    // The Contact's Normal BC header must exist.
+                    if (p_Contact.objNormalBCHeader.dwSig != 0xB5)
+                    {
+                        return false;
+                    }
+                    // The root heap id is split into block and heap index and kept for the
+                    // contact's later table reads.
+                    splitHeapID(p_Contact.objNormalBCHeader.dwHidRoot, ref intBlockIndex, ref intHeapIndex);
+                    p_Contact.intNormalBCIndex = intBlockIndex;
+                    p_Contact.intNormalBCValue = intHeapIndex;
+                }
+                // The page info is added only on success. CollEntirePageInfo therefore holds
+                // entries only for pages that parsed.
+                p_Contact.CollEntirePageInfo.Add(pageinfoHeapPage);
+                return true;
+            }
+
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("readPageMetaData : Exception reading page Metadata(PageIndex,Contact'sFileOffset)=(" + p_Index.ToString() + "," + p_Contact.FileOffset.ToString() + "); Exception : " + p_Exception.Message);
+                return false;
+            }
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool decryptNodePage(int p_isLastDesc, Node p_Node, ref Contact p_sData)
+        {
+            byte[] byheader = null;
+            Stream p_ContactDataStream = null;
+            BinaryReader p_ContactDataReader = null;
+            // decrypt page if need be and get page meta data.
+            try
+            {
+                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+
+                // Only modes 0 (raw), 1 (compressible) and 2 (strong) are handled. Any other mode
+                // adds no page.
+                if (p_isLastDesc != 0 && p_isLastDesc != 1 && p_isLastDesc != 2)
+                {
+                    return false;
+                }
+
+                if (p_isLastDesc == 0)
+                {
+                    byheader = ch.ReadBytes(p_Node.Size);
+                    // A short or failed read is stored as an empty array rather than skipped, so
+                    // the page list stays in step with node order.
+                    if (byheader == null || byheader.Length != p_Node.Size)
+                    {
+                        byheader = new byte[0];
+                    }
+                    p_sData.CollPages.Add(byheader);
+                }
+                else if (p_isLastDesc == 1)
+                {
+                    // When decoding fails, nothing is added and false is returned. The page list
+                    // is then one shorter than the nodes visited.
+                    if (!compressibleDecryption(p_Node.Size, out byheader, out p_ContactDataStream, out p_ContactDataReader))
+                    {
+                        return false;
+                    }
+                    if (byheader == null || byheader.Length != p_Node.Size)
+                    {
+                        byheader = new byte[0];
+                    }
+                    p_sData.CollPages.Add(byheader);
+                }
+                else if (p_isLastDesc == 2)
+                {
+                    if (!strongDecryption(p_Node.Size, out byheader, out p_ContactDataStream, out p_ContactDataReader))
+                    {
+                        return false;
+                    }
+                    if (byheader == null || byheader.Length != p_Node.Size)
+                    {
+                        byheader = new byte[0];
+                    }
+                    p_sData.CollPages.Add(byheader);
+                }
+                return true;
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("decryptNodePage : Exception reading page and decrypting it(offset)=" + p_Node.FileOffset.ToString() + "; Exception : " + p_Exception.Message);
+                return false;
+            }
+        }
+
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool readArrayBlock(int p_isLastDesc, Node p_Node, ref Contact p_sData, ref byte[] p_BlockData)
+        {
+            Node objChildNode;
+            ArrayList blockNodeOffsets = null;
+
+            int intHdrVersion = 0, intTotalEntries = 0, intCurrentEntryIndex = 0, intIndex = 0;
+
+            long intFileOffset = 0;
+            // decrypt page if need be and get page meta data.
+
+            try
+            {
+                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+
+                // xBlock,Block Signiture,CRC,BID ignored
+                intHdrVersion = ch.ReadInt16();
+                intTotalEntries = ch.ReadInt16() & 0xffff;
+                intCurrentEntryIndex = ch.ReadInt32();
+
+                p_sData.blockedNodes = new ArrayList();
+
+                if (blockNodeOffsets == null)
+                {
+                    blockNodeOffsets = new ArrayList();
+                }
+
+                intIndex = 0;
+
+                // Each entry is an 8-byte id looked up in the index dictionary. The strict bound
+                // stops one entry before the very end of the file.
+                for (; intIndex < intTotalEntries && cg.Position + 8 < cg.Length; intIndex++)
+                {
+                    intFileOffset = 0;
+                    objChildNode = new Node();
+                    intFileOffset = ch.ReadInt64();
+
+                    // A zero id or an id missing from the dictionary ends the walk. A partial list
+                    // then fails the count check below.
+                    if (intFileOffset > 0 &&
+                        cj.TryGetValue(intFileOffset, out objChildNode))
+                    {
+                        blockNodeOffsets.Add(objChildNode);
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+
+                if (blockNodeOffsets != null && blockNodeOffsets.Count != intTotalEntries)
+                {
+                    return false;
+                }
+                if (p_isLastDesc != 1 && p_isLastDesc != 2 && p_isLastDesc != 0)
+                {
+                    return false;
+                }
+
+                if (intTotalEntries == blockNodeOffsets.Count)
+                {
+                    ArrayList byArrayList = new ArrayList();
+                    int iTotal = 0;
+                    byte[] byData = new byte[0];
+
+                    // Pages whose decode fails are left out, and the rest are joined back to back.
+                    // The result can be shorter than the sum of the node sizes.
+                    foreach (Node n in blockNodeOffsets)
+                    {
+                        if (decryptNodePage(p_isLastDesc, n, ref p_sData, ref byData))
+                        {
+                            byArrayList.Add(byData);
+                            iTotal += byData.Length;
+                        }
+                    }
+                    // Two passes: sizes are summed first, so the output is allocated once and
+                    // copied in order.
+                    p_BlockData = new byte[iTotal];
+                    int iIndex = 0;
+                    for (int i = 0; i < byArrayList.Count; i++)
+                    {
+                        Array.Copy((byte[])byArrayList[i], 0, p_BlockData, iIndex, ((byte[])byArrayList[i]).Length);
+                        iIndex += ((byte[])byArrayList[i]).Length;
+                    }
+                    return true;
+                }
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("readArrayBlock : Exception recovering Array bloack(offset)=" + p_Node.FileOffset.ToString() + "; Exception : " + p_Exception.Message);
+                return false;
+            }
+            // Reached when the header is read but the checks do not return, for example when the
+            // count and the list disagree.
+            return false;
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool decryptNodePage(int p_isLastDesc, Node p_Node, ref Contact p_sData, ref byte[] p_Data)
+        {
+            Stream p_ContactDataStream = null;
+            BinaryReader p_ContactDataReader = null;
+            // Cleared first, so a caller never sees a stale buffer when false is returned.
+            p_Data = null;
+            // decrypt page if need be and get page meta data.
+            try
+            {
+                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+
+                if (p_isLastDesc != 0 && p_isLastDesc != 1 && p_isLastDesc != 2)
+                {
+                    return false;
+                }
+
+                // Same decoding as the overload above, but the bytes are returned through p_Data
+                // instead of being appended to the contact's pages.
+                if (p_isLastDesc == 0)
+                {
+                    p_Data = ch.ReadBytes(p_Node.Size);
+                    if (p_Data == null || p_Data.Length != p_Node.Size)
+                    {
+                        p_Data = new byte[0];
+                    }
+                }
+                else if (p_isLastDesc == 1)
+                {
+                    if (!compressibleDecryption(p_Node.Size, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
+                    {
+                        return false;
+                    }
+                    if (p_Data == null || p_Data.Length != p_Node.Size)
+                    {
+                        p_Data = new byte[0];
+                    }
+                }
+                else if (p_isLastDesc == 2)
+                {
+                    if (!strongDecryption(p_Node.Size, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
+                    {
+                        return false;
+                    }
+                    if (p_Data == null || p_Data.Length != p_Node.Size)
+                    {
+                        p_Data = new byte[0];
+                    }
+                }
+                return true;
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("decryptNodePage : Exception reading page and decrypting it(offset)=" + p_Node.FileOffset.ToString() + "; Exception : " + p_Exception.Message);
+                return false;
+            }
+        }
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool getEncryptionType(ref int p_isLastDesc, ref Node p_Node)
+        {
+            int intEncryptionType, dwTemp, intEncryptionType1;
+            try
+            {
+                // The first two bytes are read and then the stream is rewound, so all three fields
+                // below are read from the start of the node.
+                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+
+                ch.ReadByte();
+                ch.ReadByte();
+
+                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+
+                // Both words are masked to 0..0xFFFF so they compare against unsigned signatures
+                // such as 0xBCEC.
+                intEncryptionType = ch.ReadUInt16() & 0xffff;
+                intEncryptionType1 = ch.ReadUInt16() & 0xffff;
+                dwTemp = ch.ReadInt32();
+
+                // This test runs before the signature tests below, so a page matching these header
+                // ranges is tagged 3 even if its second word would match a later branch.
+                if (intEncryptionType == 0x101 && dwTemp > 0x1ff0 && dwTemp < 0x7F6030 && intEncryptionType1 > 0 && intEncryptionType1 < 0x3fd)
+                {
+                    p_isLastDesc = 3;
+                }
+                else if (intEncryptionType1 == 0xbcec)
+                {
+                    p_isLastDesc = 0; // normal
+                }
+                else if (intEncryptionType1 == 0x93FF)
+                {
+                    p_isLastDesc = 1; // compressible decryption
+                }
+                else if (intEncryptionType1 == 0xFFFF)
+                {
+                    p_isLastDesc = 2; // strong decryption.
+                }
+                else
+                {
+                    // 4 marks an unrecognised header. decryptNodePage and readArrayBlock accept
+                    // only 0, 1 and 2, so pages tagged 3 or 4 are rejected there.
+                    p_isLastDesc = 4;
+                }
+                return true;
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("getEncryptionType : Exception reading encryption type; Exception : " + p_Exception.Message);
+                return false;
+            }
+        }
+
+        #region Debug
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void writeDebugNodeLists()
+        {
+            // The debug CSVs are written only when this folder already exists. Any failure while
+            // writing is ignored.
+            if (Directory.Exists(@"c:\Prinovex-Debug-Point-AddressBook"))
+            {
+                try
+                {
+                    System.IO.FileInfo fi = new System.IO.FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Unique Index Nodes.csv");
+                    System.IO.StreamWriter sw = fi.CreateText();
+                    sw.WriteLine("btree_Index_leaf_node");
+                    sw.WriteLine("Unique Node No,offset,size");
+                    foreach (KeyValuePair<long, Node> k in cj)
+                    {
+                        // Each key is written on a line of its own before its detail rows.
+                        sw.WriteLine("{0}", k.Key);
+                        sw.WriteLine("{0},{1},{2}", k.Key, k.Value.FileOffset, k.Value.Size);
+                        if (k.Value.BlockedNodes != null)
+                        {
+                            foreach (Node n in k.Value.BlockedNodes)
+                            {
+                                sw.WriteLine("{0},{1},{2}", k.Key, n.FileOffset, n.Size);
+
+                            }
+                        }
+                    }
+                    sw.Close();
+                }
+                catch (Exception)
+                {
+                }
+                try
+                {
+                    System.IO.FileInfo fi = new System.IO.FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Unique desc Nodes.csv");
+                    System.IO.StreamWriter sw = fi.CreateText();
+                    sw.WriteLine("btree_desc_leaf_node");
+                    sw.WriteLine("Unique Node No,desc_id,list_id,parent_id");
+                    foreach (KeyValuePair<long, DescriptorNode> k in ck)
+                    {
+                        sw.WriteLine("{0}", k.Key);
+                        sw.WriteLine("{0},{1},{2},{3}", k.Key, k.Value.DescID, k.Value.ListID, k.Value.ParentID);
+                        if (k.Value.BlockedNodes != null)
+                        {
+                            foreach (DescriptorNode n in k.Value.BlockedNodes)
+                            {
+                                sw.WriteLine("{0},{1},{2},{3}", k.Key, n.DescID, n.ListID, n.ParentID);
+                            }
+                        }
+                    }
+                    sw.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+        #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool isReaderValid()
+        {
+            // Always true. No reader state is checked.
+            return true;
+        }
+
+        /// <summary>
+        /// decrypt page given page and size.
+        /// </summary>
+        /// <param name="np_intPageSize"></param>
+        /// <param name="obArray"></param>
+        /// <param name="p_objStream"></param>
+        /// <param name="p_objReader"></param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool compressibleDecryption(int np_intPageSize, out byte[] obArray, out Stream p_objStream, out BinaryReader p_objReader)
+        {
+            try
+            {
+                // Only sizes 1..8176 are decoded. Zero, negative or larger sizes return false with
+                // all outputs null, and nothing is read from the file.
+                if (np_intPageSize > 0 && np_intPageSize <= 8176)
+                {
+                    obArray = ch.ReadBytes(np_intPageSize);
+                }
+                else
+                {
+                    obArray = null;
+                    p_objStream = null;
+                    p_objReader = null;
+                    return false;
+                }
+                for (int intIndex = 0; intIndex < np_intPageSize; intIndex += 512)
+                {
+                    for (int ii = 0; ii < 512 && intIndex + ii < np_intPageSize; ii++)
+                    {
+                        // A byte is always 0..255, so the modulo never changes it and the slot is
+                        // the byte's own value. Each byte is replaced independently through one
+                        // table, and the 512-byte outer step only splits the walk into chunks.
+                        int slot = obArray[intIndex + ii] % 512;
+                        obArray[intIndex + ii] = g17wkS8fYt[slot];
+                    }
+                }
+                p_objStream = new MemoryStream(obArray);
+                p_objReader = new BinaryReader(p_objStream);
+                return true;
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("compressibleDecryption : Exception decrypting compressible decrypion; Exception : " + p_Exception.Message);
+                obArray = null;
+                p_objStream = null;
+                p_objReader = null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// decrypt page given page and size.
+        /// </summary>
+        /// <param name="np_intPageSize"></param>
+        /// <param name="obArray"></param>
+        /// <param name="p_objStream"></param>
+        /// <param name="p_objReader"></param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool strongDecryption(int np_intPageSize, out byte[] obArray, out Stream p_objStream, out BinaryReader p_objReader)
+        {
+            try
+            {
+                int intIndex = 0;
+                UInt16 wKey = 0;
+                byte bXorHelper64 = 0, bXorHelperFF = 0, bToDecrypt = 0;
+
+                wKey = 0;
+                // Same size rule as the compressible decoder: 1..8176 bytes, or false with null
+                // outputs and no read.
+                if (np_intPageSize > 0 && np_intPageSize <= 8176)
+                {
+                    obArray = ch.ReadBytes(np_intPageSize);
+                }
+                else
+                {
+                    obArray = null;
+                    p_objStream = null;
+                    p_objReader = null;
+                    return false;
+                }
+                for (intIndex = 0; intIndex < np_intPageSize; intIndex++)
+                {
+                    // The key is the byte's position in the page: low byte and high byte are split
+                    // out. At index 300 (0x012C) the low helper is 0x2C and the high helper is
+                    // 0x01.
+                    bXorHelperFF = (byte)(wKey & 0x00FF);
+                    bXorHelper64 = (byte)((wKey & 0xFF00) >> 8);
+
+                    bToDecrypt = obArray[intIndex];
+
+                    // Byte arithmetic wraps modulo 256, so add, look up, add, look up, subtract,
+                    // look up, subtract must run in exactly this order and with these tables.
+                    bToDecrypt += bXorHelperFF;
+                    bToDecrypt = D6nwnrfmJF[bToDecrypt];
+
+                    bToDecrypt += bXorHelper64;
+                    bToDecrypt = gQewrV2Ex8[bToDecrypt];
+
+                    bToDecrypt -= bXorHelper64;
+                    bToDecrypt = g17wkS8fYt[bToDecrypt];
+
+                    bToDecrypt -= bXorHelperFF;
+                    obArray[intIndex] = bToDecrypt;
+
+
+                    // Pages are capped at 8176 bytes, so the 16-bit key never wraps within one
+                    // page.
+                    wKey++;
+                }
+                p_objStream = new MemoryStream(obArray);
+                p_objReader = new BinaryReader(p_objStream);
+                return true;
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("strongDecryption : Exception decrypting Strong decrypion; Exception : " + p_Exception.Message);
+                obArray = null;
+                p_objStream = null;
+                p_objReader = null;
+                return false;
+            }
+        }
+
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool validateCompressibleBC()
+        {
+            // check the structures and heap information to validate the marker
+            // we just need a preliminary pass.
+            int hdrMapSig = 0, dwRootIndex = 0, allocCount = 0, firstHeapIndex = 0, intAllocTest = 0, start = 0, rootIndex = 0;
+            int intActualBlockCount = 0, afterCount = 0;
+            bool intTest = false;
+            byte[] byarray = null;
+            Stream objStreamData = null;
+            BinaryReader objBinaryDataReader = null;
+            long pktSize;
+            try
+            {
+                intActualBlockCount = PrWwEeAWrA.Count;
+                start = PrWwEeAWrA.Count - 1;
+                // The walk goes backwards so RemoveAt never shifts entries not yet visited. The
+                // loop stops above 0, so index 0 is never examined.
+                for (int intCheck = start; intCheck > 0; intCheck--)
+                {
+
+                    try
+                    {
+                        if ((long)PrWwEeAWrA[intCheck] - 2 < 0)
+                        {
+                            PrWwEeAWrA.RemoveAt(intCheck);
+                            continue;
+                        }
+
+                        byarray = null;
+                        objStreamData = null;
+                        objBinaryDataReader = null;
+
+                        // The read starts 2 bytes before the recorded marker offset.
+                        cg.Position = (long)PrWwEeAWrA[intCheck] - 2;
+                        // A full 8176-byte page is read unless the file ends sooner. With a file
+                        // length of 10000 and a marker at 5000, only 5000 bytes are taken.
+                        pktSize = (((long)PrWwEeAWrA[intCheck] + 8176) > cg.Length) ? (cg.Length - (long)PrWwEeAWrA[intCheck]) : 8176;
+                        if (!compressibleDecryption((int)pktSize, out byarray, out objStreamData, out objBinaryDataReader))
+                        {
+                            // A page that cannot be decoded is skipped but kept in the list.
+                            continue;
+                        }
+                        dwRootIndex = 0;
+                        allocCount = 0;
+                        firstHeapIndex = 0;
+                        intAllocTest = 0;
+                        rootIndex = 0;
+                        objStreamData.Position = 0;
+                        // The first word is the table offset. It must fall inside the decoded
+                        // page.
+                        dwRootIndex = objBinaryDataReader.ReadInt16();
+                        if (dwRootIndex < 0 || dwRootIndex > pktSize)
+                        {
+                            PrWwEeAWrA.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData.Position = (long)dwRootIndex;
+                        allocCount = objBinaryDataReader.ReadInt16();
+                        // The table holds count+2 words. With a count of 3 that is 5 words, or 10
+                        // bytes, so the check word sits at offset+10.
+                        allocCount = allocCount + 0x2;
+                        intAllocTest = allocCount * 0x2;
+                        rootIndex = dwRootIndex + intAllocTest;
+                        if (rootIndex < 0 || rootIndex > pktSize)
+                        {
+                            continue;
+                        }
+                        objStreamData.Position = (long)rootIndex;
+                        firstHeapIndex = objBinaryDataReader.ReadInt16();
+                        // The word after the table must be one below the table offset. The normal
+                        // variant also accepts an exact match.
+                        if ((dwRootIndex - 1) != firstHeapIndex)
+                        {
+                            PrWwEeAWrA.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData.Position = 4;
+                        // The 32-bit value at offset 4 must have a zero low nibble. Shifted right
+                        // by 4, it must not exceed the table's byte size.
+                        hdrMapSig = objBinaryDataReader.ReadInt32();
+                        if ((hdrMapSig & 0xf) == 0)
+                        {
+                            hdrMapSig >>= 4;
+                            if (hdrMapSig <= intAllocTest)
+                            {
+                                // header.
+                            }
+                            else
+                            {
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            continue;
+                        }
+                        objStreamData.Position = (long)(dwRootIndex + 2);
+                        intTest = false;
+                        // Every table word must lie between 0 and the table offset. One value
+                        // outside that range drops the marker.
+                        for (int i = 0; i < allocCount; i++)
+                        {
+                            firstHeapIndex = objBinaryDataReader.ReadInt16();
+                            if (firstHeapIndex < 0 || firstHeapIndex > dwRootIndex)
+                            {
+                                intTest = true;
+                                break;
+                            }
+                        }
+                        if (intTest)
+                        {
+                            PrWwEeAWrA.RemoveAt(intCheck);
+                            continue;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        PrWwEeAWrA.RemoveAt(intCheck);
+                    }
+                }
+                afterCount = PrWwEeAWrA.Count;
+                m_objLogFile.Info("validateCompressibleBC : Compressible BC markers verified successfully; Initial Count = " + intActualBlockCount.ToString() + " Final Count = " + afterCount.ToString() + " Rejected Node = " + (intActualBlockCount - afterCount).ToString());
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("validateCompressibleBC : Exception validating compressible BC marker object; Exception : " + p_Exception.Message);
+                return false;
+            }
+            return true;
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool validateNormalBC()
+        {
+            // check the structures and heap information to validate the marker
+            // we just need a preliminary pass.
+            int hdrMapSig = 0, dwRootIndex = 0, allocCount = 0, firstHeapIndex = 0, intAllocTest = 0, start = 0, rootIndex = 0;
+            int intActualBlockCount, afterCount = 0;
+            bool intTest = false;
+            byte[] byarray = null;
+            Stream objStreamData = null;
+            BinaryReader objBinaryDataReader = null;
+            long pktSize;
+            try
+            {
+                intActualBlockCount = NL8wOufWUd.Count;
+                start = NL8wOufWUd.Count - 1;
+                // Same backward walk as the compressible pass. Index 0 is likewise never examined.
+                for (int intCheck = start; intCheck > 0; intCheck--)
+                {
+                    try
+                    {
+                        if ((long)NL8wOufWUd[intCheck] - 2 < 0)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+
+                        byarray = null;
+                        objStreamData = null;
+                        objBinaryDataReader = null;
+
+                        cg.Position = (long)NL8wOufWUd[intCheck] - 2;
+                        pktSize = (((long)NL8wOufWUd[intCheck] + 8176) > cg.Length) ? (cg.Length - (long)NL8wOufWUd[intCheck]) : 8176;
+                        // Normal pages are used as read, with no decoding. A short read drops the
+                        // marker.
+                        byarray = ch.ReadBytes((int)pktSize);
+                        if (byarray.Length != pktSize)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData = new MemoryStream(byarray);
+                        if (objStreamData == null)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objBinaryDataReader = new BinaryReader(objStreamData);
+                        if (objBinaryDataReader == null)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+
+                        dwRootIndex = 0;
+                        allocCount = 0;
+                        firstHeapIndex = 0;
+                        intAllocTest = 0;
+                        rootIndex = 0;
+
+                        objStreamData.Position = 0;
+                        dwRootIndex = objBinaryDataReader.ReadInt16();
+                        // 8 bytes are reserved after the table offset for the count and following
+                        // words, so this bound is tighter than in the compressible pass.
+                        if (dwRootIndex < 0 || dwRootIndex > (pktSize - 2 - 6))
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData.Position = (long)dwRootIndex;
+                        allocCount = objBinaryDataReader.ReadInt16();
+                        allocCount = (short)allocCount + 0x2;
+                        intAllocTest = allocCount * 0x2;
+                        rootIndex = dwRootIndex + intAllocTest;
+                        if (rootIndex < 0 || rootIndex > pktSize)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData.Position = (long)rootIndex;
+                        firstHeapIndex = objBinaryDataReader.ReadInt16();
+                        // Accepts a check word equal to the table offset or one below it.
+                        if ((dwRootIndex - 1) != firstHeapIndex && dwRootIndex != firstHeapIndex)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData.Position = 4;
+                        hdrMapSig = objBinaryDataReader.ReadInt32();
+                        if ((hdrMapSig & 0xf) == 0)
+                        {
+                            hdrMapSig >>= 4;
+                            if (hdrMapSig <= intAllocTest)
+                            {
+                                // header.
+                            }
+                            else
+                            {
+                                NL8wOufWUd.RemoveAt(intCheck);
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                        objStreamData.Position = (long)(dwRootIndex + 2);
+                        intTest = false;
+                        for (int i = 0; i < allocCount; i++)
+                        {
+                            firstHeapIndex = objBinaryDataReader.ReadInt16();
+                            if (firstHeapIndex < 0 || firstHeapIndex > dwRootIndex)
+                            {
+                                intTest = true;
+                                break;
+                            }
+                        }
+                        if (intTest)
+                        {
+                            NL8wOufWUd.RemoveAt(intCheck);
+                            continue;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        NL8wOufWUd.RemoveAt(intCheck);
+                    }
+                }
+                afterCount = NL8wOufWUd.Count;
+                m_objLogFile.Info("validateNormalBC : Normal BC markers verified successfully; Initial Count = " + intActualBlockCount.ToString() + " Final Count = " + afterCount.ToString() + " Rejected Node = " + (intActualBlockCount - afterCount).ToString());
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("validateNormalBC : Exception validating  Normal BC marker object; Exception : " + p_Exception.Message);
+                return false;
+            }
+            return true;
+        }
+
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool readDescLeafNode(ref Dictionary<long, DescriptorNode> p_DictionaryList, BlockLeafNodeBTHPageProperty p_BlockLeafNodeBTHPageProperty, BinaryReader p_objReader, FileStream p_objStream)
+        {
+            // Rejects missing objects and item counts outside 0..20 before anything is read.
+            if (p_DictionaryList == null || p_objReader == null || p_objStream == null || p_BlockLeafNodeBTHPageProperty.intItemCountOffset < 0 || p_BlockLeafNodeBTHPageProperty.intItemCountOffset > 20)
+            {
+                m_objLogFile.Fatal("readDescLeafNode : Some objects are uninitialized");
+                return false;
+            }
+            try
+            {
+                // Each entry is 32 bytes (4+4+8+8+4+4), matching the 0x20 entry size checked by
+                // the validator. The stream must already sit at the first entry.
+                for (int i = 0; i < 20 && i < p_BlockLeafNodeBTHPageProperty.intItemCountOffset; i++)
+                {
+
+                    #region Read the descriptor node
+                    DescriptorNode objDescriptorNode = new DescriptorNode();
+
+                    objDescriptorNode.FileOffset = p_objStream.Position;                // Track at which we found it.
+
+                    objDescriptorNode.Key = p_objReader.ReadInt32();
+                    objDescriptorNode.ID = p_objReader.ReadInt32();
+                    objDescriptorNode.DescID = p_objReader.ReadInt64();
+                    objDescriptorNode.ListID = p_objReader.ReadInt64();
+                    objDescriptorNode.ParentID = p_objReader.ReadInt32();
+                    objDescriptorNode.Dummy = p_objReader.ReadInt32();
+                    objDescriptorNode.BlockedNodes = null;
+
+                    #endregion Read the descriptor node
+
+                    DescriptorNode insertedNode;
+                    // Entries are keyed by Key. The first one seen is stored, and later ones with
+                    // the same key are appended to its BlockedNodes.
+                    if (p_DictionaryList.TryGetValue(objDescriptorNode.Key, out insertedNode))
+                    {
+                        // This node was seen before.
+                        bool isintnodeAlreadySeen = false;
+                        #region Add block sub-nodes for this leaf node.(Do not add duplicate nodes in block)
+                        if (insertedNode.BlockedNodes != null)
+                        {
+                            foreach (DescriptorNode x in insertedNode.BlockedNodes)
+                            {
+                                // An entry already listed with the same DescID, ListID and
+                                // ParentID is not added twice.
+                                if (x.DescID == objDescriptorNode.DescID &&
+                                    x.ListID == objDescriptorNode.ListID &&
+                                    x.ParentID == objDescriptorNode.ParentID)
+                                {
+                                    isintnodeAlreadySeen = true;
+                                    break;
+                                }
+                            }
+                        }
+
+                        if (isintnodeAlreadySeen == false)
+                        {
+                            if (insertedNode.BlockedNodes == null)
+                            {
+                                insertedNode.BlockedNodes = new ArrayList();
+                            }
+                            insertedNode.BlockedNodes.Add(objDescriptorNode);
+                            // Writing the node back keeps the dictionary value in step even when
+                            // DescriptorNode is a value type.
+                            p_DictionaryList[objDescriptorNode.Key] = insertedNode;
+                        }
+                        #endregion Add block sub-nodes for this leaf node.(Do not add duplicate nodes in block)
+                    }
+                    else
+                    {
+                        // This is a new dectected node.
+                        p_DictionaryList.Add(objDescriptorNode.Key, objDescriptorNode);
+                    }
+                }
+                return true;
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("readDescLeafNode : Exception reading desc leaf nodes childs; Exception : " + p_Exception.Message);
+                return false;
+            }
+        }
+
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool validateDescNode()
+        {
+            int intBTHSig, intGenIndSig, intN1Test, intChecksum = 0, intKeySize = 0, intStart, intEntrySize, intTotalNodes;
+            BlockLeafNodeBTHPageProperty objBlockLeafNodeBTHPageProperty;
+            try
+            {
+                intTotalNodes = FVLw9Q1h4k.Count;
+                intStart = FVLw9Q1h4k.Count - 1;
+                // This walk includes index 0.
+                for (int intCheck = intStart; intCheck >= 0; intCheck--)
+                {
+                    try
+                    {
+                        // Validate some basic values.
+                        if ((long)FVLw9Q1h4k[intCheck] - 496 < 0 || (long)FVLw9Q1h4k[intCheck] + 16 > cg.Length)
+                        {
+                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            continue;
+                        }
+                        intBTHSig = 0;
+                        intGenIndSig = 0;
+                        intKeySize = 0;
+                        intN1Test = -1;
+                        intChecksum = 0;
+
+                        // The trailer sits 8 bytes before the marker: an entry count of 0..15,
+                        // 0x0F, an entry size of 0x20 and a level of 0. Any other value drops the
+                        // candidate.
+                        cg.Position = (long)FVLw9Q1h4k[intCheck] - 8;
+                        intBTHSig = ch.ReadByte();
+                        if (intBTHSig < 0 || intBTHSig > 0xF)
+                        {
+                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            continue;
+                        }
+
+                        intGenIndSig = ch.ReadByte();
+                        if (intGenIndSig != 0xF)
+                        {
+                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            continue;
+                        }
+                        intKeySize = ch.ReadByte();
+                        if (intKeySize != 0x20)
+                        {
+                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            continue;
+                        }
+                        intN1Test = ch.ReadByte();
+                        if (intN1Test != 0)
+                        {
+                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            continue;
+                        }
+                        // The 32-bit value 4 bytes after the marker is kept as the checksum.
+                        cg.Position = (long)FVLw9Q1h4k[intCheck] + 4;
+                        intChecksum = ch.ReadInt32();
+                        objBlockLeafNodeBTHPageProperty = new BlockLeafNodeBTHPageProperty();
+
+                        // Read Leaf Node at page offset.
+                        cg.Position = (long)FVLw9Q1h4k[intCheck] - 496;
+                        objBlockLeafNodeBTHPageProperty.lFileOffset = cg.Position;
+                        objBlockLeafNodeBTHPageProperty.intLevel = intN1Test;
+                        // The trailer count is passed as the item count. readDescLeafNode refuses
+                        // counts above 20.
+                        objBlockLeafNodeBTHPageProperty.intItemCountOffset = intBTHSig;
+                        objBlockLeafNodeBTHPageProperty.intChecksum = intChecksum;
+                        objBlockLeafNodeBTHPageProperty.collEntries = new ArrayList();
+                        objBlockLeafNodeBTHPageProperty.byData = ch.ReadBytes(512);
+
+                        // Assuming the node validation passed, add it to the dictionary of unique desc nodes.
+                        cg.Position = (long)FVLw9Q1h4k[intCheck] - 496;
+                        readDescLeafNode(ref ck, objBlockLeafNodeBTHPageProperty, ch, cg);
+                    }
+                    catch (Exception)
+                    {
+                        FVLw9Q1h4k.RemoveAt(intCheck);
+                    }
+                }
+                intEntrySize = FVLw9Q1h4k.Count;
+                m_objLogFile.Info("validateDescNode : Desc nodes validated successfully; Initial Count = " + intTotalNodes.ToString() + " Final Count = " + intEntrySize.ToString() + " Rejected Node = " + (intTotalNodes - intEntrySize).ToString());
+            }
+            catch (Exception p_Exception)
+            {
+                m_objLogFile.Fatal("validateDescNode : Exception validating  index ode object; Exception : " + p_Exception.Message);
+                return false;
+            }
+            return true;
+        }
+        #endregion Functions
+    }
+}

@@ -1,0 +1,719 @@
+namespace PrinoVex.Recovery.Email {
+   using System;
+   using System.Collections;
+   using System.Collections.Generic;
+   using System.Data;
+   using System.IO;
+   using System.Runtime.CompilerServices;
+   using log4net;
+
+   public partial class PSTReader {
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool readIndexLeafNode(Dictionary<long,
+         hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB>
+         p_DictionaryList,
+         DiuioWa5eGbxuMSTxr.bHYQsgpGUKOvjNW1r5 indexNode,
+         BinaryReader reader,
+         FileStream stream) {
+         // Yb3pted5V must be 0..20, matching the max-entries check in validateIndexNode.
+         if ((p_DictionaryList == null) || (reader == null) || (stream == null) ||
+            (indexNode.Yb3pted5V <
+            0) || (indexNode.Yb3pted5V >
+               20)) {
+            m_objLogFile.Fatal(
+               "readIndexLeafNode : Some objects are uninitialized");
+            return false;
+         }
+         int index;
+         hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB entry, existing;
+         bool duplicate, result;
+         try {
+            for (index = 0; ((index < 20) && (index < indexNode.Yb3pted5V)); index++) {
+               entry = new hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB();
+               // Records the entry's file offset before its fields are read.
+               entry.nFVwqP7Vu = stream.Position;
+               // Each entry is 8+8+2+2+4 = 24 bytes, matching the entry size that
+               // validateIndexNode requires.
+               entry.SGvbFJQ03 = reader.ReadInt64();
+               entry.lUaJOsCaX = reader.ReadInt64();
+               entry.Yb3pted5V = reader.ReadInt16();
+               entry.SISRL4UE3 = reader.ReadInt16();
+               entry.cy = reader.ReadInt32();
+               entry.tKTsARBA7 = null;
+               // The first entry seen for a key is stored in the dictionary. Later entries with
+               // the same key go into its child list.
+               if (p_DictionaryList.TryGetValue(entry.SGvbFJQ03, out existing)) {
+                  duplicate = false;
+                  if (existing.tKTsARBA7 != null) {
+                     foreach (hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB
+                        child in
+                        existing.tKTsARBA7) {
+                        // A later entry is skipped when a child already has the same lUaJOsCaX and
+                        // Yb3pted5V.
+                        if ((child.lUaJOsCaX == entry.lUaJOsCaX) &&
+                           (child.Yb3pted5V ==
+                           entry.Yb3pted5V)) {
+                           duplicate = true;
+                           break;
+                        }
+                     }
+                  }
+                  if (!duplicate) {
+                     if (existing.tKTsARBA7 == null) {
+                        existing.tKTsARBA7 = new ArrayList();
+                     }
+                     existing.tKTsARBA7.Add(entry);
+                  }
+               } else {
+                  p_DictionaryList.Add(entry.SGvbFJQ03, entry);
+               }
+            }
+            result = true;
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "readIndexLeafNode : Exception reading index leaf nodes childs; Exception : " +
+               ex.Message);
+            result = false;
+         }
+         return result;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool validateIndexNode() {
+         int entryCount = 0;
+         int maxEntries = 0;
+         int entrySize = 0;
+         int level = 0;
+         int pageValue = 0;
+         int index = 0;
+         int initialCount = 0;
+         int finalCount = 0;
+         DiuioWa5eGbxuMSTxr.bHYQsgpGUKOvjNW1r5 node;
+         try {
+            initialCount = nTfwY38GpL.Count;
+            index = (nTfwY38GpL.Count - 1);
+            // Walks the list from the end so RemoveAt never shifts entries that are still to be
+            // visited.
+            for (;( index >= 0); index--) {
+               try {
+                  // For a marker at offset m, the page runs from m-496 to m+16, which is the 512
+                  // bytes read below. For example, a marker at 1000 covers 504..1016. Markers that
+                  // would put the page outside the file are dropped.
+                  if ((((long) nTfwY38GpL[index]) - 496) < 0 ||
+                     ((((long) nTfwY38GpL[index]) + 16) >
+                        this.cg.Length)) {
+                     nTfwY38GpL.RemoveAt(index);
+                     continue;
+                  }
+                  entryCount = 0;
+                  maxEntries = 0;
+                  entrySize = 0;
+                  level = -1;
+                  pageValue = 0;
+                  // The four bytes at m-8..m-5 are entry count, max entries, entry size and level.
+                  // A leaf page must have 1..20 entries, max 20, size 24 and level 0, or the
+                  // marker is rejected.
+                  this.cg.Position = ((((long) nTfwY38GpL[index]) - 8));
+                  entryCount = ch.ReadByte();
+                  if ((entryCount <= 0) || (entryCount > 20)) {
+                     nTfwY38GpL.RemoveAt(index);
+                     continue;
+                  }
+                  maxEntries = ch.ReadByte();
+                  if (maxEntries != 20) {
+                     nTfwY38GpL.RemoveAt(index);
+                     continue;
+                  }
+                  entrySize = ch.ReadByte();
+                  if (entrySize != 24) {
+                     nTfwY38GpL.RemoveAt(index);
+                     continue;
+                  }
+                  level = ch.ReadByte();
+                  if (level != 0) {
+                     nTfwY38GpL.RemoveAt(index);
+                     continue;
+                  }
+                  // The 32-bit value at m+4 is stored as the node's lUaJOsCaX.
+                  this.cg.Position = ((((long) nTfwY38GpL[index]) + 4));
+                  pageValue = ch.ReadInt32();
+                  node = new DiuioWa5eGbxuMSTxr.bHYQsgpGUKOvjNW1r5();
+                  this.cg.Position = ((((long) nTfwY38GpL[index]) - 496));
+                  node.nFVwqP7Vu = this.cg.Position;
+                  node.SGvbFJQ03 = level;
+                  node.Yb3pted5V = entryCount;
+                  node.lUaJOsCaX = pageValue;
+                  node.SISRL4UE3 = new ArrayList();
+                  node.cw = ch.ReadBytes(512);
+                  // Rewinds to the page start because ReadBytes(512) left the stream at m+16. The
+                  // leaf entries are read from the start of the page. At most 20 entries of 24
+                  // bytes use 480 bytes, so with a marker at 1000 they end at 984, before the
+                  // header at 992.
+                  this.cg.Position = ((((long) nTfwY38GpL[index]) - 496));
+                  // The result is ignored, so a page whose entries fail to read still keeps its
+                  // marker in the list.
+                  readIndexLeafNode(cj, node, ch, cg);
+               } catch (System.Exception) {
+                  // A marker is removed on any read error for its page.
+                  nTfwY38GpL.RemoveAt(index);
+               }
+            }
+            finalCount = nTfwY38GpL.Count;
+            m_objLogFile.Info(
+               "validateIndexNode : Index nodes validated successfully; Initial Count = " +
+               initialCount.ToString() + " Final Count = " + finalCount.ToString() +
+               " Rejected Node = " + (initialCount - finalCount).ToString());
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "validateIndexNode : Exception validating  index ode object; Exception : " +
+               ex.Message);
+            return false;
+         }
+         return true;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool validateObjectMarker() {
+         bool result = true;
+         try {
+            // Every step runs even after an earlier one fails. The overall result is false if any
+            // step failed.
+            if (!validateIndexNode()) {
+               result = false;
+            }
+            if (ocSwqIFBgw != null) {
+               // Reports progress codes 22..30, which continue after the scan's range of 0..15.
+               ocSwqIFBgw(22, 0);
+            }
+            if (!qMsHRYtGm()) {
+               result = false;
+            }
+            if (ocSwqIFBgw != null) {
+               ocSwqIFBgw(24, 0);
+            }
+            if (!BL8V1G23Y()) {
+               result = false;
+            }
+            if (ocSwqIFBgw != null) {
+               ocSwqIFBgw(26, 0);
+            }
+            if (!IsUSGPa2A()) {
+               result = false;
+            }
+            if (ocSwqIFBgw != null) {
+               ocSwqIFBgw(28, 0);
+            }
+            if (ocSwqIFBgw != null) {
+               ocSwqIFBgw(30, 0);
+            }
+            if (result) {
+               m_objLogFile.Info(
+                  "validateObjectMarker: Maker Object validated successfully");
+            }
+         } catch (System.Exception
+            ex) {
+            m_objLogFile.Fatal(
+               "validateObjectMarker: Exception validating file objects; Exception : " +
+               ex.Message);
+         }
+         return result;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool findObjectsMarker() {
+         ushort nodePageMarker = 0;
+         ushort indexPageMarker = 0;
+         ushort heapMarker = 0;
+         ushort extraMarker = 0;
+         ushort value = 0;
+         int lastProgress = 0;
+         int progress = 0;
+         byte[] buffer = null;
+         Stream bufferStream = null;
+         BinaryReader bufferReader = null;
+         Dictionary<long,
+         long>
+            nodeOffsets = new Dictionary<long
+            , long>();
+         Dictionary<long, long> indexOffsets = new Dictionary<long, long>();
+         Dictionary<long, long> heapOffsets = new Dictionary<long, long>();
+         Dictionary<long, long> extraOffsets = new Dictionary<long, long>();
+         nodePageMarker = 33153;
+         indexPageMarker = 32896;
+         heapMarker = 48364;
+         extraMarker = 37887;
+         FVLw9Q1h4k = new ArrayList();
+         nTfwY38GpL = new ArrayList();
+         NL8wOufWUd = new ArrayList();
+         PrWwEeAWrA = new ArrayList();
+         cg.Position = 0;
+         try {
+            int offset = 0;
+            // Reads the file in 10000-byte chunks. After each read, cg.Position is the end of the
+            // chunk, so a marker's absolute offset is cg.Position - buffer.Length + offset.
+            while ((cg.Position < rc4wo6NF2H) && ((buffer = ch.ReadBytes(10000)).Length >
+                  0)) {
+               try {
+                  bufferStream = new MemoryStream(buffer);
+                  bufferReader = new BinaryReader(bufferStream);
+                  offset = 0;
+                  // Stops two bytes short of the chunk end so ReadUInt16 never runs past the
+                  // buffer. The second test keeps it from reading past rc4wo6NF2H.
+                  for (;((offset < (buffer.Length - 2)) && ((cg.Position + offset) < (rc4wo6NF2H - 2)));
+                     offset++) {
+                     bufferStream.Position = ((long) offset);
+                     value = bufferReader.ReadUInt16();
+                     // At any one offset, only the first matching marker is recorded, checked in
+                     // the order index, node, heap, extra.
+                     if (indexPageMarker == value) {
+                        if (!indexOffsets.ContainsKey((cg.Position -
+                           buffer.Length) +
+                           offset)) {
+                           indexOffsets.Add((cg.Position - buffer.Length) +
+                              offset,
+                              (cg.Position - buffer.Length) +
+                                 offset);
+                           nTfwY38GpL.Add(((
+                              cg.Position -
+                              buffer.Length) +
+                              offset));
+                        }
+                     } else {
+                        if (nodePageMarker == value) {
+                           if (!nodeOffsets.ContainsKey((cg.Position - buffer.Length) +
+                              offset)) {
+                              nodeOffsets.Add((cg.Position - buffer.Length) + offset,
+                                 (cg.Position - buffer.Length) +
+                                    offset);
+                              FVLw9Q1h4k.Add(((
+                                 cg.Position -
+                                 buffer.Length) +
+                                 offset));
+                           }
+                        } else {
+                           if (heapMarker == value) {
+                              if (!heapOffsets.ContainsKey((cg.Position -
+                                 buffer.Length) +
+                                 offset)) {
+                                 heapOffsets.Add(
+                                    (cg.Position - buffer.Length) + offset,
+                                    (cg.Position - buffer.Length) +
+                                       offset);
+                                 NL8wOufWUd.Add(((
+                                    cg.Position -
+                                    buffer.Length) +
+                                    offset));
+                              }
+                           } else {
+                              if (extraMarker == value) {
+                                 if (!extraOffsets.ContainsKey((cg.Position - buffer.Length) +
+                                    offset)) {
+                                    extraOffsets.Add(
+                                       (cg.Position - buffer.Length) + offset,
+                                       (cg.Position - buffer.Length) + offset);
+                                    PrWwEeAWrA.Add(((cg.Position - buffer.Length) +
+                                       offset));
+                                 }
+                              } else {
+                                 // Scan progress is scaled to 0..20 and only reported up to 15,
+                                 // which leaves 22..30 for the validation steps. For example,
+                                 // position 5,000,000 of 20,000,000 reports 5. Progress is only
+                                 // updated at offsets that hold no marker.
+                                 progress = ((int) ((cg.Position * 20) / rc4wo6NF2H));
+                                 if ((ocSwqIFBgw != null) && (progress > lastProgress) && (progress <=
+                                       15)) {
+                                    ocSwqIFBgw(progress, 0);
+                                    lastProgress = progress;
+                                 }
+                              }
+                           }
+                        }
+                     }
+                  }
+                  // Steps back 500 bytes so a marker that straddles two chunks is seen whole in
+                  // the next chunk. Offsets in the overlap are found twice, and the four
+                  // dictionaries keep each one from being added twice. This step is skipped within
+                  // the last 500 bytes so the loop can reach the end.
+                  if ((rc4wo6NF2H - cg.Position) > 500) {
+                     cg.Position -= 500;
+                  }
+               } catch (System.Exception ex) {
+                  m_objLogFile.Fatal(
+                     "findObjectsMarker: Exception at file offset : " +
+                     cg.Position + "file size : " +
+                     rc4wo6NF2H + "; Exception 1: " +
+                     ex.Message);
+                  // Any failure inside a chunk ends the scan unless the position is already past
+                  // rc4wo6NF2H.
+                  if (rc4wo6NF2H < cg.Position) {
+                     continue;
+                  }
+                  break;
+               }
+            }
+            m_objLogFile.Info(
+               "findObjectsMarker: File scanned successfully");
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "findObjectsMarker: Exception scanning file; Exception 2: " +
+               ex.Message);
+         }
+         // Always returns true. Scan errors are only logged.
+         return true;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private static void formatCsvValue(ref string value) {
+         try {
+            // CRLF is replaced before the lone \n and \r, so a Windows line break becomes one ';'
+            // rather than two separators.
+            if (value.Contains(Environment.NewLine)) {
+               value = value.Replace(Environment.NewLine, ";");
+            }
+            if (value.Contains("\n")) {
+               value = value.Replace("\n", ";");
+            }
+            if (value.Contains("\r")) {
+               value = value.Replace("\r", " ");
+            }
+            if (value.Contains("\"")) {
+               value = value.Replace("\"", "`");
+            }
+            if (value.Contains("'")) {
+               value = value.Replace("'", "`");
+            }
+            // Fields are written unquoted, so commas are replaced to keep each value in one
+            // column. Quotes become a backtick for the same reason.
+            if (value.Contains(",")) {
+               value = value.Replace(",", ";");
+            }
+         } catch (System.Exception) {
+         }
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool exportDataTableToCSV(DataTable table, string filePath, string[] excludedColumns) {
+         int rowNumber = 0;
+         int progress = 0;
+         int columnCount = 0;
+         int columnIndex = -1;
+         bool[] excluded = null;
+         string cellText = "";
+         StreamWriter writer = null;
+         if ((table == null) || (filePath == string.Empty)) {
+            return false;
+         }
+         try {
+            writer = new StreamWriter(filePath);
+            if (writer == null) {
+               return false;
+            }
+            columnCount = table.Columns.Count;
+            // A table with no columns writes an empty file and still counts as success.
+            if (columnCount <= 0) {
+               return true;
+            }
+            // One flag per column. Excluded names that are not columns are ignored.
+            excluded = new bool[columnCount];
+            if (excludedColumns != null) {
+               foreach (string columnName in excludedColumns) {
+                  columnIndex = -1;
+                  if ((columnIndex = table.Columns.IndexOf(columnName)) != -1) {
+                     excluded[columnIndex] = true;
+                  }
+               }
+            }
+            {
+               int column = 0;
+               for (;( column < columnCount); column++) {
+                  if (!excluded[column]) {
+                     writer.Write(table.Columns[column]);
+                     // A separator is written after every included column except the last column
+                     // of the table.
+                     if (column < (columnCount - 1)) {
+                        writer.Write(",");
+                     }
+                  }
+               }
+               writer.Write(writer.NewLine);
+               foreach (DataRow row in table.Rows) {
+                  try {
+                     for (int cell = 0;
+                        cell < columnCount;
+                        cell++) {
+                        if (!excluded[cell]) {
+                           cellText = "";
+                           // A DBNull cell is written as an empty field, so the columns stay
+                           // aligned.
+                           if (!Convert.IsDBNull(row[cell])) {
+                              cellText = row[cell].ToString();
+                              formatCsvValue(ref cellText);
+                              writer.Write(cellText);
+                           }
+                           if (cell < (columnCount - 1)) {
+                              writer.Write(
+                                 ",");
+                           }
+                        }
+                     }
+                     writer.Write(writer.NewLine);
+                  } catch (System.Exception ex) {
+                     m_objLogFile.Fatal(
+                        "exportDataTableToCSV: Exception exporting contacts no:" +
+                        rowNumber + "; Exception 1: " +
+                        ex.Message);
+                  }
+                  rowNumber++;
+                  // Integer percent of rows done. For example, 3 of 7 rows gives 42.
+                  progress = (((rowNumber * 100) / table.Rows.Count));
+                  if (cl != null) {
+                     cl(progress, xBywK90EJ7.Rows.Count);
+                  }
+               }
+               writer.Close();
+               progress = 100;
+               if (cl != null) {
+                  cl(progress, xBywK90EJ7.Rows.Count);
+               }
+               return true;
+            }
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "exportDataTableToCSV: Exception exporting contacts no:" +
+               rowNumber + "; Exception 2: " +
+               ex.Message);
+            return false;
+         }
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool exportAsVCard(string folderPath) {
+         Redemption.RDOSession session = null;
+         Redemption.RDOPstStore store = null;
+         Redemption.RDOFolder contactsFolder = null;
+         int contactNumber = 0;
+         int progress = 0;
+         if (xBywK90EJ7 == null) {
+            return false;
+         }
+         // Contacts are created in a temporary store in the temp folder. The date is part of its
+         // name, with \, :, / and spaces changed to '_' so they are legal in a file name.
+         string tempPath = Path.GetTempPath();
+         string dateText = DateTime.Today.ToString();
+         dateText = dateText.Replace("\\", "_").Replace(
+            ":", "_").Replace(
+            "/", "_").Replace(
+            " ", "_");
+         string pstPath = tempPath +
+            "PrinoVex Temp File " + dateText +
+            ".pst";
+         FileInfo tempFile;
+         try {
+            session = new Redemption.RDOSessionClass();
+            if (session == null) {
+               return false;
+            }
+            store = session.LogonPstStore(pstPath, 1,
+               "PrinoVex AddressBook Recovery", null,
+               null);
+            if (store == null) {
+               return false;
+            }
+            store.ValidateIPMTree();
+            m_objLogFile.Info("exportAsVCard: PST file created successfully");
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "exportAsVCard: Exception creating " + folderPath +
+               " PST file ; Exception 1: " + ex.Message);
+            // If the temporary store cannot be created, the partial file is deleted.
+            tempFile = new FileInfo(pstPath);
+            if (tempFile != null) {
+               tempFile.Delete();
+            }
+         }
+         try {
+            foreach (Redemption.RDOFolder folder in store.IPMRootFolder.Folders) {
+               // Uses the folder named "Contacts" that ValidateIPMTree sets up in the new store.
+               // Without it the export returns false.
+               if (folder.Name == "Contacts") {
+                  contactsFolder = folder;
+                  break;
+               }
+            }
+            if (contactsFolder == null) {
+               return false;
+            }
+            contactNumber = 0;
+            progress = 0;
+            foreach (DataRow row in xBywK90EJ7.Rows) {
+               try {
+                  // The counter is incremented before the call, so file numbers start at 1 and a
+                  // failed contact still uses up its number.
+                  contactNumber++;
+                  contactToVCard(contactsFolder, row, folderPath, contactNumber);
+                  progress = (((contactNumber *
+                     100) /
+                     xBywK90EJ7.Rows.Count));
+                  if (cl != null) {
+                     cl(progress, xBywK90EJ7.Rows.Count);
+                  }
+               } catch (System.Exception ex) {
+                  m_objLogFile.Fatal(
+                     "exportAsVCard: Exception adding contact No:" + contactNumber +
+                     "; Exception 2: " +
+                     ex.Message);
+               }
+            }
+            store = null;
+            progress = 100;
+            if (cl != null) {
+               cl(progress, xBywK90EJ7.Rows.Count);
+            }
+            m_objLogFile.Info(
+               "exportAsVCard: contacts eported as VCard successfully");
+            return true;
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "exportAsPST: Exception adding contact No:" + contactNumber +
+               "; Exception 3: " + ex.Message);
+            return false;
+         }
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool exportAsPST(string pstPath) {
+         Redemption.RDOSession session = null;
+         Redemption.RDOPstStore store = null;
+         Redemption.RDOFolder contactsFolder = null;
+         int contactNumber = 0;
+         int progress = 0;
+         if (xBywK90EJ7 == null) {
+            return false;
+         }
+         try {
+            session = new Redemption.RDOSessionClass();
+            if (session == null) {
+               return false;
+            }
+            // Opens or creates the store at pstPath. Contacts are added to its "Contacts" folder.
+            store = session.LogonPstStore(pstPath, 1,
+               "PrinoVex AddressBook Recovery", null,
+               null);
+            if (store == null) {
+               return false;
+            }
+            store.ValidateIPMTree();
+            m_objLogFile.Info("exportAsPST: PST file created successfully");
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "exportAsPST: Exception creating " + pstPath +
+               " PST file ; Exception 1: " + ex.Message);
+         }
+         try {
+            foreach (Redemption.RDOFolder folder in store.IPMRootFolder.Folders) {
+               if (folder.Name == "Contacts") {
+                  contactsFolder = folder;
+                  break;
+               }
+            }
+            if (contactsFolder == null) {
+               return false;
+            }
+            contactNumber = 0;
+            progress = 0;
+            foreach (DataRow row in xBywK90EJ7.Rows) {
+               try {
+                  createContactItem(contactsFolder, row);
+                  // The counter only advances after a contact is created without an exception.
+                  contactNumber++;
+                  progress = (((contactNumber *
+                     100) /
+                     xBywK90EJ7.Rows.Count));
+                  if (cl != null) {
+                     cl(progress, xBywK90EJ7.Rows.Count);
+                  }
+               } catch (System.Exception ex) {
+                  m_objLogFile.Fatal(
+                     "exportAsPST: Exception adding contact No:" + contactNumber +
+                     "; Exception 2: " +
+                     ex.Message);
+               }
+            }
+            progress = 100;
+            if (cl != null) {
+               cl(progress, xBywK90EJ7.Rows.Count);
+            }
+            return true;
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "exportAsPST: Exception adding contact No:" + contactNumber +
+               "; Exception 3: " + ex.Message);
+            return false;
+         }
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool contactToVCard(Redemption.RDOFolder folder, DataRow row, string folderPath,
+         int contactNumber) {
+         if ((folder == null) || (row == null) || (folderPath == null) || (folderPath == string.Empty) ||
+            (contactNumber < 0)) {
+            return false;
+         }
+         try {
+            Redemption.RDOContactItem contact = null;
+            // The item is created in the folder and filled by cu. It is then written out as a .vcf
+            // file named after contactNumber in folderPath.
+            contact =
+               (Redemption.RDOContactItem) folder.Items.Add(folder.DefaultItemType);
+            string fileName = folderPath +
+               "\\Recovered Contact " + contactNumber.ToString() +
+               ".vcf";
+            if (contact == null) {
+               return false;
+            }
+            if (cu(row, contact)) {
+               try {
+                  contact.SaveAs(fileName, Redemption.rdoSaveAsType.olVCard);
+               } catch (System.Exception ex) {
+                  m_objLogFile.Fatal(
+                     "contactToVCard 2: Exception saving vcf file; Exception: " + ex.Message);
+               }
+            } else {
+               return false;
+            }
+            return true;
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "contactToVCard 2: Exception creating contact item; Exception: " + ex.Message);
+            return false;
+         }
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private bool createContactItem(Redemption.RDOFolder folder, DataRow row) {
+         if ((folder == null) || (row == null)) {
+            return false;
+         }
+         try {
+            Redemption.RDOContactItem contact = null;
+            contact =
+               (Redemption.RDOContactItem) folder.Items.Add(folder.DefaultItemType);
+            if (contact == null) {
+               return false;
+            }
+            // The item is only saved when cu reports success.
+            if (cu(row, contact)) {
+               contact.Save();
+            } else {
+               return false;
+            }
+            return true;
+         } catch (System.Exception ex) {
+            m_objLogFile.Fatal(
+               "createContactItem2: Exception creating contact item; Exception: " + ex.Message);
+            return false;
+         }
+      }
+   }
+}
