@@ -16,13 +16,13 @@ namespace PrinoVex.Recovery.Email
         #region readNameIdMap
 
         /// <summary>
-        /// Builds the named-property map from one node: the descriptor at wrdAttDesc gives the
-        /// property list, and the optional subnode at wrdAttNid gives the subnode records. Returns
+        /// Builds the named-property map from one node: the descriptor at DescID gives the
+        /// property list, and the optional subnode at ListID gives the subnode records. Returns
         /// true only when exactly one entry stream and one name stream were found and every mapping
         /// was added to uYrw3FD47l.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readNameIdMap(ref ItemWrapper.AttachmentDetail nameIdNode)
+        private bool readNameIdMap(ref DescriptorNode nameIdNode)
         {
             DescriptorEntry.Properties cProps;
             FileOffsetEntry descEntry, nidEntry;
@@ -37,13 +37,13 @@ namespace PrinoVex.Recovery.Email
             long descOffset = 0, nidOffset = 0;
             object objValue = new object();
 
-            descOffset = nameIdNode.wrdAttDesc;
-            nidOffset = nameIdNode.wrdAttNid;
+            descOffset = nameIdNode.DescID;
+            nidOffset = nameIdNode.ListID;
             cProps = new DescriptorEntry.Properties();
             arrEntry = new Byte[0];
             arrNames = new Byte[0];
-            // cf is cleared before any read, so it is already false on every early return below.
-            cf = false;
+            // bAppendUni is cleared before any read, so it is already false on every early return below.
+            bAppendUni = false;
 
             /* read properties */
             if (descOffset > 0 && cj.TryGetValue(descOffset, out descEntry) &&
@@ -239,15 +239,15 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Boolean initNotesTable() {
             try {
-                ci = new DataTable("Notes"); vArwbuFuuj = 0;
-                ci.Columns.Clear(); ci.Rows.Clear();
+                _tblNotes = new DataTable("Notes"); iNotesMaxCols = 0;
+                _tblNotes.Columns.Clear(); _tblNotes.Rows.Clear();
                 // The column count is read before the column is added, so it is always 0 here. The
                 // same holds for the other tables.
-                vArwbuFuuj = ci.Columns.Count;
+                iNotesMaxCols = _tblNotes.Columns.Count;
                 // Unlike the contact table, the notes, task, calendar and mail tables each start
                 // with one "IPM Class" string column.
-                ci.Columns.Add("IPM Class", System.Type.GetType("System.String"));
-                m_objLogFile.Info("initNotesTable : note table initialized successfully; MaxNotesCols = " + vArwbuFuuj);
+                _tblNotes.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initNotesTable : note table initialized successfully; MaxNotesCols = " + iNotesMaxCols);
                 return true;
             } catch (Exception e) {
                 m_objLogFile.Fatal("initNotesTable : Exception initializing note table; Exception : " + e.Message);
@@ -262,11 +262,11 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Boolean initTaskTable() {
             try {
-                FyUwyaF1A3 = new DataTable("Task"); ce = 0;
-                FyUwyaF1A3.Columns.Clear(); FyUwyaF1A3.Rows.Clear();
-                ce = FyUwyaF1A3.Columns.Count;
-                FyUwyaF1A3.Columns.Add("IPM Class", System.Type.GetType("System.String"));
-                m_objLogFile.Info("initTaskTable : task table initialized successfully; MaxTaskCols = " + ce);
+                _tblTasks = new DataTable("Task"); iTaskMaxCols = 0;
+                _tblTasks.Columns.Clear(); _tblTasks.Rows.Clear();
+                iTaskMaxCols = _tblTasks.Columns.Count;
+                _tblTasks.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initTaskTable : task table initialized successfully; MaxTaskCols = " + iTaskMaxCols);
                 return true;
             } catch (Exception e) {
                 m_objLogFile.Fatal("initTaskTable : Exception initializing task table; Exception : " + e.Message);
@@ -281,11 +281,11 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Boolean initCalenderTable() {
             try{
-                xDbwi4C8GK = new DataTable("Calendar"); cd = 0;
-                xDbwi4C8GK.Columns.Clear(); xDbwi4C8GK.Rows.Clear();
-                cd = xDbwi4C8GK.Columns.Count;
-                xDbwi4C8GK.Columns.Add("IPM Class", System.Type.GetType("System.String"));
-                m_objLogFile.Info("initCalenderTable : calendar table initialized successfully; MaxCalendarCols = " + cd);
+                _tblCalendars = new DataTable("Calendar"); iCalendarMaxCols = 0;
+                _tblCalendars.Columns.Clear(); _tblCalendars.Rows.Clear();
+                iCalendarMaxCols = _tblCalendars.Columns.Count;
+                _tblCalendars.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initCalenderTable : calendar table initialized successfully; MaxCalendarCols = " + iCalendarMaxCols);
                 return true;
             } catch (Exception e) {
                 m_objLogFile.Fatal("initCalenderTable : Exception initializing calendar table; Exception : " + e.Message);
@@ -300,11 +300,11 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Boolean initMailTable(){
             try {
-                Z4mwI1A2mm = new DataTable("Email"); PRfzvTOq7 = 0;
-                Z4mwI1A2mm.Columns.Clear(); Z4mwI1A2mm.Rows.Clear();
-                PRfzvTOq7 = Z4mwI1A2mm.Columns.Count;
-                Z4mwI1A2mm.Columns.Add("IPM Class", System.Type.GetType("System.String"));
-                m_objLogFile.Info("initMailTable : Mail table initialized successfully; MaxEmailCols = " + PRfzvTOq7);
+                _tblEmails = new DataTable("Email"); iEmailMaxCols = 0;
+                _tblEmails.Columns.Clear(); _tblEmails.Rows.Clear();
+                iEmailMaxCols = _tblEmails.Columns.Count;
+                _tblEmails.Columns.Add("IPM Class", System.Type.GetType("System.String"));
+                m_objLogFile.Info("initMailTable : Mail table initialized successfully; MaxEmailCols = " + iEmailMaxCols);
                 return true;
             } catch (Exception e) {
                 m_objLogFile.Fatal("initMailTable : Exception initializing mail table; Exception : " + e.Message);
@@ -320,10 +320,10 @@ namespace PrinoVex.Recovery.Email
         private Boolean initContactTable(){
             try {
                 // The contact table starts with no columns at all.
-                xBywK90EJ7 = new DataTable("Contact"); fMfm1n2Ya = 0;
-                xBywK90EJ7.Rows.Clear(); xBywK90EJ7.Columns.Clear();
-                fMfm1n2Ya = xBywK90EJ7.Columns.Count;
-                m_objLogFile.Info("initContactTable : contact table initialized successfully; MaxContactCols = " + fMfm1n2Ya);
+                _tblContacts = new DataTable("Contact"); iContactMaxCols = 0;
+                _tblContacts.Rows.Clear(); _tblContacts.Columns.Clear();
+                iContactMaxCols = _tblContacts.Columns.Count;
+                m_objLogFile.Info("initContactTable : contact table initialized successfully; MaxContactCols = " + iContactMaxCols);
                 return true;
             } catch (Exception e) {
                 m_objLogFile.Fatal("initContactTable : Exception initializing contact table; Exception : " + e.Message);
@@ -348,7 +348,7 @@ namespace PrinoVex.Recovery.Email
             {
                 // A failure here still lets dispatch go ahead on whatever value blockType now
                 // holds. The final result is still false.
-                if (!recoverItemDataType(ref blockType, ref entry))
+                if (!getEncryptionType(ref blockType, ref entry))
                 {
                     retValue = false;
                 }
@@ -368,14 +368,14 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (blockType == 1)
                 {
-                    if (!readSingleItemBlock(ref itemClass, ref entry, ref crops))
+                    if (!readCompressibleBCBlock(ref itemClass, ref entry, ref crops))
                     {
                         retValue = false;
                     }
                 }
                 else if (blockType == 2)
                 {
-                    if (!readMultiItemBlock(ref itemClass, ref entry, ref crops))
+                    if (!readStrongBCBlock(ref itemClass, ref entry, ref crops))
                     {
                         retValue = false;
                     }
@@ -405,12 +405,12 @@ namespace PrinoVex.Recovery.Email
                 crops.itemProperties = new ArrayList();
                 // A normal block has a single page, so both the value data and the record offsets
                 // are read from page 0.
-                if (recoverPropertyValueDataArray(0, entry, ref crops) == false)
+                if (decryptNodePage(0, entry, ref crops) == false)
                     return false;
 
                 crops.recordCount = 0;
                 crops.propertyRecord = new ArrayList();
-                if (readPropertyRecordDataArray(0, ref crops) == false)
+                if (readPageMetaData(0, ref crops) == false)
                     return false;
 
                 // recordCount is set to 1 for the single page. extractDataFromPropertyRecord then
@@ -504,13 +504,13 @@ namespace PrinoVex.Recovery.Email
                             passCount = 1;
 
                         int datItemType = 0;
-                        recoverItemDataType(ref datItemType, ref wrdDataRec);
+                        getEncryptionType(ref datItemType, ref wrdDataRec);
                         if (datItemType == 3)
                         {
-                            readArrayValue(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
+                            readArrayBlock(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
                         }
                         else
-                            readExtendedAnsiType(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
+                            decryptNodePage(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
                     }
                     // HeaderRecords.Add throws on a repeated property id.
                     crops.HeaderRecords.Add(index.propertyID, wPropValue);
@@ -564,7 +564,7 @@ namespace PrinoVex.Recovery.Email
                 if ((wRA != null) && (wRA.Count >= 1))
                 {
                     wrd3 = (FileOffsetEntry)wRA[0];
-                    recoverItemDataType(ref tmp3, ref wrd3); 
+                    getEncryptionType(ref tmp3, ref wrd3); 
                 }
                 else
                 {
@@ -584,7 +584,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     foreach (FileOffsetEntry wref in wRA)
                     {
-                        if (!recoverPropertyValueDataArray(tmp3, wref, ref crops))
+                        if (!decryptNodePage(tmp3, wref, ref crops))
                             return false;
                     }
                 }
@@ -597,7 +597,7 @@ namespace PrinoVex.Recovery.Email
                     // order, so page n's offsets sit at propertyRecord[n].
                     for (int cntRec = 0; cntRec < crops.itemProperties.Count; cntRec++)
                     {
-                        if (readPropertyRecordDataArray(cntRec, ref crops) == false)
+                        if (readPageMetaData(cntRec, ref crops) == false)
                             return false;
                         crops.recordCount += 1;
                     }
@@ -815,12 +815,12 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (pOption.valueCode == 0x06)
                 {
-                    GetVariableValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadUInt64Value(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x07)
                 {
-                    GetAppTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadDateValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x0A)
@@ -838,33 +838,33 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (pOption.valueCode == 0x14)
                 {
-                    GetLongValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadInt64Value(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x1E)
                 {
-                    GetAnsiStringValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadAnsiStringValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x1F)
                 {
-                    GetUnicodeStringValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadUnicodeStringValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x40)
                 {
-                    GetSystemTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x48)
                 {
-                    GetGuidValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadGuidValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.valueCode == 0x102)
                 {
                     byte[] binaryValue = new byte[0];
-                    GetBinaryArrayValue(ref crops, ref pOption, ref binaryValue);
+                    ReadBinaryValue(ref crops, ref pOption, ref binaryValue);
                     valueObject = binaryValue;
                 }
             }
@@ -903,7 +903,7 @@ namespace PrinoVex.Recovery.Email
 
 
         /// <summary>
-        /// Reads a double from page DataEntryOffset at DataBeginOffset, but only when ReadBigValue
+        /// Reads a double from page DataEntryOffset at DataBeginOffset, but only when ResolvePropertyLocation
         /// left bigValue null. Otherwise, or when the position is out of range, the result is "0".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -912,7 +912,7 @@ namespace PrinoVex.Recovery.Email
             double lvalue = 0;
 
             sTypeCodeValue = String.Empty;
-            ReadBigValue(ref crops, ref pOption);
+            ResolvePropertyLocation(ref crops, ref pOption);
             if (pOption.bigValue == null && pOption.DataEntryOffset >= 0 && pOption.DataEntryOffset < crops.itemProperties.Count &&
                 pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])crops.itemProperties[(int)pOption.DataEntryOffset]).Length)
             {

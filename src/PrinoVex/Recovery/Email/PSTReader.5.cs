@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 
 using log4net;
+using PrinoVex.Email;
 
 namespace PrinoVex.Recovery.Email
 {
@@ -14,7 +15,7 @@ namespace PrinoVex.Recovery.Email
     {
         #region Functions
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool readPageMetaData(int p_Index, ref Contact p_Contact)
+        bool readPageMetaData(int p_Index, ref DescriptorEntry.Properties p_Contact)
         {
             int HeapSig, TableClientSig, intTest = 0, dwRootIndex, intHid, intBlockIndex = 0, intHeapIndex = 0;
             byte[] arr;
@@ -22,11 +23,11 @@ namespace PrinoVex.Recovery.Email
             BinaryReader p_ContactDataReader;
             try
             {
-                if (p_Index < 0 || p_Index >= p_Contact.CollPages.Count)
+                if (p_Index < 0 || p_Index >= p_Contact.itemProperties.Count)
                 {
                     return false;
                 }
-                arr = (byte[])p_Contact.CollPages[p_Index];
+                arr = (byte[])p_Contact.itemProperties[p_Index];
                 p_ContactDataStream = new MemoryStream(arr);
                 p_ContactDataReader = new BinaryReader(p_ContactDataStream);
                 // Pages shorter than 8 bytes cannot hold the signature words and heap id read
@@ -35,7 +36,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     return false;
                 }
-                Contact.PageInfo pageinfoHeapPage = new Contact.PageInfo();
+                DescriptorEntry.Properties.RecordOffsets pageinfoHeapPage = new DescriptorEntry.Properties.RecordOffsets();
 
                 p_ContactDataStream.Seek(0, SeekOrigin.Begin);
                 p_ContactDataReader.ReadByte();
@@ -67,13 +68,13 @@ namespace PrinoVex.Recovery.Email
 
                 // Parse Heap Header.
 
-                pageinfoHeapPage.rgibAlloc = new ArrayList();
+                pageinfoHeapPage.Offsets = new ArrayList();
                 // Entries start 4 bytes after the table offset. A leading 0 is added first, so
                 // entry n lines up with heap index n.
                 if (pageinfoHeapPage.ibData + 4 < arr.Length)
                 {
                     p_ContactDataStream.Seek((pageinfoHeapPage.ibData + 4), SeekOrigin.Begin);
-                    pageinfoHeapPage.rgibAlloc.Add(0);
+                    pageinfoHeapPage.Offsets.Add(0);
                 }
                 else
                 {
@@ -95,18 +96,18 @@ namespace PrinoVex.Recovery.Email
                     if (dwRootIndex > 0 && dwRootIndex <= pageinfoHeapPage.ibData && intTest <= dwRootIndex || intCheck == 1)
                     {
                         intTest = dwRootIndex;
-                        pageinfoHeapPage.rgibAlloc.Add(dwRootIndex);
+                        pageinfoHeapPage.Offsets.Add(dwRootIndex);
                     }
                 }
                 // Any dropped or missing entry leaves the count short, and the whole page is
                 // rejected.
-                if (pageinfoHeapPage.rgibAlloc.Count != pageinfoHeapPage.cAlloc + 2)
+                if (pageinfoHeapPage.Offsets.Count != pageinfoHeapPage.cAlloc + 2)
                 {
                     return false;
                 }
                 // The last allocation offset must equal the table offset or sit one byte below it.
                 // This ties the end of the heap data to the start of the table.
-                if (pageinfoHeapPage.ibData != (int)pageinfoHeapPage.rgibAlloc[pageinfoHeapPage.rgibAlloc.Count - 1] && pageinfoHeapPage.ibData != ((int)pageinfoHeapPage.rgibAlloc[pageinfoHeapPage.rgibAlloc.Count - 1] + 1))
+                if (pageinfoHeapPage.ibData != (int)pageinfoHeapPage.Offsets[pageinfoHeapPage.Offsets.Count - 1] && pageinfoHeapPage.ibData != ((int)pageinfoHeapPage.Offsets[pageinfoHeapPage.Offsets.Count - 1] + 1))
                 {
                     return false;
                 }
@@ -118,15 +119,15 @@ namespace PrinoVex.Recovery.Email
                     p_Contact.hNID = intHid;
 
                     // Normal Contact's BC Header.
-                    splitHeapID(p_Contact.hNID, ref intBlockIndex, ref intHeapIndex);
+                    GetvaluesFromRef(p_Contact.hNID, ref intBlockIndex, ref intHeapIndex);
                     // The header is read only when both split indices are in range. Otherwise the
                     // header keeps whatever values it already held, and only the signature check
                     // below decides.
-                    if (intBlockIndex >= 0 && intBlockIndex < p_Contact.CollPages.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.rgibAlloc.Count)
+                    if (intBlockIndex >= 0 && intBlockIndex < p_Contact.itemProperties.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.Offsets.Count)
                     {
                         // The heap index is mapped to a byte offset through the allocation list
                         // built above.
-                        p_ContactDataStream.Position = (int)pageinfoHeapPage.rgibAlloc[intHeapIndex];
+                        p_ContactDataStream.Position = (int)pageinfoHeapPage.Offsets[intHeapIndex];
                         p_Contact.objNormalBCHeader.dwSig = p_ContactDataReader.ReadByte();
                         p_Contact.objNormalBCHeader.cIndexSize = p_ContactDataReader.ReadByte();
                         p_Contact.objNormalBCHeader.bIndexLevel = p_ContactDataReader.ReadByte();
@@ -141,13 +142,13 @@ namespace PrinoVex.Recovery.Email
                     }
                     // The root heap id is split into block and heap index and kept for the
                     // contact's later table reads.
-                    splitHeapID(p_Contact.objNormalBCHeader.dwHidRoot, ref intBlockIndex, ref intHeapIndex);
-                    p_Contact.intNormalBCIndex = intBlockIndex;
-                    p_Contact.intNormalBCValue = intHeapIndex;
+                    GetvaluesFromRef(p_Contact.objNormalBCHeader.dwHidRoot, ref intBlockIndex, ref intHeapIndex);
+                    p_Contact.mapPageNo = intBlockIndex;
+                    p_Contact.mapRecordNo = intHeapIndex;
                 }
-                // The page info is added only on success. CollEntirePageInfo therefore holds
+                // The page info is added only on success. propertyRecord therefore holds
                 // entries only for pages that parsed.
-                p_Contact.CollEntirePageInfo.Add(pageinfoHeapPage);
+                p_Contact.propertyRecord.Add(pageinfoHeapPage);
                 return true;
             }
 
@@ -160,7 +161,7 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool decryptNodePage(int p_isLastDesc, Node p_Node, ref Contact p_sData)
+        bool decryptNodePage(int p_isLastDesc, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData)
         {
             byte[] byheader = null;
             Stream p_ContactDataStream = null;
@@ -168,7 +169,7 @@ namespace PrinoVex.Recovery.Email
             // decrypt page if need be and get page meta data.
             try
             {
-                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 // Only modes 0 (raw), 1 (compressible) and 2 (strong) are handled. Any other mode
                 // adds no page.
@@ -179,46 +180,46 @@ namespace PrinoVex.Recovery.Email
 
                 if (p_isLastDesc == 0)
                 {
-                    byheader = ch.ReadBytes(p_Node.Size);
+                    byheader = ch.ReadBytes(p_Node.DataSize);
                     // A short or failed read is stored as an empty array rather than skipped, so
                     // the page list stays in step with node order.
-                    if (byheader == null || byheader.Length != p_Node.Size)
+                    if (byheader == null || byheader.Length != p_Node.DataSize)
                     {
                         byheader = new byte[0];
                     }
-                    p_sData.CollPages.Add(byheader);
+                    p_sData.itemProperties.Add(byheader);
                 }
                 else if (p_isLastDesc == 1)
                 {
                     // When decoding fails, nothing is added and false is returned. The page list
                     // is then one shorter than the nodes visited.
-                    if (!compressibleDecryption(p_Node.Size, out byheader, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!compressibleDecryption(p_Node.DataSize, out byheader, out p_ContactDataStream, out p_ContactDataReader))
                     {
                         return false;
                     }
-                    if (byheader == null || byheader.Length != p_Node.Size)
+                    if (byheader == null || byheader.Length != p_Node.DataSize)
                     {
                         byheader = new byte[0];
                     }
-                    p_sData.CollPages.Add(byheader);
+                    p_sData.itemProperties.Add(byheader);
                 }
                 else if (p_isLastDesc == 2)
                 {
-                    if (!strongDecryption(p_Node.Size, out byheader, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!strongDecryption(p_Node.DataSize, out byheader, out p_ContactDataStream, out p_ContactDataReader))
                     {
                         return false;
                     }
-                    if (byheader == null || byheader.Length != p_Node.Size)
+                    if (byheader == null || byheader.Length != p_Node.DataSize)
                     {
                         byheader = new byte[0];
                     }
-                    p_sData.CollPages.Add(byheader);
+                    p_sData.itemProperties.Add(byheader);
                 }
                 return true;
             }
             catch (Exception p_Exception)
             {
-                m_objLogFile.Fatal("decryptNodePage : Exception reading page and decrypting it(offset)=" + p_Node.FileOffset.ToString() + "; Exception : " + p_Exception.Message);
+                m_objLogFile.Fatal("decryptNodePage : Exception reading page and decrypting it(offset)=" + p_Node.DataBlockOffset.ToString() + "; Exception : " + p_Exception.Message);
                 return false;
             }
         }
@@ -227,9 +228,9 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool readArrayBlock(int p_isLastDesc, Node p_Node, ref Contact p_sData, ref byte[] p_BlockData)
+        bool readArrayBlock(int p_isLastDesc, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_BlockData)
         {
-            Node objChildNode;
+            FileOffsetEntry objChildNode;
             ArrayList blockNodeOffsets = null;
 
             int intHdrVersion = 0, intTotalEntries = 0, intCurrentEntryIndex = 0, intIndex = 0;
@@ -239,14 +240,14 @@ namespace PrinoVex.Recovery.Email
 
             try
             {
-                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 // xBlock,Block Signiture,CRC,BID ignored
                 intHdrVersion = ch.ReadInt16();
                 intTotalEntries = ch.ReadInt16() & 0xffff;
                 intCurrentEntryIndex = ch.ReadInt32();
 
-                p_sData.blockedNodes = new ArrayList();
+                p_sData.blockList = new ArrayList();
 
                 if (blockNodeOffsets == null)
                 {
@@ -260,7 +261,7 @@ namespace PrinoVex.Recovery.Email
                 for (; intIndex < intTotalEntries && cg.Position + 8 < cg.Length; intIndex++)
                 {
                     intFileOffset = 0;
-                    objChildNode = new Node();
+                    objChildNode = new FileOffsetEntry();
                     intFileOffset = ch.ReadInt64();
 
                     // A zero id or an id missing from the dictionary ends the walk. A partial list
@@ -293,7 +294,7 @@ namespace PrinoVex.Recovery.Email
 
                     // Pages whose decode fails are left out, and the rest are joined back to back.
                     // The result can be shorter than the sum of the node sizes.
-                    foreach (Node n in blockNodeOffsets)
+                    foreach (FileOffsetEntry n in blockNodeOffsets)
                     {
                         if (decryptNodePage(p_isLastDesc, n, ref p_sData, ref byData))
                         {
@@ -315,7 +316,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception p_Exception)
             {
-                m_objLogFile.Fatal("readArrayBlock : Exception recovering Array bloack(offset)=" + p_Node.FileOffset.ToString() + "; Exception : " + p_Exception.Message);
+                m_objLogFile.Fatal("readArrayBlock : Exception recovering Array bloack(offset)=" + p_Node.DataBlockOffset.ToString() + "; Exception : " + p_Exception.Message);
                 return false;
             }
             // Reached when the header is read but the checks do not return, for example when the
@@ -325,7 +326,7 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool decryptNodePage(int p_isLastDesc, Node p_Node, ref Contact p_sData, ref byte[] p_Data)
+        bool decryptNodePage(int p_isLastDesc, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_Data)
         {
             Stream p_ContactDataStream = null;
             BinaryReader p_ContactDataReader = null;
@@ -334,7 +335,7 @@ namespace PrinoVex.Recovery.Email
             // decrypt page if need be and get page meta data.
             try
             {
-                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 if (p_isLastDesc != 0 && p_isLastDesc != 1 && p_isLastDesc != 2)
                 {
@@ -345,30 +346,30 @@ namespace PrinoVex.Recovery.Email
                 // instead of being appended to the contact's pages.
                 if (p_isLastDesc == 0)
                 {
-                    p_Data = ch.ReadBytes(p_Node.Size);
-                    if (p_Data == null || p_Data.Length != p_Node.Size)
+                    p_Data = ch.ReadBytes(p_Node.DataSize);
+                    if (p_Data == null || p_Data.Length != p_Node.DataSize)
                     {
                         p_Data = new byte[0];
                     }
                 }
                 else if (p_isLastDesc == 1)
                 {
-                    if (!compressibleDecryption(p_Node.Size, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!compressibleDecryption(p_Node.DataSize, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
                     {
                         return false;
                     }
-                    if (p_Data == null || p_Data.Length != p_Node.Size)
+                    if (p_Data == null || p_Data.Length != p_Node.DataSize)
                     {
                         p_Data = new byte[0];
                     }
                 }
                 else if (p_isLastDesc == 2)
                 {
-                    if (!strongDecryption(p_Node.Size, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!strongDecryption(p_Node.DataSize, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
                     {
                         return false;
                     }
-                    if (p_Data == null || p_Data.Length != p_Node.Size)
+                    if (p_Data == null || p_Data.Length != p_Node.DataSize)
                     {
                         p_Data = new byte[0];
                     }
@@ -377,7 +378,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception p_Exception)
             {
-                m_objLogFile.Fatal("decryptNodePage : Exception reading page and decrypting it(offset)=" + p_Node.FileOffset.ToString() + "; Exception : " + p_Exception.Message);
+                m_objLogFile.Fatal("decryptNodePage : Exception reading page and decrypting it(offset)=" + p_Node.DataBlockOffset.ToString() + "; Exception : " + p_Exception.Message);
                 return false;
             }
         }
@@ -385,19 +386,19 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool getEncryptionType(ref int p_isLastDesc, ref Node p_Node)
+        bool getEncryptionType(ref int p_isLastDesc, ref FileOffsetEntry p_Node)
         {
             int intEncryptionType, dwTemp, intEncryptionType1;
             try
             {
                 // The first two bytes are read and then the stream is rewound, so all three fields
                 // below are read from the start of the node.
-                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 ch.ReadByte();
                 ch.ReadByte();
 
-                cg.Seek(p_Node.FileOffset, SeekOrigin.Begin);
+                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 // Both words are masked to 0..0xFFFF so they compare against unsigned signatures
                 // such as 0xBCEC.
@@ -452,16 +453,16 @@ namespace PrinoVex.Recovery.Email
                     System.IO.StreamWriter sw = fi.CreateText();
                     sw.WriteLine("btree_Index_leaf_node");
                     sw.WriteLine("Unique Node No,offset,size");
-                    foreach (KeyValuePair<long, Node> k in cj)
+                    foreach (KeyValuePair<long, FileOffsetEntry> k in cj)
                     {
                         // Each key is written on a line of its own before its detail rows.
                         sw.WriteLine("{0}", k.Key);
-                        sw.WriteLine("{0},{1},{2}", k.Key, k.Value.FileOffset, k.Value.Size);
+                        sw.WriteLine("{0},{1},{2}", k.Key, k.Value.DataBlockOffset, k.Value.DataSize);
                         if (k.Value.BlockedNodes != null)
                         {
-                            foreach (Node n in k.Value.BlockedNodes)
+                            foreach (FileOffsetEntry n in k.Value.BlockedNodes)
                             {
-                                sw.WriteLine("{0},{1},{2}", k.Key, n.FileOffset, n.Size);
+                                sw.WriteLine("{0},{1},{2}", k.Key, n.DataBlockOffset, n.DataSize);
 
                             }
                         }
@@ -477,7 +478,7 @@ namespace PrinoVex.Recovery.Email
                     System.IO.StreamWriter sw = fi.CreateText();
                     sw.WriteLine("btree_desc_leaf_node");
                     sw.WriteLine("Unique Node No,desc_id,list_id,parent_id");
-                    foreach (KeyValuePair<long, DescriptorNode> k in ck)
+                    foreach (KeyValuePair<long, DescriptorNode> k in _dicNodeNBT)
                     {
                         sw.WriteLine("{0}", k.Key);
                         sw.WriteLine("{0},{1},{2},{3}", k.Key, k.Value.DescID, k.Value.ListID, k.Value.ParentID);
@@ -538,7 +539,7 @@ namespace PrinoVex.Recovery.Email
                         // the byte's own value. Each byte is replaced independently through one
                         // table, and the 512-byte outer step only splits the walk into chunks.
                         int slot = obArray[intIndex + ii] % 512;
-                        obArray[intIndex + ii] = g17wkS8fYt[slot];
+                        obArray[intIndex + ii] = baTable3[slot];
                     }
                 }
                 p_objStream = new MemoryStream(obArray);
@@ -598,13 +599,13 @@ namespace PrinoVex.Recovery.Email
                     // Byte arithmetic wraps modulo 256, so add, look up, add, look up, subtract,
                     // look up, subtract must run in exactly this order and with these tables.
                     bToDecrypt += bXorHelperFF;
-                    bToDecrypt = D6nwnrfmJF[bToDecrypt];
+                    bToDecrypt = baTable1[bToDecrypt];
 
                     bToDecrypt += bXorHelper64;
-                    bToDecrypt = gQewrV2Ex8[bToDecrypt];
+                    bToDecrypt = baTable2[bToDecrypt];
 
                     bToDecrypt -= bXorHelper64;
-                    bToDecrypt = g17wkS8fYt[bToDecrypt];
+                    bToDecrypt = baTable3[bToDecrypt];
 
                     bToDecrypt -= bXorHelperFF;
                     obArray[intIndex] = bToDecrypt;
@@ -1066,7 +1067,7 @@ namespace PrinoVex.Recovery.Email
 
                         // Assuming the node validation passed, add it to the dictionary of unique desc nodes.
                         cg.Position = (long)FVLw9Q1h4k[intCheck] - 496;
-                        readDescLeafNode(ref ck, objBlockLeafNodeBTHPageProperty, ch, cg);
+                        readDescLeafNode(ref _dicNodeNBT, objBlockLeafNodeBTHPageProperty, ch, cg);
                     }
                     catch (Exception)
                     {

@@ -6,67 +6,68 @@ namespace PrinoVex.Recovery.Email {
    using System.IO;
    using System.Runtime.CompilerServices;
    using log4net;
+   using PrinoVex.Email;
 
    public partial class PSTReader {
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private bool readIndexLeafNode(Dictionary<long,
-         hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB>
+         FileOffsetEntry>
          p_DictionaryList,
-         DiuioWa5eGbxuMSTxr.bHYQsgpGUKOvjNW1r5 indexNode,
+         BlockLeafNodeBTHPageProperty indexNode,
          BinaryReader reader,
          FileStream stream) {
-         // Yb3pted5V must be 0..20, matching the max-entries check in validateIndexNode.
+         // intItemCountOffset must be 0..20, matching the max-entries check in validateIndexNode.
          if ((p_DictionaryList == null) || (reader == null) || (stream == null) ||
-            (indexNode.Yb3pted5V <
-            0) || (indexNode.Yb3pted5V >
+            (indexNode.intItemCountOffset <
+            0) || (indexNode.intItemCountOffset >
                20)) {
             m_objLogFile.Fatal(
                "readIndexLeafNode : Some objects are uninitialized");
             return false;
          }
          int index;
-         hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB entry, existing;
+         FileOffsetEntry entry, existing;
          bool duplicate, result;
          try {
-            for (index = 0; ((index < 20) && (index < indexNode.Yb3pted5V)); index++) {
-               entry = new hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB();
+            for (index = 0; ((index < 20) && (index < indexNode.intItemCountOffset)); index++) {
+               entry = new FileOffsetEntry();
                // Records the entry's file offset before its fields are read.
-               entry.nFVwqP7Vu = stream.Position;
+               entry.FileOffset = stream.Position;
                // Each entry is 8+8+2+2+4 = 24 bytes, matching the entry size that
                // validateIndexNode requires.
-               entry.SGvbFJQ03 = reader.ReadInt64();
-               entry.lUaJOsCaX = reader.ReadInt64();
-               entry.Yb3pted5V = reader.ReadInt16();
-               entry.SISRL4UE3 = reader.ReadInt16();
-               entry.cy = reader.ReadInt32();
-               entry.tKTsARBA7 = null;
+               entry.Key = reader.ReadInt64();
+               entry.DataBlockOffset = reader.ReadInt64();
+               entry.DataSize = reader.ReadInt16();
+               entry.RefCount = reader.ReadInt16();
+               entry.Dummy = reader.ReadInt32();
+               entry.BlockedNodes = null;
                // The first entry seen for a key is stored in the dictionary. Later entries with
                // the same key go into its child list.
-               if (p_DictionaryList.TryGetValue(entry.SGvbFJQ03, out existing)) {
+               if (p_DictionaryList.TryGetValue(entry.Key, out existing)) {
                   duplicate = false;
-                  if (existing.tKTsARBA7 != null) {
-                     foreach (hBrr1JUEEGEJsynEkV.K8nTeq11ATaxYP4BtB
+                  if (existing.BlockedNodes != null) {
+                     foreach (FileOffsetEntry
                         child in
-                        existing.tKTsARBA7) {
-                        // A later entry is skipped when a child already has the same lUaJOsCaX and
-                        // Yb3pted5V.
-                        if ((child.lUaJOsCaX == entry.lUaJOsCaX) &&
-                           (child.Yb3pted5V ==
-                           entry.Yb3pted5V)) {
+                        existing.BlockedNodes) {
+                        // A later entry is skipped when a child already has the same DataBlockOffset and
+                        // DataSize.
+                        if ((child.DataBlockOffset == entry.DataBlockOffset) &&
+                           (child.DataSize ==
+                           entry.DataSize)) {
                            duplicate = true;
                            break;
                         }
                      }
                   }
                   if (!duplicate) {
-                     if (existing.tKTsARBA7 == null) {
-                        existing.tKTsARBA7 = new ArrayList();
+                     if (existing.BlockedNodes == null) {
+                        existing.BlockedNodes = new ArrayList();
                      }
-                     existing.tKTsARBA7.Add(entry);
+                     existing.BlockedNodes.Add(entry);
                   }
                } else {
-                  p_DictionaryList.Add(entry.SGvbFJQ03, entry);
+                  p_DictionaryList.Add(entry.Key, entry);
                }
             }
             result = true;
@@ -89,7 +90,7 @@ namespace PrinoVex.Recovery.Email {
          int index = 0;
          int initialCount = 0;
          int finalCount = 0;
-         DiuioWa5eGbxuMSTxr.bHYQsgpGUKOvjNW1r5 node;
+         BlockLeafNodeBTHPageProperty node;
          try {
             initialCount = nTfwY38GpL.Count;
             index = (nTfwY38GpL.Count - 1);
@@ -135,17 +136,17 @@ namespace PrinoVex.Recovery.Email {
                      nTfwY38GpL.RemoveAt(index);
                      continue;
                   }
-                  // The 32-bit value at m+4 is stored as the node's lUaJOsCaX.
+                  // The 32-bit value at m+4 is stored as the node's intChecksum.
                   this.cg.Position = ((((long) nTfwY38GpL[index]) + 4));
                   pageValue = ch.ReadInt32();
-                  node = new DiuioWa5eGbxuMSTxr.bHYQsgpGUKOvjNW1r5();
+                  node = new BlockLeafNodeBTHPageProperty();
                   this.cg.Position = ((((long) nTfwY38GpL[index]) - 496));
-                  node.nFVwqP7Vu = this.cg.Position;
-                  node.SGvbFJQ03 = level;
-                  node.Yb3pted5V = entryCount;
-                  node.lUaJOsCaX = pageValue;
-                  node.SISRL4UE3 = new ArrayList();
-                  node.cw = ch.ReadBytes(512);
+                  node.lFileOffset = this.cg.Position;
+                  node.intLevel = level;
+                  node.intItemCountOffset = entryCount;
+                  node.intChecksum = pageValue;
+                  node.collEntries = new ArrayList();
+                  node.byData = ch.ReadBytes(512);
                   // Rewinds to the page start because ReadBytes(512) left the stream at m+16. The
                   // leaf entries are read from the start of the page. At most 20 entries of 24
                   // bytes use 480 bytes, so with a marker at 1000 they end at 984, before the
@@ -182,30 +183,30 @@ namespace PrinoVex.Recovery.Email {
             if (!validateIndexNode()) {
                result = false;
             }
-            if (ocSwqIFBgw != null) {
+            if (ContactsFound != null) {
                // Reports progress codes 22..30, which continue after the scan's range of 0..15.
-               ocSwqIFBgw(22, 0);
+               ContactsFound(22, 0);
             }
-            if (!qMsHRYtGm()) {
+            if (!validateDescNode()) {
                result = false;
             }
-            if (ocSwqIFBgw != null) {
-               ocSwqIFBgw(24, 0);
+            if (ContactsFound != null) {
+               ContactsFound(24, 0);
             }
-            if (!BL8V1G23Y()) {
+            if (!validateCompressibleBC()) {
                result = false;
             }
-            if (ocSwqIFBgw != null) {
-               ocSwqIFBgw(26, 0);
+            if (ContactsFound != null) {
+               ContactsFound(26, 0);
             }
-            if (!IsUSGPa2A()) {
+            if (!validateNormalBC()) {
                result = false;
             }
-            if (ocSwqIFBgw != null) {
-               ocSwqIFBgw(28, 0);
+            if (ContactsFound != null) {
+               ContactsFound(28, 0);
             }
-            if (ocSwqIFBgw != null) {
-               ocSwqIFBgw(30, 0);
+            if (ContactsFound != null) {
+               ContactsFound(30, 0);
             }
             if (result) {
                m_objLogFile.Info(
@@ -321,9 +322,9 @@ namespace PrinoVex.Recovery.Email {
                                  // position 5,000,000 of 20,000,000 reports 5. Progress is only
                                  // updated at offsets that hold no marker.
                                  progress = ((int) ((cg.Position * 20) / rc4wo6NF2H));
-                                 if ((ocSwqIFBgw != null) && (progress > lastProgress) && (progress <=
+                                 if ((ContactsFound != null) && (progress > lastProgress) && (progress <=
                                        15)) {
-                                    ocSwqIFBgw(progress, 0);
+                                    ContactsFound(progress, 0);
                                     lastProgress = progress;
                                  }
                               }
@@ -467,14 +468,14 @@ namespace PrinoVex.Recovery.Email {
                   rowNumber++;
                   // Integer percent of rows done. For example, 3 of 7 rows gives 42.
                   progress = (((rowNumber * 100) / table.Rows.Count));
-                  if (cl != null) {
-                     cl(progress, xBywK90EJ7.Rows.Count);
+                  if (ExportOperation != null) {
+                     ExportOperation(progress, _tblContacts.Rows.Count);
                   }
                }
                writer.Close();
                progress = 100;
-               if (cl != null) {
-                  cl(progress, xBywK90EJ7.Rows.Count);
+               if (ExportOperation != null) {
+                  ExportOperation(progress, _tblContacts.Rows.Count);
                }
                return true;
             }
@@ -494,7 +495,7 @@ namespace PrinoVex.Recovery.Email {
          Redemption.RDOFolder contactsFolder = null;
          int contactNumber = 0;
          int progress = 0;
-         if (xBywK90EJ7 == null) {
+         if (_tblContacts == null) {
             return false;
          }
          // Contacts are created in a temporary store in the temp folder. The date is part of its
@@ -546,7 +547,7 @@ namespace PrinoVex.Recovery.Email {
             }
             contactNumber = 0;
             progress = 0;
-            foreach (DataRow row in xBywK90EJ7.Rows) {
+            foreach (DataRow row in _tblContacts.Rows) {
                try {
                   // The counter is incremented before the call, so file numbers start at 1 and a
                   // failed contact still uses up its number.
@@ -554,9 +555,9 @@ namespace PrinoVex.Recovery.Email {
                   contactToVCard(contactsFolder, row, folderPath, contactNumber);
                   progress = (((contactNumber *
                      100) /
-                     xBywK90EJ7.Rows.Count));
-                  if (cl != null) {
-                     cl(progress, xBywK90EJ7.Rows.Count);
+                     _tblContacts.Rows.Count));
+                  if (ExportOperation != null) {
+                     ExportOperation(progress, _tblContacts.Rows.Count);
                   }
                } catch (System.Exception ex) {
                   m_objLogFile.Fatal(
@@ -567,8 +568,8 @@ namespace PrinoVex.Recovery.Email {
             }
             store = null;
             progress = 100;
-            if (cl != null) {
-               cl(progress, xBywK90EJ7.Rows.Count);
+            if (ExportOperation != null) {
+               ExportOperation(progress, _tblContacts.Rows.Count);
             }
             m_objLogFile.Info(
                "exportAsVCard: contacts eported as VCard successfully");
@@ -588,7 +589,7 @@ namespace PrinoVex.Recovery.Email {
          Redemption.RDOFolder contactsFolder = null;
          int contactNumber = 0;
          int progress = 0;
-         if (xBywK90EJ7 == null) {
+         if (_tblContacts == null) {
             return false;
          }
          try {
@@ -622,16 +623,16 @@ namespace PrinoVex.Recovery.Email {
             }
             contactNumber = 0;
             progress = 0;
-            foreach (DataRow row in xBywK90EJ7.Rows) {
+            foreach (DataRow row in _tblContacts.Rows) {
                try {
                   createContactItem(contactsFolder, row);
                   // The counter only advances after a contact is created without an exception.
                   contactNumber++;
                   progress = (((contactNumber *
                      100) /
-                     xBywK90EJ7.Rows.Count));
-                  if (cl != null) {
-                     cl(progress, xBywK90EJ7.Rows.Count);
+                     _tblContacts.Rows.Count));
+                  if (ExportOperation != null) {
+                     ExportOperation(progress, _tblContacts.Rows.Count);
                   }
                } catch (System.Exception ex) {
                   m_objLogFile.Fatal(
@@ -641,8 +642,8 @@ namespace PrinoVex.Recovery.Email {
                }
             }
             progress = 100;
-            if (cl != null) {
-               cl(progress, xBywK90EJ7.Rows.Count);
+            if (ExportOperation != null) {
+               ExportOperation(progress, _tblContacts.Rows.Count);
             }
             return true;
          } catch (System.Exception ex) {
@@ -662,7 +663,7 @@ namespace PrinoVex.Recovery.Email {
          }
          try {
             Redemption.RDOContactItem contact = null;
-            // The item is created in the folder and filled by cu. It is then written out as a .vcf
+            // The item is created in the folder and filled by createContactItem. It is then written out as a .vcf
             // file named after contactNumber in folderPath.
             contact =
                (Redemption.RDOContactItem) folder.Items.Add(folder.DefaultItemType);
@@ -672,7 +673,7 @@ namespace PrinoVex.Recovery.Email {
             if (contact == null) {
                return false;
             }
-            if (cu(row, contact)) {
+            if (createContactItem(row, contact)) {
                try {
                   contact.SaveAs(fileName, Redemption.rdoSaveAsType.olVCard);
                } catch (System.Exception ex) {
@@ -702,8 +703,8 @@ namespace PrinoVex.Recovery.Email {
             if (contact == null) {
                return false;
             }
-            // The item is only saved when cu reports success.
-            if (cu(row, contact)) {
+            // The item is only saved when createContactItem reports success.
+            if (createContactItem(row, contact)) {
                contact.Save();
             } else {
                return false;

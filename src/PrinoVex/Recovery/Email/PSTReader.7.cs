@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using log4net;
 using System.Runtime.CompilerServices;
+using PrinoVex.Email;
 
 namespace PrinoVex.Recovery.Email
 {
@@ -27,13 +28,13 @@ namespace PrinoVex.Recovery.Email
 
             // A null row, a null item, or a table with no columns returns false before anything is
             // written. Every other path returns true, even when some columns failed.
-            if (objCList == null || objCItem == null || xBywK90EJ7.Columns.Count <= 0)
+            if (objCList == null || objCItem == null || _tblContacts.Columns.Count <= 0)
                 return false;
 
             // Each column gets its own try block. A bad value, such as an unparsable date or
             // number, is logged and only that field is skipped. The rest of the contact is still
             // filled in.
-            foreach (DataColumn dc in xBywK90EJ7.Columns)
+            foreach (DataColumn dc in _tblContacts.Columns)
             {
                 try
                 {
@@ -505,7 +506,7 @@ namespace PrinoVex.Recovery.Email
         {
             try
             {
-                if (exportTableToCSV(xBywK90EJ7, strDestPath, null))
+                if (exportDataTableToCSV(_tblContacts, strDestPath, null))
                     return true;
                 else
                     return false;
@@ -524,26 +525,26 @@ namespace PrinoVex.Recovery.Email
         /// The first failing step makes the method return false.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readCompressibleBCBlock(ref int dwCountRef, ref BlockPointer objBPref,
-            ref BCBlockInfo objCompBlock)
+        private bool readCompressibleBCBlock(ref int dwCountRef, ref FileOffsetEntry objBPref,
+            ref DescriptorEntry.Properties objCompBlock)
         {
             try
             {
-                objCompBlock.objBlockHeaders = new System.Collections.ArrayList();
-                if (!readBlockHeader(1, objBPref, ref objCompBlock))
+                objCompBlock.itemProperties = new System.Collections.ArrayList();
+                if (!decryptNodePage(1, objBPref, ref objCompBlock))
                 {
                     return false;
                 }
                 // The sub-message index starts at 0 for the sub-block read. It is advanced by one
                 // before the messages are read.
-                objCompBlock.iSubMsgIndex = 0;
-                objCompBlock.objBCEDSubBlockInfVector = new System.Collections.ArrayList();
-                if (!readBCEDSubBlocks(0, ref objCompBlock))
+                objCompBlock.recordCount = 0;
+                objCompBlock.propertyRecord = new System.Collections.ArrayList();
+                if (!readPageMetaData(0, ref objCompBlock))
                 {
                     return false;
                 }
-                objCompBlock.iSubMsgIndex = objCompBlock.iSubMsgIndex + 1;
-                if (!readBCMessages(ref dwCountRef, ref objCompBlock))
+                objCompBlock.recordCount = objCompBlock.recordCount + 1;
+                if (!extractDataFromPropertyRecord(ref dwCountRef, ref objCompBlock))
                 {
                     return false;
                 }
@@ -552,7 +553,7 @@ namespace PrinoVex.Recovery.Email
             catch (System.Exception e)
             {
                 PSTReader.m_objLogFile.Fatal("readCompressibleBCBlock : Exception recovering Compressible BC block(offset)="
-                        + objBPref.lOffset.ToString() + "; Exception : " + e.Message);
+                        + objBPref.DataBlockOffset.ToString() + "; Exception : " + e.Message);
                 return false;
             }
         }
@@ -562,26 +563,26 @@ namespace PrinoVex.Recovery.Email
         /// Any exception is logged with the block offset.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readStrongBCBlock(ref int dwCountRef, ref BlockPointer objBPref, ref BCBlockInfo objCompBlock)
+        private bool readStrongBCBlock(ref int dwCountRef, ref FileOffsetEntry objBPref, ref DescriptorEntry.Properties objCompBlock)
         {
             try
             {
-                objCompBlock.objBlockHeaders = new System.Collections.ArrayList();
-                if (readBlockHeader(1, objBPref, ref objCompBlock) == false)
+                objCompBlock.itemProperties = new System.Collections.ArrayList();
+                if (decryptNodePage(1, objBPref, ref objCompBlock) == false)
                     return false;
-                objCompBlock.iSubMsgIndex = 0;
-                objCompBlock.objBCEDSubBlockInfVector = new System.Collections.ArrayList();
-                if (readBCEDSubBlocks(0, ref objCompBlock) == false)
+                objCompBlock.recordCount = 0;
+                objCompBlock.propertyRecord = new System.Collections.ArrayList();
+                if (readPageMetaData(0, ref objCompBlock) == false)
                     return false;
-                objCompBlock.iSubMsgIndex = objCompBlock.iSubMsgIndex + 1;
-                if (readBCMessages(ref dwCountRef, ref objCompBlock) == false)
+                objCompBlock.recordCount = objCompBlock.recordCount + 1;
+                if (extractDataFromPropertyRecord(ref dwCountRef, ref objCompBlock) == false)
                     return false;
                 return true;
             }
             catch (System.Exception e)
             {
                 PSTReader.m_objLogFile.Fatal("readStrongBCBlock : Exception recovering Strong BC Block(offset)="
-                        + objBPref.lOffset.ToString() + "; Exception : " + e.Message);
+                        + objBPref.DataBlockOffset.ToString() + "; Exception : " + e.Message);
                 return false;
             }
         }
@@ -596,9 +597,9 @@ namespace PrinoVex.Recovery.Email
         {
             // Both constructors create the same three lookup dictionaries and configure log4net.
             // Any change here must be made in both.
-            cj = new Dictionary<long, BlockPointer>();
-            ck = new Dictionary<long, NBTreeNode>();
-            uYrw3FD47l = new Dictionary<int, BlockBTreeEntry>();
+            cj = new Dictionary<long, FileOffsetEntry>();
+            _dicNodeNBT = new Dictionary<long, DescriptorNode>();
+            uYrw3FD47l = new Dictionary<int, MapInfo>();
             log4net.Config.XmlConfigurator.Configure();
         }
 
@@ -609,9 +610,9 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PSTReader(string strFileName)
         {
-            cj = new Dictionary<long, BlockPointer>();
-            ck = new Dictionary<long, NBTreeNode>();
-            uYrw3FD47l = new Dictionary<int, BlockBTreeEntry>();
+            cj = new Dictionary<long, FileOffsetEntry>();
+            _dicNodeNBT = new Dictionary<long, DescriptorNode>();
+            uYrw3FD47l = new Dictionary<int, MapInfo>();
             log4net.Config.XmlConfigurator.Configure();
             // This constructor opens and reads the file at once. Its success or failure is only
             // logged, since a constructor cannot return it.
@@ -644,8 +645,8 @@ namespace PrinoVex.Recovery.Email
 
                 ch = null;
                 cg = null;
-                PSTReader.m_objLogFile.Info("Close: File " + J20wRGZ3iE + " closed successfully");
-                J20wRGZ3iE = string.Empty;
+                PSTReader.m_objLogFile.Info("Close: File " + sStorepoath + " closed successfully");
+                sStorepoath = string.Empty;
             }
             catch (System.Exception e)
             {
@@ -688,7 +689,7 @@ namespace PrinoVex.Recovery.Email
                     PSTReader.m_objLogFile.Fatal("Error Closing file : " + strFileName);
                     return false;
                 }
-                J20wRGZ3iE = strFileName;
+                sStorepoath = strFileName;
                 cg = new FileStream(strFileName, FileMode.Open);
                 ch = new BinaryReader(cg);
                 // The file length is recorded once at open time, from the stream.
@@ -742,10 +743,10 @@ namespace PrinoVex.Recovery.Email
                 }
                 // The callback is raised with fixed arguments once messages are read and before
                 // contacts are read. It is skipped when no handler is attached.
-                if (bRead == true && ocSwqIFBgw != null)
-                    ocSwqIFBgw(32, 0);
+                if (bRead == true && ContactsFound != null)
+                    ContactsFound(32, 0);
 
-                if (bRead == true && readContacts() == false)
+                if (bRead == true && Recover_Contacts() == false)
                 {
                     bRead = false;
                 }
@@ -775,7 +776,7 @@ namespace PrinoVex.Recovery.Email
             bool bExported;
             try
             {
-                // 1 exports as PST, 2 as CSV and 3 through exportAsOutlook. Any other value
+                // 1 exports as PST, 2 as CSV and 3 through exportAsVCard. Any other value
                 // returns false without logging.
                 switch (iChoice)
                 {
@@ -786,7 +787,7 @@ namespace PrinoVex.Recovery.Email
                         bExported = exportAsCSV(strDestPath);
                         break;
                     case 3:
-                        bExported = exportAsOutlook(strDestPath);
+                        bExported = exportAsVCard(strDestPath);
                         break;
                     default:
                         return false;

@@ -3,6 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using System.Collections;
 using System.IO;
+using PrinoVex.Email;
 
 namespace PrinoVex.Recovery.Email
 {
@@ -43,11 +44,11 @@ namespace PrinoVex.Recovery.Email
         /// <summary>
         /// Contains filestream buffer
         /// </summary>
-        private FileStream fsBuff;
+        private FileStream cg;
         /// <summary>
         /// Contains binaryreader
         /// </summary>
-        private BinaryReader brBuff;
+        private BinaryReader ch;
         /// <summary>
         /// Contains arraylist of Attachment block pointers
         /// </summary>
@@ -87,15 +88,35 @@ namespace PrinoVex.Recovery.Email
         /// <summary>
         /// Contains BBT
         /// </summary>
-        private Dictionary<Int64, KidsList.NodeBBT> _dicNodeBBT = null;
+        private Dictionary<Int64, FileOffsetEntry> cj = null;
         /// <summary>
         /// Contains NBT
         /// </summary>
-        private Dictionary<Int64, KidsList.NodeNBT> _dicNodeNBT = null;
+        private Dictionary<Int64, DescriptorNode> _dicNodeNBT = null;
         /// <summary>
         /// Contains Pidtagmapping with PropType of each tag
         /// </summary>
-        private Dictionary<int, MapList.MapInfo> _dicPidToPropID = null;
+        private Dictionary<int, MapInfo> uYrw3FD47l = null;
+        /// <summary>
+        /// Contains the file length recorded by Open
+        /// </summary>
+        private long rc4wo6NF2H = 0;
+        /// <summary>
+        /// Contains the offsets of the node-table page markers
+        /// </summary>
+        private ArrayList FVLw9Q1h4k = null;
+        /// <summary>
+        /// Contains the offsets of the block-table page markers
+        /// </summary>
+        private ArrayList nTfwY38GpL = null;
+        /// <summary>
+        /// Contains the offsets of the heap markers
+        /// </summary>
+        private ArrayList NL8wOufWUd = null;
+        /// <summary>
+        /// Contains the offsets of the permuted heap markers
+        /// </summary>
+        private ArrayList PrWwEeAWrA = null;
 
         public static log4net.ILog m_objLogFile;
 
@@ -253,8 +274,8 @@ namespace PrinoVex.Recovery.Email
         private bool Recover_Contacts()
         {
 
-            KidsList.NodeNBT objNodeinfo;
-            KidsList.NodeBBT objBTTable, objBTTable1;
+            DescriptorNode objNodeinfo;
+            FileOffsetEntry objBTTable, objBTTable1;
 
             int iCnt = 0;
             int iPercent = 0;
@@ -272,10 +293,10 @@ namespace PrinoVex.Recovery.Email
                     return false;
                 }
                 // bAppendUni is decided once, from node 0x61, before any item is read; if the node
-                // is missing or GetchildNodes fails it is false.
+                // is missing or readNameIdMap fails it is false.
                 if (this._dicNodeNBT.TryGetValue(0x61L, out objNodeinfo))
                 {
-                    if (this.GetchildNodes(ref objNodeinfo))
+                    if (this.readNameIdMap(ref objNodeinfo))
                     {
                         this.bAppendUni = true;
                     }
@@ -294,7 +315,7 @@ namespace PrinoVex.Recovery.Email
                     // then fills the range from 35 to 100.
                     this.ContactsFound(35, 0);
                 }
-                foreach (KeyValuePair<long, KidsList.NodeNBT> objNode in this._dicNodeNBT)
+                foreach (KeyValuePair<long, DescriptorNode> objNode in this._dicNodeNBT)
                 {
                     try
                     {
@@ -303,30 +324,30 @@ namespace PrinoVex.Recovery.Email
                         // Each node gives a data-tree block id and a subnode block id; each one is
                         // read only if it is positive, found in the block table, and its block
                         // ends inside the file.
-                        ilocalBBTptr = objNodeinfo.BIDDataTree;
-                        ilocalNBTptr = objNodeinfo.BIDSubnode;
+                        ilocalBBTptr = objNodeinfo.DescID;
+                        ilocalNBTptr = objNodeinfo.ListID;
 
-                        BTTable.BTNode objPSTDataInformation = new BTTable.BTNode();
+                        DescriptorEntry.Properties objPSTDataInformation = new DescriptorEntry.Properties();
 
-                        if (ilocalBBTptr > 0 && (this._dicNodeBBT).TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.Offset + objBTTable.Size <= this.fsBuff.Length)
+                        if (ilocalBBTptr > 0 && (this.cj).TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.cg.Length)
                         {
                             // iOffset starts at 0 for every node and is set here; DataFill adds a
                             // row only when it comes back as 1 or 3, so a node whose data block is
                             // skipped adds no row.
-                            GetPropertysUsingBlockPtr(ref iOffset, ref iBlockpoint, ref objBTTable, ref objPSTDataInformation);
+                            recoverData(ref iOffset, ref iBlockpoint, ref objBTTable, ref objPSTDataInformation);
                         }                       
-                        if (ilocalNBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.Offset + objBTTable1.Size <= this.fsBuff.Length)
+                        if (ilocalNBTptr > 0 && this.cj.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.cg.Length)
                         {
-                            // ParseList is created only when the subnode block is valid; otherwise
-                            // it is left as the new BTNode set it.
-                            objPSTDataInformation.ParseList = new System.Collections.Generic.Dictionary<int, BTTable.BTNode.SubNode>();
-                            Get_NodeSheet(ref iBlockpoint, ref objBTTable1, ref objPSTDataInformation);
+                            // HeaderRecords is created only when the subnode block is valid; otherwise
+                            // it is left as the new DescriptorEntry.Properties set it.
+                            objPSTDataInformation.HeaderRecords = new System.Collections.Generic.Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
+                            readBTreeBlock(ref iBlockpoint, ref objBTTable1, ref objPSTDataInformation);
                         }
                         
                         DataFill(ref objPSTDataInformation, iOffset);
                         // The raw bytes are released once the row is filled, so memory does not
                         // build up across nodes.
-                        objPSTDataInformation.RawData = null;
+                        objPSTDataInformation.itemProperties = null;
                         if (this.ContactsFound != null)
                         {
                             iPercent += 1;
@@ -340,7 +361,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         // An exception on any single node ends the whole recovery with false; the
                         // steps after the loop, renaming and reordering columns, then never run.
-                        PSTReader.m_objLogFile.Fatal("recoverContacts : Exception recovering item(offset)=" + objNodeinfo.iOffset.ToString() + "; Exception : " + ex.Message);
+                        PSTReader.m_objLogFile.Fatal("recoverContacts : Exception recovering item(offset)=" + objNodeinfo.FileOffset.ToString() + "; Exception : " + ex.Message);
                         return false;
                     }
                 }
@@ -392,22 +413,22 @@ namespace PrinoVex.Recovery.Email
                         ipidtag = 0;
                     }
 
-                    MapList.MapInfo objMapinfo;
+                    MapInfo objMapinfo;
                     string sStr = string.Empty;
-                    if (this._dicPidToPropID.TryGetValue(ipidtag, out objMapinfo))
+                    if (this.uYrw3FD47l.TryGetValue(ipidtag, out objMapinfo))
                     {
-                        // An iPid of -1 marks a named property that carries its own string name;
+                        // An itemSize of -1 marks a named property that carries its own string name;
                         // any other value replaces the tag before the name lookup.
-                        if (objMapinfo.iPid != -1)
+                        if (objMapinfo.itemSize != -1)
                         {
-                            ipidtag = objMapinfo.iPid;
+                            ipidtag = objMapinfo.itemSize;
                         }
                         else
                         {
-                            sStr = objMapinfo.sString8;
+                            sStr = objMapinfo.sItemResult;
                         }
                     }
-                    if ((sStr == string.Empty) && (!get_ColumnName(ipidtag, ref sStr)))
+                    if ((sStr == string.Empty) && (!GetPropertyName(ipidtag, ref sStr)))
                     {
                         iUnKnown += 1;
                         // The counter keeps placeholder names unique; for example, the second
@@ -898,28 +919,28 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         /// <param name="objParseNode1">source parsed property group</param>
         /// <param name="o">source type </param> 
-        private void DataFill(ref BTTable.BTNode objParseNode1, int o)
+        private void DataFill(ref DescriptorEntry.Properties objParseNode1, int o)
         {
             string sName = string.Empty;
             object oColumnValue = new object();
             DataRow dr = _tblContacts.NewRow();
-            BTTable.BTNode.DataBlock objParseNode;
-            objParseNode = new BTTable.BTNode.DataBlock();
+            DescriptorEntry.Properties.PropertyEntry objParseNode;
+            objParseNode = new DescriptorEntry.Properties.PropertyEntry();
             // Only items whose type value is 1 or 3 become rows; for any other value the row made
             // above is never added.
             if (o == 1 || o == 3)
             {
                 dr = _tblContacts.NewRow();
                 string sColName = string.Empty;
-                foreach (BTTable.BTNode.DataBlock obj in objParseNode1.db)
+                foreach (DescriptorEntry.Properties.PropertyEntry obj in objParseNode1.eProperties)
                 {
                     sName = string.Empty;
 
                     objParseNode = obj;
                     // Properties of type 258 are skipped and get no column.
-                    if (objParseNode.wPropType != 258)
+                    if (objParseNode.valueCode != 258)
                     {
-                        sColName = objParseNode.wPropId.ToString("x");
+                        sColName = objParseNode.TypeCode.ToString("x");
                         if (_tblContacts.Columns.IndexOf(sColName) == -1)
                         {
                             _tblContacts.Columns.Add(sColName);
@@ -927,8 +948,8 @@ namespace PrinoVex.Recovery.Email
 
                         if (_tblContacts.Columns.IndexOf(sColName) != -1)
                         {
-                            GetPropertyValue(ref objParseNode1, ref objParseNode, ref oColumnValue);
-                            // The value is cast to string, so GetPropertyValue must hand back a
+                            GetItemValue(ref objParseNode1, ref objParseNode, ref oColumnValue);
+                            // The value is cast to string, so GetItemValue must hand back a
                             // string or null; any other type throws, and the caller then stops the
                             // whole recovery.
                             sName = (string)oColumnValue;
