@@ -261,7 +261,7 @@ namespace PrinoVex.Recovery.Email {
                   offset = 0;
                   // Stops two bytes short of the chunk end so ReadUInt16 never runs past the
                   // buffer. The second test keeps it from reading past rc4wo6NF2H.
-                  for (;((offset < (buffer.Length - 2)) && ((cg.Position + offset) < (rc4wo6NF2H - 2)));
+                  for (;((offset < (buffer.Length - 2)) && (((cg.Position - buffer.Length) + offset) < (rc4wo6NF2H - 2)));
                      offset++) {
                      bufferStream.Position = ((long) offset);
                      value = bufferReader.ReadUInt16();
