@@ -329,12 +329,7 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool readPST()
         {
-            if (!isReaderValid() || !findObjectsMarker())
-            {
-                PSTReader.m_objLogFile.Fatal("readPST : Error scanning file " + sStorepoath);
-                return false;
-            }
-            return true;
+            return isReaderValid() && findObjectsMarker();
         }
 
         /// <summary>
