@@ -82,6 +82,17 @@ namespace PrinoVex.Recovery.Email.Tests
             Assert.False(new PSTReader().Read(noPages));
         }
 
+        [Fact]
+        public void Read_OpensAFileThatAnotherProgramHoldsOpenForReading()
+        {
+            string path = Sample.Write();
+
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(3, Sample.Read(path).Contacts.Rows.Count);
+            }
+        }
+
         private static string[] Names(DataTable table)
         {
             return table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();

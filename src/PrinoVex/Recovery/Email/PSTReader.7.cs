@@ -690,7 +690,7 @@ namespace PrinoVex.Recovery.Email
                     return false;
                 }
                 sStorepoath = strFileName;
-                cg = new FileStream(strFileName, FileMode.Open);
+                cg = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
                 ch = new BinaryReader(cg);
                 // The file length is recorded once at open time, from the stream.
                 rc4wo6NF2H = cg.Length;
