@@ -93,6 +93,20 @@ namespace PrinoVex.Recovery.Email.Tests
             }
         }
 
+        [Fact]
+        public void Read_GoesOnWithoutNames_WhenTheNameMapRootLiesOutsideItsHeap()
+        {
+            string path = Sample.Write(permute: false);
+            byte[] pst = File.ReadAllBytes(path);
+            pst[17] = 0x04; // the name map's first block: its table root becomes hid 0x440
+            File.WriteAllBytes(path, pst);
+
+            DataTable contacts = Sample.Read(path).Contacts;
+
+            Assert.Equal(new[] { "Ada", "Charles", "" }, contacts.Rows.Cast<DataRow>().Select(r => r["First Name"].ToString()));
+            Assert.False(contacts.Columns.Contains("Favourite Colour"));
+        }
+
         private static string[] Names(DataTable table)
         {
             return table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();

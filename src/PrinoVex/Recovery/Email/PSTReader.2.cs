@@ -471,7 +471,7 @@ namespace PrinoVex.Recovery.Email
                 // Each entry is 24 bytes: a 4-byte id, 4 skipped bytes, an 8-byte data offset and
                 // an 8-byte descriptor offset. For example, entry 2 starts at block offset + 8 +
                 // 48.
-                for (cntLevel = 0; cntLevel < cEnt && pos + 24 < cg.Length; cntLevel++)
+                for (cntLevel = 0; cntLevel < cEnt && pos + 24 <= cg.Length; cntLevel++)
                 {
                     cg.Seek(pos, SeekOrigin.Begin);
 
@@ -547,7 +547,7 @@ namespace PrinoVex.Recovery.Email
                 crops.blockList = new ArrayList();
                 wRA = crops.blockList;
 
-                for (tmp2 = 0; tmp2 < cLevel && cg.Position + 8 < cg.Length; tmp2++)
+                for (tmp2 = 0; tmp2 < cLevel && cg.Position + 8 <= cg.Length; tmp2++)
                 {
                     bidRef = 0;
                     wrd = new FileOffsetEntry();
@@ -633,6 +633,7 @@ namespace PrinoVex.Recovery.Email
             byte[] tmp_array = null;
             Stream ss_p = null;
             BinaryReader br_p = null;
+            System.IO.StreamWriter p_objClassTrace = null;
 
             try
             {
@@ -663,7 +664,6 @@ namespace PrinoVex.Recovery.Email
                         crops.recordCount = tmp1;
 
                         crops.eProperties = new System.Collections.ArrayList();
-                        System.IO.StreamWriter p_objClassTrace = null;
                         // The trace file is opened only when the debug folder exists.
                         if (System.IO.Directory.Exists("c:\\Prinovex-Debug-Point-AddressBook"))
                         {
@@ -703,6 +703,10 @@ namespace PrinoVex.Recovery.Email
                             p_objClassTrace.Close();
                         }
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 else
                 {
@@ -712,6 +716,10 @@ namespace PrinoVex.Recovery.Email
             }
             catch (System.Exception e)
             {
+                if (p_objClassTrace != null)
+                {
+                    p_objClassTrace.Close();
+                }
                 m_objLogFile.Fatal("readMappingRecord : Exception reading Map record(MapPageNo,MapRecordNo)=(" + crops.mapPageNo + "," + crops.mapRecordNo + "); Exception : " + e.Message);
                 return false;
             }

@@ -256,9 +256,8 @@ namespace PrinoVex.Recovery.Email
 
                 intIndex = 0;
 
-                // Each entry is an 8-byte id looked up in the index dictionary. The strict bound
-                // stops one entry before the very end of the file.
-                for (; intIndex < intTotalEntries && cg.Position + 8 < cg.Length; intIndex++)
+                // Each entry is an 8-byte id looked up in the index dictionary.
+                for (; intIndex < intTotalEntries && cg.Position + 8 <= cg.Length; intIndex++)
                 {
                     intFileOffset = 0;
                     objChildNode = new FileOffsetEntry();
@@ -648,9 +647,8 @@ namespace PrinoVex.Recovery.Email
             {
                 intActualBlockCount = PrWwEeAWrA.Count;
                 start = PrWwEeAWrA.Count - 1;
-                // The walk goes backwards so RemoveAt never shifts entries not yet visited. The
-                // loop stops above 0, so index 0 is never examined.
-                for (int intCheck = start; intCheck > 0; intCheck--)
+                // The walk goes backwards so RemoveAt never shifts entries not yet visited.
+                for (int intCheck = start; intCheck >= 0; intCheck--)
                 {
 
                     try
@@ -781,8 +779,8 @@ namespace PrinoVex.Recovery.Email
             {
                 intActualBlockCount = NL8wOufWUd.Count;
                 start = NL8wOufWUd.Count - 1;
-                // Same backward walk as the compressible pass. Index 0 is likewise never examined.
-                for (int intCheck = start; intCheck > 0; intCheck--)
+                // Same backward walk as the compressible pass.
+                for (int intCheck = start; intCheck >= 0; intCheck--)
                 {
                     try
                     {
