@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace PrinoVex.Recovery.Email.Tests
@@ -105,6 +106,26 @@ namespace PrinoVex.Recovery.Email.Tests
 
             Assert.Equal(new[] { "Ada", "Charles", "" }, contacts.Rows.Cast<DataRow>().Select(r => r["First Name"].ToString()));
             Assert.False(contacts.Columns.Contains("Favourite Colour"));
+        }
+
+        [Fact]
+        public void Read_DecodesAnsiStrings_InTheHeapOrInASubnode()
+        {
+            Encoding ansi = Encoding.GetEncoding(1252);
+            PstBuilder pst = new PstBuilder(true);
+            long body = pst.AddSubnode(0x3F, ansi.GetBytes(Sample.Body + "Café"));
+            pst.AddItem(0x200024, new[]
+            {
+                PstBuilder.Text(0x001A, "IPM.Contact"), new PstBuilder.Prop { Id = 0x3A06, Type = 0x001E, Data = ansi.GetBytes("Zoë") },
+                new PstBuilder.Prop { Id = 0x1000, Type = 0x001E, Inline = 0x3F }
+            }, body, false);
+            string path = Path.Combine(Sample.NewFolder(), "ansi.pst");
+            pst.Save(path);
+
+            DataRow zoe = Sample.Read(path).Contacts.Rows[0];
+
+            Assert.Equal("Zoë", zoe["First Name"]);
+            Assert.Equal(Sample.Body + "Café", zoe["Plain Text Email Body"]);
         }
 
         private static string[] Names(DataTable table)

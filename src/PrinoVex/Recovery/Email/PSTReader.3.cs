@@ -79,7 +79,7 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // The read runs only when the value sits in a heap block; if the checks fail, number
             // stays 0 and the result is "0".
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
             {
                 number = BitConverter.ToInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
             }
@@ -91,7 +91,7 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // The strict less-than also rejects a value whose eight bytes end exactly at the end
             // of the block.
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
             {
                 number = BitConverter.ToInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
             }
@@ -104,7 +104,7 @@ namespace PrinoVex.Recovery.Email
         {
             UInt64 number = 0;
             ResolvePropertyLocation(ref context, ref entry);
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
             {
                 number = BitConverter.ToUInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
             }
@@ -114,12 +114,15 @@ namespace PrinoVex.Recovery.Email
         {
             value = "";
             ResolvePropertyLocation(ref context, ref entry);
-            // Inline sub-node data is not read here, so an ANSI value stored in a sub-node comes
-            // back as "".
             if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + entry.Size < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
             {
-                // Encoding.ASCII replaces bytes above 0x7F with '?'.
-                value = Encoding.ASCII.GetString((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, entry.Size);
+                // ANSI strings are decoded with the Western Windows code page, 1252.
+                value = Encoding.GetEncoding(1252).GetString((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, entry.Size);
+            }
+            // A value too large for the heap is stored in a sub-node.
+            if (entry.bigValue != null)
+            {
+                value = Encoding.GetEncoding(1252).GetString((byte[])entry.bigValue, 0, entry.Size);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)] private void ReadUnicodeStringValue(ref DescriptorEntry.Properties context, ref DescriptorEntry.Properties.PropertyEntry entry, ref string value)
@@ -144,7 +147,7 @@ namespace PrinoVex.Recovery.Email
         {
             Int64 number = 0L;
             ResolvePropertyLocation(ref context, ref entry);
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
             {
                 number = BitConverter.ToInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
             }
@@ -159,7 +162,7 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // Needs 16 bytes plus at least one more after them in the block; otherwise value stays
             // "".
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + 16 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 16 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
             {
                 Array.Copy((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, guidBytes, 0, 16);
                 guid = new Guid(guidBytes);
