@@ -9,6 +9,8 @@ namespace Redemption
     public interface RDOSession
     {
         RDOPstStore LogonPstStore(object Path, object Format, object DisplayName, object Password, object Encryption);
+
+        void Logoff();
     }
 
     public class RDOSessionClass : RDOSession
@@ -24,6 +26,14 @@ namespace Redemption
                 File.WriteAllText(path, string.Empty);
             }
             return new RDOPstStore(path);
+        }
+
+        /// <summary>
+        /// Ends the session. A store here keeps no file open between saves, so nothing is left to
+        /// release.
+        /// </summary>
+        public void Logoff()
+        {
         }
     }
 

@@ -413,6 +413,7 @@ namespace PrinoVex.Recovery.Email {
             columnCount = table.Columns.Count;
             // A table with no columns writes an empty file and still counts as success.
             if (columnCount <= 0) {
+               writer.Close();
                return true;
             }
             // One flag per column. Excluded names that are not columns are ignored.
@@ -480,6 +481,9 @@ namespace PrinoVex.Recovery.Email {
                return true;
             }
          } catch (System.Exception ex) {
+            if (writer != null) {
+               writer.Close();
+            }
             m_objLogFile.Fatal(
                "exportDataTableToCSV: Exception exporting contacts no:" +
                rowNumber + "; Exception 2: " +
@@ -579,6 +583,13 @@ namespace PrinoVex.Recovery.Email {
                "exportAsPST: Exception adding contact No:" + contactNumber +
                "; Exception 3: " + ex.Message);
             return false;
+         } finally {
+            // The temporary store is closed and deleted once the vCards are written.
+            if (session != null) {
+               session.Logoff();
+            }
+            tempFile = new FileInfo(pstPath);
+            tempFile.Delete();
          }
       }
 
@@ -651,6 +662,10 @@ namespace PrinoVex.Recovery.Email {
                "exportAsPST: Exception adding contact No:" + contactNumber +
                "; Exception 3: " + ex.Message);
             return false;
+         } finally {
+            if (session != null) {
+               session.Logoff();
+            }
          }
       }
 
