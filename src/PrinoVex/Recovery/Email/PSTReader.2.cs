@@ -19,7 +19,7 @@ namespace PrinoVex.Recovery.Email
         /// Builds the named-property map from one node: the descriptor at DescID gives the
         /// property list, and the optional subnode at ListID gives the subnode records. Returns
         /// true only when exactly one entry stream and one name stream were found and every mapping
-        /// was added to uYrw3FD47l.
+        /// was added to _dicPidToPropID.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool readNameIdMap(ref DescriptorNode nameIdNode)
@@ -46,8 +46,8 @@ namespace PrinoVex.Recovery.Email
             bAppendUni = false;
 
             /* read properties */
-            if (descOffset > 0 && cj.TryGetValue(descOffset, out descEntry) &&
-                descEntry.DataBlockOffset + descEntry.DataSize <= cg.Length)
+            if (descOffset > 0 && _dicNodeBBT.TryGetValue(descOffset, out descEntry) &&
+                descEntry.DataBlockOffset + descEntry.DataSize <= fsBuff.Length)
             {
                 if (!recoverData(ref itemClass, ref blockType, ref descEntry, ref cProps))
                     return false;
@@ -58,8 +58,8 @@ namespace PrinoVex.Recovery.Email
             // A zero subnode offset means the node has no subnode and is allowed. A non-zero
             // offset that cannot be resolved, or that runs past the end of the file, rejects the
             // whole map.
-            if (nidOffset > 0 && cj.TryGetValue(nidOffset, out nidEntry) &&
-                nidEntry.DataBlockOffset + nidEntry.DataSize <= cg.Length)
+            if (nidOffset > 0 && _dicNodeBBT.TryGetValue(nidOffset, out nidEntry) &&
+                nidEntry.DataBlockOffset + nidEntry.DataSize <= fsBuff.Length)
             {
                 // HeaderRecords must exist before readBTreeBlock runs, because it adds one record
                 // per index entry.
@@ -153,7 +153,7 @@ namespace PrinoVex.Recovery.Email
                         }
                         // Dictionary.Add throws on a repeated MapIndex. That exception is not
                         // caught in this method.
-                        uYrw3FD47l.Add(rpilength.MapIndex, rpilength);
+                        _dicPidToPropID.Add(rpilength.MapIndex, rpilength);
                     }
                     // The CSV trace is written only when the debug folder exists. Any failure
                     // while writing it is ignored, so it never changes the result.
@@ -166,7 +166,7 @@ namespace PrinoVex.Recovery.Email
                             sw.WriteLine("Name-To-ID mapping");
                             sw.WriteLine("Sr. No,ID,Map,Type,Data/Value");
                             int cnt = 0;
-                            foreach (KeyValuePair<int, MapInfo> itr in uYrw3FD47l)
+                            foreach (KeyValuePair<int, MapInfo> itr in _dicPidToPropID)
                             {
                                 if (itr.Value.sItemResult != null)
                                     sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.sItemResult);
@@ -438,23 +438,23 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool readBTreeBlock(ref int passCount, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
         {
-            cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
-            ch.ReadByte();
-            ch.ReadByte();
-            cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
-            int wPSig = ch.ReadUInt16() & 0xffff;
-            int cLevel = ch.ReadUInt16() & 0xffff;
-            int dwPadding = ch.ReadInt32();
+            fsBuff.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+            brBuff.ReadByte();
+            brBuff.ReadByte();
+            fsBuff.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+            int wPSig = brBuff.ReadUInt16() & 0xffff;
+            int cLevel = brBuff.ReadUInt16() & 0xffff;
+            int dwPadding = brBuff.ReadInt32();
             // Accepts only a block with signature 2, zero padding and a level from 1 to 339.
             // Anything else returns false without reading entries.
             if (wPSig == 2 && dwPadding == 0 && cLevel > 0 && cLevel < 340)
             {
-                cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
-                ch.ReadInt16();
+                fsBuff.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+                brBuff.ReadInt16();
                 // The second header word is read again, this time as the entry count. The same
                 // word was checked above as cLevel.
-                int cEnt = ch.ReadInt16() & 0xffff;
-                ch.ReadInt32();
+                int cEnt = brBuff.ReadInt16() & 0xffff;
+                brBuff.ReadInt32();
 
                 int cntLevel = 0;
                 FileOffsetEntry wrdDataRec;
@@ -471,23 +471,23 @@ namespace PrinoVex.Recovery.Email
                 // Each entry is 24 bytes: a 4-byte id, 4 skipped bytes, an 8-byte data offset and
                 // an 8-byte descriptor offset. For example, entry 2 starts at block offset + 8 +
                 // 48.
-                for (cntLevel = 0; cntLevel < cEnt && pos + 24 <= cg.Length; cntLevel++)
+                for (cntLevel = 0; cntLevel < cEnt && pos + 24 <= fsBuff.Length; cntLevel++)
                 {
-                    cg.Seek(pos, SeekOrigin.Begin);
+                    fsBuff.Seek(pos, SeekOrigin.Begin);
 
                     RecordPropertyIndexEntry index = new RecordPropertyIndexEntry();
-                    index.offset = cg.Position;
-                    index.propertyID = ch.ReadInt32();
-                    ch.ReadInt32();
-                    index.dataOffset = ch.ReadInt64();
-                    index.descOffset = ch.ReadInt64();
+                    index.offset = fsBuff.Position;
+                    index.propertyID = brBuff.ReadInt32();
+                    brBuff.ReadInt32();
+                    index.dataOffset = brBuff.ReadInt64();
+                    index.descOffset = brBuff.ReadInt64();
 
                     pos +=  24;
                     
-                    blnData = (index.dataOffset > 0) ? cj.TryGetValue(index.dataOffset, out wrdDataRec) : false;
+                    blnData = (index.dataOffset > 0) ? _dicNodeBBT.TryGetValue(index.dataOffset, out wrdDataRec) : false;
                     // A descriptor offset of 0 is accepted. A data offset that does not resolve
                     // ends the scan, and the entries before it are kept.
-                    blnDesc = (index.descOffset != 0) ? cj.TryGetValue(index.descOffset, out wrdDescRec) : true;
+                    blnDesc = (index.descOffset != 0) ? _dicNodeBBT.TryGetValue(index.descOffset, out wrdDescRec) : true;
                     if (!blnData || !blnDesc)
                     {
                         break;
@@ -536,23 +536,23 @@ namespace PrinoVex.Recovery.Email
             long bidRef = 0;
             int tmp2 = 0, tmp3 = 0;
             try {
-                cg.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
+                fsBuff.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
 
-                ch.ReadInt16();
+                brBuff.ReadInt16();
                 // Here the second header word is the number of child references, and the next 4
                 // bytes are the entry count stored in nEntries.
-                cLevel = ch.ReadInt16() & 65535;
-                cEnt = ch.ReadInt32();
+                cLevel = brBuff.ReadInt16() & 65535;
+                cEnt = brBuff.ReadInt32();
                 crops.nEntries = cEnt;
                 crops.blockList = new ArrayList();
                 wRA = crops.blockList;
 
-                for (tmp2 = 0; tmp2 < cLevel && cg.Position + 8 <= cg.Length; tmp2++)
+                for (tmp2 = 0; tmp2 < cLevel && fsBuff.Position + 8 <= fsBuff.Length; tmp2++)
                 {
                     bidRef = 0;
                     wrd = new FileOffsetEntry();
-                    bidRef = ch.ReadInt64();
-                    if (bidRef <= 0 || !cj.TryGetValue(bidRef, out wrd))
+                    bidRef = brBuff.ReadInt64();
+                    if (bidRef <= 0 || !_dicNodeBBT.TryGetValue(bidRef, out wrd))
                         break;                    
                     wRA.Add(wrd);
                 }

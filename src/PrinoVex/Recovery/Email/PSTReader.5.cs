@@ -169,7 +169,7 @@ namespace PrinoVex.Recovery.Email
             // decrypt page if need be and get page meta data.
             try
             {
-                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
+                fsBuff.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 // Only modes 0 (raw), 1 (compressible) and 2 (strong) are handled. Any other mode
                 // adds no page.
@@ -180,7 +180,7 @@ namespace PrinoVex.Recovery.Email
 
                 if (p_isLastDesc == 0)
                 {
-                    byheader = ch.ReadBytes(p_Node.DataSize);
+                    byheader = brBuff.ReadBytes(p_Node.DataSize);
                     // A short or failed read is stored as an empty array rather than skipped, so
                     // the page list stays in step with node order.
                     if (byheader == null || byheader.Length != p_Node.DataSize)
@@ -240,12 +240,12 @@ namespace PrinoVex.Recovery.Email
 
             try
             {
-                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
+                fsBuff.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 // xBlock,Block Signiture,CRC,BID ignored
-                intHdrVersion = ch.ReadInt16();
-                intTotalEntries = ch.ReadInt16() & 0xffff;
-                intCurrentEntryIndex = ch.ReadInt32();
+                intHdrVersion = brBuff.ReadInt16();
+                intTotalEntries = brBuff.ReadInt16() & 0xffff;
+                intCurrentEntryIndex = brBuff.ReadInt32();
 
                 p_sData.blockList = new ArrayList();
 
@@ -257,16 +257,16 @@ namespace PrinoVex.Recovery.Email
                 intIndex = 0;
 
                 // Each entry is an 8-byte id looked up in the index dictionary.
-                for (; intIndex < intTotalEntries && cg.Position + 8 <= cg.Length; intIndex++)
+                for (; intIndex < intTotalEntries && fsBuff.Position + 8 <= fsBuff.Length; intIndex++)
                 {
                     intFileOffset = 0;
                     objChildNode = new FileOffsetEntry();
-                    intFileOffset = ch.ReadInt64();
+                    intFileOffset = brBuff.ReadInt64();
 
                     // A zero id or an id missing from the dictionary ends the walk. A partial list
                     // then fails the count check below.
                     if (intFileOffset > 0 &&
-                        cj.TryGetValue(intFileOffset, out objChildNode))
+                        _dicNodeBBT.TryGetValue(intFileOffset, out objChildNode))
                     {
                         blockNodeOffsets.Add(objChildNode);
                     }
@@ -334,7 +334,7 @@ namespace PrinoVex.Recovery.Email
             // decrypt page if need be and get page meta data.
             try
             {
-                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
+                fsBuff.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 if (p_isLastDesc != 0 && p_isLastDesc != 1 && p_isLastDesc != 2)
                 {
@@ -345,7 +345,7 @@ namespace PrinoVex.Recovery.Email
                 // instead of being appended to the contact's pages.
                 if (p_isLastDesc == 0)
                 {
-                    p_Data = ch.ReadBytes(p_Node.DataSize);
+                    p_Data = brBuff.ReadBytes(p_Node.DataSize);
                     if (p_Data == null || p_Data.Length != p_Node.DataSize)
                     {
                         p_Data = new byte[0];
@@ -392,18 +392,18 @@ namespace PrinoVex.Recovery.Email
             {
                 // The first two bytes are read and then the stream is rewound, so all three fields
                 // below are read from the start of the node.
-                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
+                fsBuff.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
-                ch.ReadByte();
-                ch.ReadByte();
+                brBuff.ReadByte();
+                brBuff.ReadByte();
 
-                cg.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
+                fsBuff.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
                 // Both words are masked to 0..0xFFFF so they compare against unsigned signatures
                 // such as 0xBCEC.
-                intEncryptionType = ch.ReadUInt16() & 0xffff;
-                intEncryptionType1 = ch.ReadUInt16() & 0xffff;
-                dwTemp = ch.ReadInt32();
+                intEncryptionType = brBuff.ReadUInt16() & 0xffff;
+                intEncryptionType1 = brBuff.ReadUInt16() & 0xffff;
+                dwTemp = brBuff.ReadInt32();
 
                 // This test runs before the signature tests below, so a page matching these header
                 // ranges is tagged 3 even if its second word would match a later branch.
@@ -452,7 +452,7 @@ namespace PrinoVex.Recovery.Email
                     System.IO.StreamWriter sw = fi.CreateText();
                     sw.WriteLine("btree_Index_leaf_node");
                     sw.WriteLine("Unique Node No,offset,size");
-                    foreach (KeyValuePair<long, FileOffsetEntry> k in cj)
+                    foreach (KeyValuePair<long, FileOffsetEntry> k in _dicNodeBBT)
                     {
                         // Each key is written on a line of its own before its detail rows.
                         sw.WriteLine("{0}", k.Key);
@@ -521,7 +521,7 @@ namespace PrinoVex.Recovery.Email
                 // all outputs null, and nothing is read from the file.
                 if (np_intPageSize > 0 && np_intPageSize <= 8176)
                 {
-                    obArray = ch.ReadBytes(np_intPageSize);
+                    obArray = brBuff.ReadBytes(np_intPageSize);
                 }
                 else
                 {
@@ -576,7 +576,7 @@ namespace PrinoVex.Recovery.Email
                 // outputs and no read.
                 if (np_intPageSize > 0 && np_intPageSize <= 8176)
                 {
-                    obArray = ch.ReadBytes(np_intPageSize);
+                    obArray = brBuff.ReadBytes(np_intPageSize);
                 }
                 else
                 {
@@ -645,17 +645,17 @@ namespace PrinoVex.Recovery.Email
             long pktSize;
             try
             {
-                intActualBlockCount = PrWwEeAWrA.Count;
-                start = PrWwEeAWrA.Count - 1;
+                intActualBlockCount = compressibleHeapMarkers.Count;
+                start = compressibleHeapMarkers.Count - 1;
                 // The walk goes backwards so RemoveAt never shifts entries not yet visited.
                 for (int intCheck = start; intCheck >= 0; intCheck--)
                 {
 
                     try
                     {
-                        if ((long)PrWwEeAWrA[intCheck] - 2 < 0)
+                        if ((long)compressibleHeapMarkers[intCheck] - 2 < 0)
                         {
-                            PrWwEeAWrA.RemoveAt(intCheck);
+                            compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
                         }
 
@@ -664,10 +664,10 @@ namespace PrinoVex.Recovery.Email
                         objBinaryDataReader = null;
 
                         // The read starts 2 bytes before the recorded marker offset.
-                        cg.Position = (long)PrWwEeAWrA[intCheck] - 2;
+                        fsBuff.Position = (long)compressibleHeapMarkers[intCheck] - 2;
                         // A full 8176-byte page is read unless the file ends sooner. With a file
                         // length of 10000 and a marker at 5000, only 5000 bytes are taken.
-                        pktSize = (((long)PrWwEeAWrA[intCheck] + 8176) > cg.Length) ? (cg.Length - (long)PrWwEeAWrA[intCheck]) : 8176;
+                        pktSize = (((long)compressibleHeapMarkers[intCheck] + 8176) > fsBuff.Length) ? (fsBuff.Length - (long)compressibleHeapMarkers[intCheck]) : 8176;
                         if (!compressibleDecryption((int)pktSize, out byarray, out objStreamData, out objBinaryDataReader))
                         {
                             // A page that cannot be decoded is skipped but kept in the list.
@@ -684,7 +684,7 @@ namespace PrinoVex.Recovery.Email
                         dwRootIndex = objBinaryDataReader.ReadInt16();
                         if (dwRootIndex < 0 || dwRootIndex > pktSize)
                         {
-                            PrWwEeAWrA.RemoveAt(intCheck);
+                            compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = (long)dwRootIndex;
@@ -704,7 +704,7 @@ namespace PrinoVex.Recovery.Email
                         // variant also accepts an exact match.
                         if ((dwRootIndex - 1) != firstHeapIndex)
                         {
-                            PrWwEeAWrA.RemoveAt(intCheck);
+                            compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = 4;
@@ -742,16 +742,16 @@ namespace PrinoVex.Recovery.Email
                         }
                         if (intTest)
                         {
-                            PrWwEeAWrA.RemoveAt(intCheck);
+                            compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                     }
                     catch (Exception)
                     {
-                        PrWwEeAWrA.RemoveAt(intCheck);
+                        compressibleHeapMarkers.RemoveAt(intCheck);
                     }
                 }
-                afterCount = PrWwEeAWrA.Count;
+                afterCount = compressibleHeapMarkers.Count;
                 m_objLogFile.Info("validateCompressibleBC : Compressible BC markers verified successfully; Initial Count = " + intActualBlockCount.ToString() + " Final Count = " + afterCount.ToString() + " Rejected Node = " + (intActualBlockCount - afterCount).ToString());
             }
             catch (Exception p_Exception)
@@ -777,16 +777,16 @@ namespace PrinoVex.Recovery.Email
             long pktSize;
             try
             {
-                intActualBlockCount = NL8wOufWUd.Count;
-                start = NL8wOufWUd.Count - 1;
+                intActualBlockCount = heapMarkers.Count;
+                start = heapMarkers.Count - 1;
                 // Same backward walk as the compressible pass.
                 for (int intCheck = start; intCheck >= 0; intCheck--)
                 {
                     try
                     {
-                        if ((long)NL8wOufWUd[intCheck] - 2 < 0)
+                        if ((long)heapMarkers[intCheck] - 2 < 0)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
 
@@ -794,26 +794,26 @@ namespace PrinoVex.Recovery.Email
                         objStreamData = null;
                         objBinaryDataReader = null;
 
-                        cg.Position = (long)NL8wOufWUd[intCheck] - 2;
-                        pktSize = (((long)NL8wOufWUd[intCheck] + 8176) > cg.Length) ? (cg.Length - (long)NL8wOufWUd[intCheck]) : 8176;
+                        fsBuff.Position = (long)heapMarkers[intCheck] - 2;
+                        pktSize = (((long)heapMarkers[intCheck] + 8176) > fsBuff.Length) ? (fsBuff.Length - (long)heapMarkers[intCheck]) : 8176;
                         // Normal pages are used as read, with no decoding. A short read drops the
                         // marker.
-                        byarray = ch.ReadBytes((int)pktSize);
+                        byarray = brBuff.ReadBytes((int)pktSize);
                         if (byarray.Length != pktSize)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData = new MemoryStream(byarray);
                         if (objStreamData == null)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objBinaryDataReader = new BinaryReader(objStreamData);
                         if (objBinaryDataReader == null)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
 
@@ -829,7 +829,7 @@ namespace PrinoVex.Recovery.Email
                         // words, so this bound is tighter than in the compressible pass.
                         if (dwRootIndex < 0 || dwRootIndex > (pktSize - 2 - 6))
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = (long)dwRootIndex;
@@ -839,7 +839,7 @@ namespace PrinoVex.Recovery.Email
                         rootIndex = dwRootIndex + intAllocTest;
                         if (rootIndex < 0 || rootIndex > pktSize)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = (long)rootIndex;
@@ -847,7 +847,7 @@ namespace PrinoVex.Recovery.Email
                         // Accepts a check word equal to the table offset or one below it.
                         if ((dwRootIndex - 1) != firstHeapIndex && dwRootIndex != firstHeapIndex)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = 4;
@@ -861,13 +861,13 @@ namespace PrinoVex.Recovery.Email
                             }
                             else
                             {
-                                NL8wOufWUd.RemoveAt(intCheck);
+                                heapMarkers.RemoveAt(intCheck);
                                 continue;
                             }
                         }
                         else
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = (long)(dwRootIndex + 2);
@@ -883,16 +883,16 @@ namespace PrinoVex.Recovery.Email
                         }
                         if (intTest)
                         {
-                            NL8wOufWUd.RemoveAt(intCheck);
+                            heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                     }
                     catch (Exception)
                     {
-                        NL8wOufWUd.RemoveAt(intCheck);
+                        heapMarkers.RemoveAt(intCheck);
                     }
                 }
-                afterCount = NL8wOufWUd.Count;
+                afterCount = heapMarkers.Count;
                 m_objLogFile.Info("validateNormalBC : Normal BC markers verified successfully; Initial Count = " + intActualBlockCount.ToString() + " Final Count = " + afterCount.ToString() + " Rejected Node = " + (intActualBlockCount - afterCount).ToString());
             }
             catch (Exception p_Exception)
@@ -999,17 +999,17 @@ namespace PrinoVex.Recovery.Email
             BlockLeafNodeBTHPageProperty objBlockLeafNodeBTHPageProperty;
             try
             {
-                intTotalNodes = FVLw9Q1h4k.Count;
-                intStart = FVLw9Q1h4k.Count - 1;
+                intTotalNodes = nodePageMarkers.Count;
+                intStart = nodePageMarkers.Count - 1;
                 // This walk includes index 0.
                 for (int intCheck = intStart; intCheck >= 0; intCheck--)
                 {
                     try
                     {
                         // Validate some basic values.
-                        if ((long)FVLw9Q1h4k[intCheck] - 496 < 0 || (long)FVLw9Q1h4k[intCheck] + 16 > cg.Length)
+                        if ((long)nodePageMarkers[intCheck] - 496 < 0 || (long)nodePageMarkers[intCheck] + 16 > fsBuff.Length)
                         {
-                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         intBTHSig = 0;
@@ -1021,58 +1021,58 @@ namespace PrinoVex.Recovery.Email
                         // The trailer sits 8 bytes before the marker: an entry count of 0..15,
                         // 0x0F, an entry size of 0x20 and a level of 0. Any other value drops the
                         // candidate.
-                        cg.Position = (long)FVLw9Q1h4k[intCheck] - 8;
-                        intBTHSig = ch.ReadByte();
+                        fsBuff.Position = (long)nodePageMarkers[intCheck] - 8;
+                        intBTHSig = brBuff.ReadByte();
                         if (intBTHSig < 0 || intBTHSig > 0xF)
                         {
-                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
 
-                        intGenIndSig = ch.ReadByte();
+                        intGenIndSig = brBuff.ReadByte();
                         if (intGenIndSig != 0xF)
                         {
-                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        intKeySize = ch.ReadByte();
+                        intKeySize = brBuff.ReadByte();
                         if (intKeySize != 0x20)
                         {
-                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        intN1Test = ch.ReadByte();
+                        intN1Test = brBuff.ReadByte();
                         if (intN1Test != 0)
                         {
-                            FVLw9Q1h4k.RemoveAt(intCheck);
+                            nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         // The 32-bit value 4 bytes after the marker is kept as the checksum.
-                        cg.Position = (long)FVLw9Q1h4k[intCheck] + 4;
-                        intChecksum = ch.ReadInt32();
+                        fsBuff.Position = (long)nodePageMarkers[intCheck] + 4;
+                        intChecksum = brBuff.ReadInt32();
                         objBlockLeafNodeBTHPageProperty = new BlockLeafNodeBTHPageProperty();
 
                         // Read Leaf Node at page offset.
-                        cg.Position = (long)FVLw9Q1h4k[intCheck] - 496;
-                        objBlockLeafNodeBTHPageProperty.lFileOffset = cg.Position;
+                        fsBuff.Position = (long)nodePageMarkers[intCheck] - 496;
+                        objBlockLeafNodeBTHPageProperty.lFileOffset = fsBuff.Position;
                         objBlockLeafNodeBTHPageProperty.intLevel = intN1Test;
                         // The trailer count is passed as the item count. readDescLeafNode refuses
                         // counts above 20.
                         objBlockLeafNodeBTHPageProperty.intItemCountOffset = intBTHSig;
                         objBlockLeafNodeBTHPageProperty.intChecksum = intChecksum;
                         objBlockLeafNodeBTHPageProperty.collEntries = new ArrayList();
-                        objBlockLeafNodeBTHPageProperty.byData = ch.ReadBytes(512);
+                        objBlockLeafNodeBTHPageProperty.byData = brBuff.ReadBytes(512);
 
                         // Assuming the node validation passed, add it to the dictionary of unique desc nodes.
-                        cg.Position = (long)FVLw9Q1h4k[intCheck] - 496;
-                        readDescLeafNode(ref _dicNodeNBT, objBlockLeafNodeBTHPageProperty, ch, cg);
+                        fsBuff.Position = (long)nodePageMarkers[intCheck] - 496;
+                        readDescLeafNode(ref _dicNodeNBT, objBlockLeafNodeBTHPageProperty, brBuff, fsBuff);
                     }
                     catch (Exception)
                     {
-                        FVLw9Q1h4k.RemoveAt(intCheck);
+                        nodePageMarkers.RemoveAt(intCheck);
                     }
                 }
-                intEntrySize = FVLw9Q1h4k.Count;
+                intEntrySize = nodePageMarkers.Count;
                 m_objLogFile.Info("validateDescNode : Desc nodes validated successfully; Initial Count = " + intTotalNodes.ToString() + " Final Count = " + intEntrySize.ToString() + " Rejected Node = " + (intTotalNodes - intEntrySize).ToString());
             }
             catch (Exception p_Exception)

@@ -92,8 +92,8 @@ namespace PrinoVex.Recovery.Email {
          int finalCount = 0;
          BlockLeafNodeBTHPageProperty node;
          try {
-            initialCount = nTfwY38GpL.Count;
-            index = (nTfwY38GpL.Count - 1);
+            initialCount = indexPageMarkers.Count;
+            index = (indexPageMarkers.Count - 1);
             // Walks the list from the end so RemoveAt never shifts entries that are still to be
             // visited.
             for (;( index >= 0); index--) {
@@ -101,10 +101,10 @@ namespace PrinoVex.Recovery.Email {
                   // For a marker at offset m, the page runs from m-496 to m+16, which is the 512
                   // bytes read below. For example, a marker at 1000 covers 504..1016. Markers that
                   // would put the page outside the file are dropped.
-                  if ((((long) nTfwY38GpL[index]) - 496) < 0 ||
-                     ((((long) nTfwY38GpL[index]) + 16) >
-                        this.cg.Length)) {
-                     nTfwY38GpL.RemoveAt(index);
+                  if ((((long) indexPageMarkers[index]) - 496) < 0 ||
+                     ((((long) indexPageMarkers[index]) + 16) >
+                        this.fsBuff.Length)) {
+                     indexPageMarkers.RemoveAt(index);
                      continue;
                   }
                   entryCount = 0;
@@ -115,52 +115,52 @@ namespace PrinoVex.Recovery.Email {
                   // The four bytes at m-8..m-5 are entry count, max entries, entry size and level.
                   // A leaf page must have 1..20 entries, max 20, size 24 and level 0, or the
                   // marker is rejected.
-                  this.cg.Position = ((((long) nTfwY38GpL[index]) - 8));
-                  entryCount = ch.ReadByte();
+                  this.fsBuff.Position = ((((long) indexPageMarkers[index]) - 8));
+                  entryCount = brBuff.ReadByte();
                   if ((entryCount <= 0) || (entryCount > 20)) {
-                     nTfwY38GpL.RemoveAt(index);
+                     indexPageMarkers.RemoveAt(index);
                      continue;
                   }
-                  maxEntries = ch.ReadByte();
+                  maxEntries = brBuff.ReadByte();
                   if (maxEntries != 20) {
-                     nTfwY38GpL.RemoveAt(index);
+                     indexPageMarkers.RemoveAt(index);
                      continue;
                   }
-                  entrySize = ch.ReadByte();
+                  entrySize = brBuff.ReadByte();
                   if (entrySize != 24) {
-                     nTfwY38GpL.RemoveAt(index);
+                     indexPageMarkers.RemoveAt(index);
                      continue;
                   }
-                  level = ch.ReadByte();
+                  level = brBuff.ReadByte();
                   if (level != 0) {
-                     nTfwY38GpL.RemoveAt(index);
+                     indexPageMarkers.RemoveAt(index);
                      continue;
                   }
                   // The 32-bit value at m+4 is stored as the node's intChecksum.
-                  this.cg.Position = ((((long) nTfwY38GpL[index]) + 4));
-                  pageValue = ch.ReadInt32();
+                  this.fsBuff.Position = ((((long) indexPageMarkers[index]) + 4));
+                  pageValue = brBuff.ReadInt32();
                   node = new BlockLeafNodeBTHPageProperty();
-                  this.cg.Position = ((((long) nTfwY38GpL[index]) - 496));
-                  node.lFileOffset = this.cg.Position;
+                  this.fsBuff.Position = ((((long) indexPageMarkers[index]) - 496));
+                  node.lFileOffset = this.fsBuff.Position;
                   node.intLevel = level;
                   node.intItemCountOffset = entryCount;
                   node.intChecksum = pageValue;
                   node.collEntries = new ArrayList();
-                  node.byData = ch.ReadBytes(512);
+                  node.byData = brBuff.ReadBytes(512);
                   // Rewinds to the page start because ReadBytes(512) left the stream at m+16. The
                   // leaf entries are read from the start of the page. At most 20 entries of 24
                   // bytes use 480 bytes, so with a marker at 1000 they end at 984, before the
                   // header at 992.
-                  this.cg.Position = ((((long) nTfwY38GpL[index]) - 496));
+                  this.fsBuff.Position = ((((long) indexPageMarkers[index]) - 496));
                   // The result is ignored, so a page whose entries fail to read still keeps its
                   // marker in the list.
-                  readIndexLeafNode(cj, node, ch, cg);
+                  readIndexLeafNode(_dicNodeBBT, node, brBuff, fsBuff);
                } catch (System.Exception) {
                   // A marker is removed on any read error for its page.
-                  nTfwY38GpL.RemoveAt(index);
+                  indexPageMarkers.RemoveAt(index);
                }
             }
-            finalCount = nTfwY38GpL.Count;
+            finalCount = indexPageMarkers.Count;
             m_objLogFile.Info(
                "validateIndexNode : Index nodes validated successfully; Initial Count = " +
                initialCount.ToString() + " Final Count = " + finalCount.ToString() +
@@ -226,7 +226,7 @@ namespace PrinoVex.Recovery.Email {
          ushort nodePageMarker = 0;
          ushort indexPageMarker = 0;
          ushort heapMarker = 0;
-         ushort extraMarker = 0;
+         ushort compressibleHeapMarker = 0;
          ushort value = 0;
          int lastProgress = 0;
          int progress = 0;
@@ -239,81 +239,81 @@ namespace PrinoVex.Recovery.Email {
             , long>();
          Dictionary<long, long> indexOffsets = new Dictionary<long, long>();
          Dictionary<long, long> heapOffsets = new Dictionary<long, long>();
-         Dictionary<long, long> extraOffsets = new Dictionary<long, long>();
+         Dictionary<long, long> compressibleHeapOffsets = new Dictionary<long, long>();
          nodePageMarker = 33153;
          indexPageMarker = 32896;
          heapMarker = 48364;
-         extraMarker = 37887;
-         FVLw9Q1h4k = new ArrayList();
-         nTfwY38GpL = new ArrayList();
-         NL8wOufWUd = new ArrayList();
-         PrWwEeAWrA = new ArrayList();
-         cg.Position = 0;
+         compressibleHeapMarker = 37887;
+         nodePageMarkers = new ArrayList();
+         indexPageMarkers = new ArrayList();
+         heapMarkers = new ArrayList();
+         compressibleHeapMarkers = new ArrayList();
+         fsBuff.Position = 0;
          try {
             int offset = 0;
-            // Reads the file in 10000-byte chunks. After each read, cg.Position is the end of the
-            // chunk, so a marker's absolute offset is cg.Position - buffer.Length + offset.
-            while ((cg.Position < rc4wo6NF2H) && ((buffer = ch.ReadBytes(10000)).Length >
+            // Reads the file in 10000-byte chunks. After each read, fsBuff.Position is the end of the
+            // chunk, so a marker's absolute offset is fsBuff.Position - buffer.Length + offset.
+            while ((fsBuff.Position < lFileLength) && ((buffer = brBuff.ReadBytes(10000)).Length >
                   0)) {
                try {
                   bufferStream = new MemoryStream(buffer);
                   bufferReader = new BinaryReader(bufferStream);
                   offset = 0;
                   // Stops two bytes short of the chunk end so ReadUInt16 never runs past the
-                  // buffer. The second test keeps it from reading past rc4wo6NF2H.
-                  for (;((offset < (buffer.Length - 2)) && (((cg.Position - buffer.Length) + offset) < (rc4wo6NF2H - 2)));
+                  // buffer. The second test keeps it from reading past lFileLength.
+                  for (;((offset < (buffer.Length - 2)) && (((fsBuff.Position - buffer.Length) + offset) < (lFileLength - 2)));
                      offset++) {
                      bufferStream.Position = ((long) offset);
                      value = bufferReader.ReadUInt16();
                      // At any one offset, only the first matching marker is recorded, checked in
-                     // the order index, node, heap, extra.
+                     // the order index, node, heap, compressible heap.
                      if (indexPageMarker == value) {
-                        if (!indexOffsets.ContainsKey((cg.Position -
+                        if (!indexOffsets.ContainsKey((fsBuff.Position -
                            buffer.Length) +
                            offset)) {
-                           indexOffsets.Add((cg.Position - buffer.Length) +
+                           indexOffsets.Add((fsBuff.Position - buffer.Length) +
                               offset,
-                              (cg.Position - buffer.Length) +
+                              (fsBuff.Position - buffer.Length) +
                                  offset);
-                           nTfwY38GpL.Add(((
-                              cg.Position -
+                           indexPageMarkers.Add(((
+                              fsBuff.Position -
                               buffer.Length) +
                               offset));
                         }
                      } else {
                         if (nodePageMarker == value) {
-                           if (!nodeOffsets.ContainsKey((cg.Position - buffer.Length) +
+                           if (!nodeOffsets.ContainsKey((fsBuff.Position - buffer.Length) +
                               offset)) {
-                              nodeOffsets.Add((cg.Position - buffer.Length) + offset,
-                                 (cg.Position - buffer.Length) +
+                              nodeOffsets.Add((fsBuff.Position - buffer.Length) + offset,
+                                 (fsBuff.Position - buffer.Length) +
                                     offset);
-                              FVLw9Q1h4k.Add(((
-                                 cg.Position -
+                              nodePageMarkers.Add(((
+                                 fsBuff.Position -
                                  buffer.Length) +
                                  offset));
                            }
                         } else {
                            if (heapMarker == value) {
-                              if (!heapOffsets.ContainsKey((cg.Position -
+                              if (!heapOffsets.ContainsKey((fsBuff.Position -
                                  buffer.Length) +
                                  offset)) {
                                  heapOffsets.Add(
-                                    (cg.Position - buffer.Length) + offset,
-                                    (cg.Position - buffer.Length) +
+                                    (fsBuff.Position - buffer.Length) + offset,
+                                    (fsBuff.Position - buffer.Length) +
                                        offset);
-                                 NL8wOufWUd.Add(((
-                                    cg.Position -
+                                 heapMarkers.Add(((
+                                    fsBuff.Position -
                                     buffer.Length) +
                                     offset));
                               }
                            } else {
-                              if (extraMarker == value) {
-                                 if (!extraOffsets.ContainsKey((cg.Position - buffer.Length) +
+                              if (compressibleHeapMarker == value) {
+                                 if (!compressibleHeapOffsets.ContainsKey((fsBuff.Position - buffer.Length) +
                                     offset)) {
-                                    extraOffsets.Add(
-                                       (cg.Position - buffer.Length) + offset,
-                                       (cg.Position - buffer.Length) + offset);
-                                    PrWwEeAWrA.Add(((cg.Position - buffer.Length) +
+                                    compressibleHeapOffsets.Add(
+                                       (fsBuff.Position - buffer.Length) + offset,
+                                       (fsBuff.Position - buffer.Length) + offset);
+                                    compressibleHeapMarkers.Add(((fsBuff.Position - buffer.Length) +
                                        offset));
                                  }
                               } else {
@@ -321,7 +321,7 @@ namespace PrinoVex.Recovery.Email {
                                  // which leaves 22..30 for the validation steps. For example,
                                  // position 5,000,000 of 20,000,000 reports 5. Progress is only
                                  // updated at offsets that hold no marker.
-                                 progress = ((int) ((cg.Position * 20) / rc4wo6NF2H));
+                                 progress = ((int) ((fsBuff.Position * 20) / lFileLength));
                                  if ((ContactsFound != null) && (progress > lastProgress) && (progress <=
                                        15)) {
                                     ContactsFound(progress, 0);
@@ -336,18 +336,18 @@ namespace PrinoVex.Recovery.Email {
                   // the next chunk. Offsets in the overlap are found twice, and the four
                   // dictionaries keep each one from being added twice. This step is skipped within
                   // the last 500 bytes so the loop can reach the end.
-                  if ((rc4wo6NF2H - cg.Position) > 500) {
-                     cg.Position -= 500;
+                  if ((lFileLength - fsBuff.Position) > 500) {
+                     fsBuff.Position -= 500;
                   }
                } catch (System.Exception ex) {
                   m_objLogFile.Fatal(
                      "findObjectsMarker: Exception at file offset : " +
-                     cg.Position + "file size : " +
-                     rc4wo6NF2H + "; Exception 1: " +
+                     fsBuff.Position + "file size : " +
+                     lFileLength + "; Exception 1: " +
                      ex.Message);
                   // Any failure inside a chunk ends the scan unless the position is already past
-                  // rc4wo6NF2H.
-                  if (rc4wo6NF2H < cg.Position) {
+                  // lFileLength.
+                  if (lFileLength < fsBuff.Position) {
                      continue;
                   }
                   break;

@@ -597,9 +597,9 @@ namespace PrinoVex.Recovery.Email
         {
             // Both constructors create the same three lookup dictionaries and configure log4net.
             // Any change here must be made in both.
-            cj = new Dictionary<long, FileOffsetEntry>();
+            _dicNodeBBT = new Dictionary<long, FileOffsetEntry>();
             _dicNodeNBT = new Dictionary<long, DescriptorNode>();
-            uYrw3FD47l = new Dictionary<int, MapInfo>();
+            _dicPidToPropID = new Dictionary<int, MapInfo>();
             log4net.Config.XmlConfigurator.Configure();
         }
 
@@ -610,9 +610,9 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PSTReader(string strFileName)
         {
-            cj = new Dictionary<long, FileOffsetEntry>();
+            _dicNodeBBT = new Dictionary<long, FileOffsetEntry>();
             _dicNodeNBT = new Dictionary<long, DescriptorNode>();
-            uYrw3FD47l = new Dictionary<int, MapInfo>();
+            _dicPidToPropID = new Dictionary<int, MapInfo>();
             log4net.Config.XmlConfigurator.Configure();
             // This constructor opens and reads the file at once. Its success or failure is only
             // logged, since a constructor cannot return it.
@@ -637,14 +637,14 @@ namespace PrinoVex.Recovery.Email
             // name, lets Close be called again safely. Open relies on this before each new file.
             try
             {
-                if (ch != null)
-                    ch.Close();
+                if (brBuff != null)
+                    brBuff.Close();
 
-                if (cg != null)
-                    cg.Close();
+                if (fsBuff != null)
+                    fsBuff.Close();
 
-                ch = null;
-                cg = null;
+                brBuff = null;
+                fsBuff = null;
                 PSTReader.m_objLogFile.Info("Close: File " + sStorepoath + " closed successfully");
                 sStorepoath = string.Empty;
             }
@@ -690,10 +690,10 @@ namespace PrinoVex.Recovery.Email
                     return false;
                 }
                 sStorepoath = strFileName;
-                cg = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
-                ch = new BinaryReader(cg);
+                fsBuff = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
+                brBuff = new BinaryReader(fsBuff);
                 // The file length is recorded once at open time, from the stream.
-                rc4wo6NF2H = cg.Length;
+                lFileLength = fsBuff.Length;
                 PSTReader.m_objLogFile.Info("Open: File " + strFileName + " opened successfully");
             }
             catch (System.Exception e)

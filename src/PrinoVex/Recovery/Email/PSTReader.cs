@@ -45,11 +45,11 @@ namespace PrinoVex.Recovery.Email
         /// <summary>
         /// Contains filestream buffer
         /// </summary>
-        private FileStream cg;
+        private FileStream fsBuff;
         /// <summary>
         /// Contains binaryreader
         /// </summary>
-        private BinaryReader ch;
+        private BinaryReader brBuff;
         /// <summary>
         /// Contains arraylist of Attachment block pointers
         /// </summary>
@@ -89,7 +89,7 @@ namespace PrinoVex.Recovery.Email
         /// <summary>
         /// Contains BBT
         /// </summary>
-        private Dictionary<Int64, FileOffsetEntry> cj = null;
+        private Dictionary<Int64, FileOffsetEntry> _dicNodeBBT = null;
         /// <summary>
         /// Contains NBT
         /// </summary>
@@ -97,27 +97,27 @@ namespace PrinoVex.Recovery.Email
         /// <summary>
         /// Contains Pidtagmapping with PropType of each tag
         /// </summary>
-        private Dictionary<int, MapInfo> uYrw3FD47l = null;
+        private Dictionary<int, MapInfo> _dicPidToPropID = null;
         /// <summary>
         /// Contains the file length recorded by Open
         /// </summary>
-        private long rc4wo6NF2H = 0;
+        private long lFileLength = 0;
         /// <summary>
         /// Contains the offsets of the node-table page markers
         /// </summary>
-        private ArrayList FVLw9Q1h4k = null;
+        private ArrayList nodePageMarkers = null;
         /// <summary>
         /// Contains the offsets of the block-table page markers
         /// </summary>
-        private ArrayList nTfwY38GpL = null;
+        private ArrayList indexPageMarkers = null;
         /// <summary>
         /// Contains the offsets of the heap markers
         /// </summary>
-        private ArrayList NL8wOufWUd = null;
+        private ArrayList heapMarkers = null;
         /// <summary>
         /// Contains the offsets of the permuted heap markers
         /// </summary>
-        private ArrayList PrWwEeAWrA = null;
+        private ArrayList compressibleHeapMarkers = null;
 
         public static log4net.ILog m_objLogFile = log4net.LogManager.GetLogger(typeof(PSTReader));
 
@@ -439,14 +439,14 @@ namespace PrinoVex.Recovery.Email
 
                         DescriptorEntry.Properties objPSTDataInformation = new DescriptorEntry.Properties();
 
-                        if (ilocalBBTptr > 0 && (this.cj).TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.cg.Length)
+                        if (ilocalBBTptr > 0 && (this._dicNodeBBT).TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.fsBuff.Length)
                         {
                             // iOffset starts at 0 for every node and is set here; DataFill adds a
                             // row only when it comes back as 1 or 3, so a node whose data block is
                             // skipped adds no row.
                             recoverData(ref iOffset, ref iBlockpoint, ref objBTTable, ref objPSTDataInformation);
                         }                       
-                        if (ilocalNBTptr > 0 && this.cj.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.cg.Length)
+                        if (ilocalNBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.fsBuff.Length)
                         {
                             // HeaderRecords is created only when the subnode block is valid; otherwise
                             // it is left as the new DescriptorEntry.Properties set it.
@@ -525,7 +525,7 @@ namespace PrinoVex.Recovery.Email
 
                     MapInfo objMapinfo;
                     string sStr = string.Empty;
-                    if (this.uYrw3FD47l.TryGetValue(ipidtag, out objMapinfo))
+                    if (this._dicPidToPropID.TryGetValue(ipidtag, out objMapinfo))
                     {
                         // An itemSize of -1 marks a named property that carries its own string name;
                         // any other value replaces the tag before the name lookup.
