@@ -10,7 +10,7 @@ namespace PrinoVex.Email
     {
         internal long lFileOffset;
         internal int intLevel;
-        internal int intItemCountOffset;
+        internal int intItemCount;
         internal int intChecksum;
         internal ArrayList collEntries;
         internal byte[] byData;

@@ -20,16 +20,16 @@ namespace PrinoVex.Email
             /// <summary>
             /// The decoded heap pages, byte arrays in page order.
             /// </summary>
-            internal ArrayList itemProperties;
+            internal ArrayList heapPages;
             /// <summary>
             /// One RecordOffsets for each heap page that parsed.
             /// </summary>
-            internal ArrayList propertyRecord;
+            internal ArrayList heapPageMaps;
             internal ArrayList eProperties;
             /// <summary>
             /// Subnode values keyed by subnode id.
             /// </summary>
-            internal Dictionary<int, RecordPropertyIndexData> HeaderRecords;
+            internal Dictionary<int, RecordPropertyIndexData> SubNodes;
             internal ArrayList indexEntries;
             internal ArrayList blockList;
             internal int nEntries;
@@ -44,10 +44,10 @@ namespace PrinoVex.Email
             internal struct PropertyEntry
             {
                 internal short IndexNo;
-                internal short TypeCode;
-                internal short valueCode;
+                internal short wPropId;
+                internal short wPropType;
                 internal int refValue;
-                internal short DataEntryOffset;
+                internal short BlockIndex;
                 internal long DataBeginOffset;
                 internal int Size;
                 internal byte[] bigValue;

@@ -3,7 +3,7 @@ using System;
 namespace PrinoVex.Email
 {
     /// <summary>
-    /// One named-property map entry. itemSize holds the numeric name, or -1 when sItemResult holds
+    /// One named-property map entry. iPid holds the numeric name, or -1 when sName holds
     /// the string name.
     /// </summary>
     struct MapInfo
@@ -11,7 +11,7 @@ namespace PrinoVex.Email
         internal int refIdCode;
         internal int refTypeCode;
         internal int MapIndex;
-        internal string sItemResult;
-        internal int itemSize;
+        internal string sName;
+        internal int iPid;
     }
 }

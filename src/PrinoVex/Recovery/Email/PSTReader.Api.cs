@@ -530,7 +530,7 @@ namespace PrinoVex.Recovery.Email
         {
             try
             {
-                objCompBlock.itemProperties = new System.Collections.ArrayList();
+                objCompBlock.heapPages = new System.Collections.ArrayList();
                 if (!decryptNodePage(1, objBPref, ref objCompBlock))
                 {
                     return false;
@@ -538,7 +538,7 @@ namespace PrinoVex.Recovery.Email
                 // The sub-message index starts at 0 for the sub-block read. It is advanced by one
                 // before the messages are read.
                 objCompBlock.recordCount = 0;
-                objCompBlock.propertyRecord = new System.Collections.ArrayList();
+                objCompBlock.heapPageMaps = new System.Collections.ArrayList();
                 if (!readPageMetaData(0, ref objCompBlock))
                 {
                     return false;
@@ -567,11 +567,11 @@ namespace PrinoVex.Recovery.Email
         {
             try
             {
-                objCompBlock.itemProperties = new System.Collections.ArrayList();
+                objCompBlock.heapPages = new System.Collections.ArrayList();
                 if (decryptNodePage(1, objBPref, ref objCompBlock) == false)
                     return false;
                 objCompBlock.recordCount = 0;
-                objCompBlock.propertyRecord = new System.Collections.ArrayList();
+                objCompBlock.heapPageMaps = new System.Collections.ArrayList();
                 if (readPageMetaData(0, ref objCompBlock) == false)
                     return false;
                 objCompBlock.recordCount = objCompBlock.recordCount + 1;

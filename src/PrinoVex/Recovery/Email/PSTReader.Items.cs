@@ -61,9 +61,9 @@ namespace PrinoVex.Recovery.Email
             if (nidOffset > 0 && _dicNodeBBT.TryGetValue(nidOffset, out nidEntry) &&
                 nidEntry.DataBlockOffset + nidEntry.DataSize <= fsBuff.Length)
             {
-                // HeaderRecords must exist before readBTreeBlock runs, because it adds one record
+                // SubNodes must exist before readBTreeBlock runs, because it adds one record
                 // per index entry.
-                cProps.HeaderRecords = new Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
+                cProps.SubNodes = new Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
                 if (!readBTreeBlock(ref blockType, ref nidEntry, ref cProps))
                     return false;
             }
@@ -76,18 +76,18 @@ namespace PrinoVex.Recovery.Email
             foreach (DescriptorEntry.Properties.PropertyEntry property in cProps.eProperties)
             {
                 eProperty = property;
-                // TypeCode 0x0003 holds the 8-byte mapping entries and 0x0004 holds the
+                // Property id 0x0003 holds the 8-byte mapping entries and 0x0004 holds the
                 // length-prefixed name strings. Each is counted so that a node carrying either one
                 // twice can be rejected below.
-                if (eProperty.TypeCode == 0x0003)
+                if (eProperty.wPropId == 0x0003)
                 {
                     this.GetItemValue(ref cProps, ref eProperty, ref objValue);
-                    // This cast needs the property's value code to be 0x102. Any other value code
+                    // This cast needs the property's type to be 0x102. Any other type
                     // makes GetItemValue return a string or null instead of a byte array.
                     arrEntry = (byte[])objValue;
                     cntEntry = cntEntry + 1;
                 }
-                if (eProperty.TypeCode == 0x0004)
+                if (eProperty.wPropId == 0x0004)
                 {
                     this.GetItemValue(ref cProps, ref eProperty, ref objValue);
                     arrNames = (byte[])objValue;
@@ -125,7 +125,7 @@ namespace PrinoVex.Recovery.Email
                         rpilength.MapIndex = (br2.ReadUInt16() & 0xffff) + 32768;
                         // When bit 0 of the type word is set, refIdCode is a byte offset into the
                         // name stream. When it is clear, refIdCode is kept as a numeric value in
-                        // itemSize.
+                        // iPid.
                         if ((rpilength.refTypeCode & 0x0001) == 0x0001)
                         {
                             int datalen = 0;
@@ -142,14 +142,14 @@ namespace PrinoVex.Recovery.Email
                             // yields 5 characters read from byte 12.
                             if (datalen > 0 && rpilength.refIdCode >= 0 && rpilength.refIdCode + datalen + 4 <= arrNames.Length)
                             {
-                                rpilength.sItemResult = String.Empty;
-                                rpilength.itemSize = -1;
-                                rpilength.sItemResult = Encoding.Unicode.GetString(arrNames, rpilength.refIdCode + 4, datalen);
+                                rpilength.sName = String.Empty;
+                                rpilength.iPid = -1;
+                                rpilength.sName = Encoding.Unicode.GetString(arrNames, rpilength.refIdCode + 4, datalen);
                             }
                         }
                         else
                         {/* itemReference.wRefIdCode contains the variable type attribute */
-                            rpilength.itemSize = rpilength.refIdCode;
+                            rpilength.iPid = rpilength.refIdCode;
                         }
                         // Dictionary.Add throws on a repeated MapIndex. That exception is not
                         // caught in this method.
@@ -168,10 +168,10 @@ namespace PrinoVex.Recovery.Email
                             int cnt = 0;
                             foreach (KeyValuePair<int, MapInfo> itr in _dicPidToPropID)
                             {
-                                if (itr.Value.sItemResult != null)
-                                    sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.sItemResult);
+                                if (itr.Value.sName != null)
+                                    sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.sName);
                                 else
-                                    sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.itemSize.ToString("x"));
+                                    sw.WriteLine("{0},{1},{2},{3},{4}", ++cnt, itr.Value.refIdCode.ToString("x"), itr.Value.MapIndex.ToString("x"), itr.Value.refTypeCode.ToString("x"), itr.Value.iPid.ToString("x"));
                             }
                             sw.Close();
                         }
@@ -402,14 +402,14 @@ namespace PrinoVex.Recovery.Email
         {
             try
             {
-                crops.itemProperties = new ArrayList();
+                crops.heapPages = new ArrayList();
                 // A normal block has a single page, so both the value data and the record offsets
                 // are read from page 0.
                 if (decryptNodePage(0, entry, ref crops) == false)
                     return false;
 
                 crops.recordCount = 0;
-                crops.propertyRecord = new ArrayList();
+                crops.heapPageMaps = new ArrayList();
                 if (readPageMetaData(0, ref crops) == false)
                     return false;
 
@@ -432,7 +432,7 @@ namespace PrinoVex.Recovery.Email
         #region readBTreeBlock
 
         /// <summary>
-        /// Parses a subnode index block into crops.indexEntries and crops.HeaderRecords. passCount
+        /// Parses a subnode index block into crops.indexEntries and crops.SubNodes. passCount
         /// is passed by ref, so a reset made here is also seen by the caller.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -512,8 +512,8 @@ namespace PrinoVex.Recovery.Email
                         else
                             decryptNodePage(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
                     }
-                    // HeaderRecords.Add throws on a repeated property id.
-                    crops.HeaderRecords.Add(index.propertyID, wPropValue);
+                    // SubNodes.Add throws on a repeated property id.
+                    crops.SubNodes.Add(index.propertyID, wPropValue);
                 }
                 // Returns true even when the scan stopped early, as long as the header was valid.
                 return true;
@@ -576,9 +576,9 @@ namespace PrinoVex.Recovery.Email
                 {
                     return false;
                 }
-                if (crops.itemProperties == null)
+                if (crops.heapPages == null)
                 {
-                    crops.itemProperties = new ArrayList();
+                    crops.heapPages = new ArrayList();
                 }
                 if (cLevel == wRA.Count)
                 {
@@ -592,10 +592,10 @@ namespace PrinoVex.Recovery.Email
                 if (wRA.Count == cLevel)
                 {
                     crops.recordCount = 0;
-                    crops.propertyRecord = new ArrayList();
+                    crops.heapPageMaps = new ArrayList();
                     // One record-offset list is built for each page loaded above, in the same
-                    // order, so page n's offsets sit at propertyRecord[n].
-                    for (int cntRec = 0; cntRec < crops.itemProperties.Count; cntRec++)
+                    // order, so page n's offsets sit at heapPageMaps[n].
+                    for (int cntRec = 0; cntRec < crops.heapPages.Count; cntRec++)
                     {
                         if (readPageMetaData(cntRec, ref crops) == false)
                             return false;
@@ -637,11 +637,11 @@ namespace PrinoVex.Recovery.Email
 
             try
             {
-                if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.itemProperties.Count && crops.mapPageNo < crops.propertyRecord.Count)
+                if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.heapPages.Count && crops.mapPageNo < crops.heapPageMaps.Count)
                 {
-                    if (crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets.Count)
+                    if (crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets.Count)
                     {
-                        tmp_array = (byte[])crops.itemProperties[crops.mapPageNo];
+                        tmp_array = (byte[])crops.heapPages[crops.mapPageNo];
                         ss_p = new MemoryStream(tmp_array);
                         br_p = new BinaryReader(ss_p);
 
@@ -649,14 +649,14 @@ namespace PrinoVex.Recovery.Email
                         tmp2 = 0;
                         tmp3 = 0;
 
-                        ss_p.Position = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo];
-                        tmp2 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                        ss_p.Position = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                        tmp2 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo];
                         // The end of the record is the next record's start offset. For the last
                         // record tmp3 stays 0, so the count is not positive and no entries are
                         // read.
-                        if (crops.mapRecordNo + 1 < ((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets.Count)
+                        if (crops.mapRecordNo + 1 < ((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets.Count)
                         {
-                            tmp3 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo + 1];
+                            tmp3 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo + 1];
                         }
 
                         // Each entry takes 8 bytes. For example, offsets 12 and 60 give 6 entries.
@@ -686,14 +686,14 @@ namespace PrinoVex.Recovery.Email
 
                             DescriptorEntry.Properties.PropertyEntry popt = new DescriptorEntry.Properties.PropertyEntry();
                             popt.IndexNo = (short)(tmp22 & 0xffff);
-                            // The entry layout is a 2-byte type code, a 2-byte value code and 4
+                            // The entry layout is a 2-byte property id, a 2-byte property type and 4
                             // bytes of inline value or reference.
-                            popt.TypeCode = br_p.ReadInt16();
-                            popt.valueCode = br_p.ReadInt16();
+                            popt.wPropId = br_p.ReadInt16();
+                            popt.wPropType = br_p.ReadInt16();
                             tmp4 = br_p.ReadInt32();
                             popt.refValue = tmp4;
                             crops.eProperties.Add(popt);
-                            if (popt.TypeCode == 0x1A)
+                            if (popt.wPropId == 0x1A)
                             {
                                 ClassifyIPMFolders(ref itemClass, ref crops, ref popt);
                             }
@@ -801,41 +801,41 @@ namespace PrinoVex.Recovery.Email
 
             try
             {
-                if (pOption.valueCode == 0x02)
+                if (pOption.wPropType == 0x02)
                 {
                     // Codes 0x02, 0x03 and 0x0A are stored inline in refValue, so no data is read
                     // for them.
                     valueObject = pOption.refValue.ToString();
                 }
-                else if (pOption.valueCode == 0x03)
+                else if (pOption.wPropType == 0x03)
                 {
                     valueObject = pOption.refValue.ToString();
                 }
-                else if (pOption.valueCode == 0x04)
+                else if (pOption.wPropType == 0x04)
                 {
-                    GetOffsetValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadFloatValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x05)
+                else if (pOption.wPropType == 0x05)
                 {
-                    GetBinaryValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadDoubleValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x06)
+                else if (pOption.wPropType == 0x06)
                 {
                     ReadUInt64Value(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x07)
+                else if (pOption.wPropType == 0x07)
                 {
                     ReadDateValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x0A)
+                else if (pOption.wPropType == 0x0A)
                 {
                     valueObject = pOption.refValue.ToString();
                 }
-                else if (pOption.valueCode == 0x0B)
+                else if (pOption.wPropType == 0x0B)
                 {
                     // Only bit 0 of the inline value is used as the boolean, giving "1" or "0".
                     if ((pOption.refValue & 1) == 1)
@@ -844,32 +844,32 @@ namespace PrinoVex.Recovery.Email
                         sTypeCodeValue = "0";
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x14)
+                else if (pOption.wPropType == 0x14)
                 {
                     ReadInt64Value(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x1E)
+                else if (pOption.wPropType == 0x1E)
                 {
                     ReadAnsiStringValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x1F)
+                else if (pOption.wPropType == 0x1F)
                 {
                     ReadUnicodeStringValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x40)
+                else if (pOption.wPropType == 0x40)
                 {
                     ReadTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x48)
+                else if (pOption.wPropType == 0x48)
                 {
                     ReadGuidValue(ref crops, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
-                else if (pOption.valueCode == 0x102)
+                else if (pOption.wPropType == 0x102)
                 {
                     byte[] binaryValue = new byte[0];
                     ReadBinaryValue(ref crops, ref pOption, ref binaryValue);
@@ -878,7 +878,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (System.Exception e)
             {
-                string sDebugInfo = "Page No = " + pOption.DataEntryOffset;
+                string sDebugInfo = "Page No = " + pOption.BlockIndex;
                 sDebugInfo = sDebugInfo + ", Begin Offset = " + pOption.DataBeginOffset;
                 sDebugInfo = sDebugInfo + ", RefValue = " + pOption.refValue.ToString("x");
                 m_objLogFile.Fatal("getItemValue : Exception reading item value; param(" + sDebugInfo + "); Exception : " + e.Message);
@@ -890,19 +890,19 @@ namespace PrinoVex.Recovery.Email
         /// the record or entry is out of range.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void GetOffsetValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        private static void ReadFloatValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
         {
             float temp_val_flt = 0;
-            if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.itemProperties.Count && crops.mapPageNo < crops.propertyRecord.Count &&
-                 crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets.Count)
+            if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.heapPages.Count && crops.mapPageNo < crops.heapPageMaps.Count &&
+                 crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets.Count)
             {
-                int dataBegin = (int)((DescriptorEntry.Properties.RecordOffsets)crops.propertyRecord[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                int dataBegin = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo];
                 if ((dataBegin + pOption.IndexNo * 8) >= 0 &&
-                    (dataBegin + pOption.IndexNo * 8) + 8 < ((Byte[])crops.itemProperties[crops.mapPageNo]).Length)
+                    (dataBegin + pOption.IndexNo * 8) + 8 < ((Byte[])crops.heapPages[crops.mapPageNo]).Length)
                 {
                     // With a record start of 16 and IndexNo 3, the entry starts at 40 and the
                     // float is read from 44.
-                    temp_val_flt = BitConverter.ToSingle(((Byte[])crops.itemProperties[crops.mapPageNo]),
+                    temp_val_flt = BitConverter.ToSingle(((Byte[])crops.heapPages[crops.mapPageNo]),
                         dataBegin + pOption.IndexNo * 8 + 4);
                 }
             }
@@ -911,20 +911,20 @@ namespace PrinoVex.Recovery.Email
 
 
         /// <summary>
-        /// Reads a double from page DataEntryOffset at DataBeginOffset, but only when ResolvePropertyLocation
+        /// Reads a double from page BlockIndex at DataBeginOffset, but only when ResolvePropertyLocation
         /// left bigValue null. Otherwise, or when the position is out of range, the result is "0".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void GetBinaryValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        private void ReadDoubleValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
         {
             double lvalue = 0;
 
             sTypeCodeValue = String.Empty;
             ResolvePropertyLocation(ref crops, ref pOption);
-            if (pOption.bigValue == null && pOption.DataEntryOffset >= 0 && pOption.DataEntryOffset < crops.itemProperties.Count &&
-                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])crops.itemProperties[(int)pOption.DataEntryOffset]).Length)
+            if (pOption.bigValue == null && pOption.BlockIndex >= 0 && pOption.BlockIndex < crops.heapPages.Count &&
+                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])crops.heapPages[(int)pOption.BlockIndex]).Length)
             {
-                lvalue = System.BitConverter.ToDouble((byte[])crops.itemProperties[(int)pOption.DataEntryOffset], (int)pOption.DataBeginOffset);
+                lvalue = System.BitConverter.ToDouble((byte[])crops.heapPages[(int)pOption.BlockIndex], (int)pOption.DataBeginOffset);
             }
 
             sTypeCodeValue = lvalue.ToString();

@@ -23,11 +23,11 @@ namespace PrinoVex.Recovery.Email
             BinaryReader p_ContactDataReader;
             try
             {
-                if (p_Index < 0 || p_Index >= p_Contact.itemProperties.Count)
+                if (p_Index < 0 || p_Index >= p_Contact.heapPages.Count)
                 {
                     return false;
                 }
-                arr = (byte[])p_Contact.itemProperties[p_Index];
+                arr = (byte[])p_Contact.heapPages[p_Index];
                 p_ContactDataStream = new MemoryStream(arr);
                 p_ContactDataReader = new BinaryReader(p_ContactDataStream);
                 // Pages shorter than 8 bytes cannot hold the signature words and heap id read
@@ -123,7 +123,7 @@ namespace PrinoVex.Recovery.Email
                     // The header is read only when both split indices are in range. Otherwise the
                     // header keeps whatever values it already held, and only the signature check
                     // below decides.
-                    if (intBlockIndex >= 0 && intBlockIndex < p_Contact.itemProperties.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.Offsets.Count)
+                    if (intBlockIndex >= 0 && intBlockIndex < p_Contact.heapPages.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.Offsets.Count)
                     {
                         // The heap index is mapped to a byte offset through the allocation list
                         // built above.
@@ -146,9 +146,9 @@ namespace PrinoVex.Recovery.Email
                     p_Contact.mapPageNo = intBlockIndex;
                     p_Contact.mapRecordNo = intHeapIndex;
                 }
-                // The page info is added only on success. propertyRecord therefore holds
+                // The page info is added only on success. heapPageMaps therefore holds
                 // entries only for pages that parsed.
-                p_Contact.propertyRecord.Add(pageinfoHeapPage);
+                p_Contact.heapPageMaps.Add(pageinfoHeapPage);
                 return true;
             }
 
@@ -187,7 +187,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         byheader = new byte[0];
                     }
-                    p_sData.itemProperties.Add(byheader);
+                    p_sData.heapPages.Add(byheader);
                 }
                 else if (p_isLastDesc == 1)
                 {
@@ -201,7 +201,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         byheader = new byte[0];
                     }
-                    p_sData.itemProperties.Add(byheader);
+                    p_sData.heapPages.Add(byheader);
                 }
                 else if (p_isLastDesc == 2)
                 {
@@ -213,7 +213,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         byheader = new byte[0];
                     }
-                    p_sData.itemProperties.Add(byheader);
+                    p_sData.heapPages.Add(byheader);
                 }
                 return true;
             }
@@ -910,7 +910,7 @@ namespace PrinoVex.Recovery.Email
         bool readDescLeafNode(ref Dictionary<long, DescriptorNode> p_DictionaryList, BlockLeafNodeBTHPageProperty p_BlockLeafNodeBTHPageProperty, BinaryReader p_objReader, FileStream p_objStream)
         {
             // Rejects missing objects and item counts outside 0..20 before anything is read.
-            if (p_DictionaryList == null || p_objReader == null || p_objStream == null || p_BlockLeafNodeBTHPageProperty.intItemCountOffset < 0 || p_BlockLeafNodeBTHPageProperty.intItemCountOffset > 20)
+            if (p_DictionaryList == null || p_objReader == null || p_objStream == null || p_BlockLeafNodeBTHPageProperty.intItemCount < 0 || p_BlockLeafNodeBTHPageProperty.intItemCount > 20)
             {
                 m_objLogFile.Fatal("readDescLeafNode : Some objects are uninitialized");
                 return false;
@@ -919,7 +919,7 @@ namespace PrinoVex.Recovery.Email
             {
                 // Each entry is 32 bytes (4+4+8+8+4+4), matching the 0x20 entry size checked by
                 // the validator. The stream must already sit at the first entry.
-                for (int i = 0; i < 20 && i < p_BlockLeafNodeBTHPageProperty.intItemCountOffset; i++)
+                for (int i = 0; i < 20 && i < p_BlockLeafNodeBTHPageProperty.intItemCount; i++)
                 {
 
                     #region Read the descriptor node
@@ -1058,7 +1058,7 @@ namespace PrinoVex.Recovery.Email
                         objBlockLeafNodeBTHPageProperty.intLevel = intN1Test;
                         // The trailer count is passed as the item count. readDescLeafNode refuses
                         // counts above 20.
-                        objBlockLeafNodeBTHPageProperty.intItemCountOffset = intBTHSig;
+                        objBlockLeafNodeBTHPageProperty.intItemCount = intBTHSig;
                         objBlockLeafNodeBTHPageProperty.intChecksum = intChecksum;
                         objBlockLeafNodeBTHPageProperty.collEntries = new ArrayList();
                         objBlockLeafNodeBTHPageProperty.byData = brBuff.ReadBytes(512);

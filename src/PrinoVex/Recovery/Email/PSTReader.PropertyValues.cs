@@ -8,7 +8,7 @@ namespace PrinoVex.Recovery.Email
     public partial class PSTReader
     {
         /// <summary>
-        /// Resolves where a property's value lives and fills in Size, DataBeginOffset, DataEntryOffset and
+        /// Resolves where a property's value lives and fills in Size, DataBeginOffset, BlockIndex and
         /// bigValue on the entry, in place; the Read*Value methods depend on this running first.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] private void ResolvePropertyLocation(ref DescriptorEntry.Properties context, ref DescriptorEntry.Properties.PropertyEntry entry)
@@ -19,7 +19,7 @@ namespace PrinoVex.Recovery.Email
             {
                 DescriptorEntry.Properties.RecordPropertyIndexData subNode;
                 subNode = default(DescriptorEntry.Properties.RecordPropertyIndexData);
-                if (context.HeaderRecords!=null && context.HeaderRecords.TryGetValue(entry.refValue, out subNode))
+                if (context.SubNodes!=null && context.SubNodes.TryGetValue(entry.refValue, out subNode))
                 {
                     // A matched sub-node with null recordValue leaves Size at 0 and bigValue as it was.
                     entry.Size = 0;
@@ -42,22 +42,22 @@ namespace PrinoVex.Recovery.Email
                 // Splits the reference into a block index and an allocation index; both stay -1
                 // unless GetvaluesFromRef sets them.
                 GetvaluesFromRef(entry.refValue, ref blockIndex, ref allocationIndex);
-                if (blockIndex >= 0 && blockIndex < context.propertyRecord.Count)
+                if (blockIndex >= 0 && blockIndex < context.heapPageMaps.Count)
                 {
-                    if (allocationIndex >= 0 && allocationIndex < ((DescriptorEntry.Properties.RecordOffsets)context.propertyRecord[blockIndex]).Offsets.Count)
+                    if (allocationIndex >= 0 && allocationIndex < ((DescriptorEntry.Properties.RecordOffsets)context.heapPageMaps[blockIndex]).Offsets.Count)
                     {
-                        start = (int)((DescriptorEntry.Properties.RecordOffsets)context.propertyRecord[blockIndex]).Offsets[allocationIndex];
+                        start = (int)((DescriptorEntry.Properties.RecordOffsets)context.heapPageMaps[blockIndex]).Offsets[allocationIndex];
                         end = start;
                         // The next allocation's offset marks the end of this one; for the last
                         // allocation end stays equal to start, so Size comes out 0.
-                        if (allocationIndex + 1 < ((DescriptorEntry.Properties.RecordOffsets)context.propertyRecord[blockIndex]).Offsets.Count)
+                        if (allocationIndex + 1 < ((DescriptorEntry.Properties.RecordOffsets)context.heapPageMaps[blockIndex]).Offsets.Count)
                         {
-                            end = (int)((DescriptorEntry.Properties.RecordOffsets)context.propertyRecord[blockIndex]).Offsets[allocationIndex + 1];
+                            end = (int)((DescriptorEntry.Properties.RecordOffsets)context.heapPageMaps[blockIndex]).Offsets[allocationIndex + 1];
                         }
                     }
                     // Set whenever the block index is in range, even if the allocation index is
                     // not.
-                    entry.DataEntryOffset = (short)blockIndex;
+                    entry.BlockIndex = (short)blockIndex;
                 }
                 // DataBeginOffset is 0 when either index was out of range; callers still check the block
                 // bounds before reading.
@@ -70,7 +70,7 @@ namespace PrinoVex.Recovery.Email
                 entry.Size = 0;
                 return;
             }
-            // A zero reference clears bigValue and leaves Size, DataBeginOffset and DataEntryOffset unchanged.
+            // A zero reference clears bigValue and leaves Size, DataBeginOffset and BlockIndex unchanged.
             entry.bigValue = null;
         }
         [MethodImpl(MethodImplOptions.NoInlining)] private void ReadInt64Value(ref DescriptorEntry.Properties context, ref DescriptorEntry.Properties.PropertyEntry entry, ref string value)
@@ -79,9 +79,9 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // The read runs only when the value sits in a heap block; if the checks fail, number
             // stays 0 and the result is "0".
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
-                number = BitConverter.ToInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
+                number = BitConverter.ToInt64((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset);
             }
             value = number.ToString();
         }
@@ -91,9 +91,9 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // The strict less-than also rejects a value whose eight bytes end exactly at the end
             // of the block.
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
-                number = BitConverter.ToInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
+                number = BitConverter.ToInt64((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset);
             }
             // The number is read as a FILETIME, so a failed read gives 0 and then the local time
             // of 1601-01-01, not an empty string.
@@ -104,9 +104,9 @@ namespace PrinoVex.Recovery.Email
         {
             UInt64 number = 0;
             ResolvePropertyLocation(ref context, ref entry);
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
-                number = BitConverter.ToUInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
+                number = BitConverter.ToUInt64((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset);
             }
             value = number.ToString();
         }
@@ -114,10 +114,10 @@ namespace PrinoVex.Recovery.Email
         {
             value = "";
             ResolvePropertyLocation(ref context, ref entry);
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + entry.Size < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + entry.Size < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
                 // ANSI strings are decoded with the Western Windows code page, 1252.
-                value = Encoding.GetEncoding(1252).GetString((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, entry.Size);
+                value = Encoding.GetEncoding(1252).GetString((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset, entry.Size);
             }
             // A value too large for the heap is stored in a sub-node.
             if (entry.bigValue != null)
@@ -131,9 +131,9 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // Size is a byte count; UTF-16 uses two bytes per character, so 10 bytes give five
             // characters.
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + entry.Size < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.DataBeginOffset + entry.Size < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
-                value = Encoding.Unicode.GetString((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, entry.Size);
+                value = Encoding.Unicode.GetString((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset, entry.Size);
                 return;
             }
             // Sub-node data is read only after the heap attempt fails; its Size came from the
@@ -147,9 +147,9 @@ namespace PrinoVex.Recovery.Email
         {
             Int64 number = 0L;
             ResolvePropertyLocation(ref context, ref entry);
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 8 < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
-                number = BitConverter.ToInt64((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset);
+                number = BitConverter.ToInt64((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset);
             }
             DateTime timestamp = DateTime.FromFileTime(number);
             value = timestamp.ToString();
@@ -162,9 +162,9 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // Needs 16 bytes plus at least one more after them in the block; otherwise value stays
             // "".
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 16 < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + 16 < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
-                Array.Copy((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, guidBytes, 0, 16);
+                Array.Copy((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset, guidBytes, 0, 16);
                 guid = new Guid(guidBytes);
                 value = guid.ToString();
             }
@@ -176,10 +176,10 @@ namespace PrinoVex.Recovery.Email
             ResolvePropertyLocation(ref context, ref entry);
             // Size must be positive here, so a zero-length heap value also falls back to the empty
             // array.
-            if (entry.bigValue == null && entry.DataEntryOffset >= 0 && entry.DataEntryOffset < context.itemProperties.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + entry.Size < ((byte[])context.itemProperties[entry.DataEntryOffset]).Length)
+            if (entry.bigValue == null && entry.BlockIndex >= 0 && entry.BlockIndex < context.heapPages.Count && entry.DataBeginOffset >= 0L && entry.Size > 0 && entry.DataBeginOffset + entry.Size < ((byte[])context.heapPages[entry.BlockIndex]).Length)
             {
                 value = new byte[entry.Size];
-                Array.Copy((byte[])context.itemProperties[entry.DataEntryOffset], (int)entry.DataBeginOffset, value, 0, entry.Size);
+                Array.Copy((byte[])context.heapPages[entry.BlockIndex], (int)entry.DataBeginOffset, value, 0, entry.Size);
                 return;
             }
             if (entry.bigValue != null)

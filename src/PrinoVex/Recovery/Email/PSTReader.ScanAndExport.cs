@@ -17,10 +17,10 @@ namespace PrinoVex.Recovery.Email {
          BlockLeafNodeBTHPageProperty indexNode,
          BinaryReader reader,
          FileStream stream) {
-         // intItemCountOffset must be 0..20, matching the max-entries check in validateIndexNode.
+         // intItemCount must be 0..20, matching the max-entries check in validateIndexNode.
          if ((p_DictionaryList == null) || (reader == null) || (stream == null) ||
-            (indexNode.intItemCountOffset <
-            0) || (indexNode.intItemCountOffset >
+            (indexNode.intItemCount <
+            0) || (indexNode.intItemCount >
                20)) {
             m_objLogFile.Fatal(
                "readIndexLeafNode : Some objects are uninitialized");
@@ -30,7 +30,7 @@ namespace PrinoVex.Recovery.Email {
          FileOffsetEntry entry, existing;
          bool duplicate, result;
          try {
-            for (index = 0; ((index < 20) && (index < indexNode.intItemCountOffset)); index++) {
+            for (index = 0; ((index < 20) && (index < indexNode.intItemCount)); index++) {
                entry = new FileOffsetEntry();
                // Records the entry's file offset before its fields are read.
                entry.FileOffset = stream.Position;
@@ -143,7 +143,7 @@ namespace PrinoVex.Recovery.Email {
                   this.fsBuff.Position = ((((long) indexPageMarkers[index]) - 496));
                   node.lFileOffset = this.fsBuff.Position;
                   node.intLevel = level;
-                  node.intItemCountOffset = entryCount;
+                  node.intItemCount = entryCount;
                   node.intChecksum = pageValue;
                   node.collEntries = new ArrayList();
                   node.byData = brBuff.ReadBytes(512);

@@ -448,16 +448,16 @@ namespace PrinoVex.Recovery.Email
                         }                       
                         if (ilocalNBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.fsBuff.Length)
                         {
-                            // HeaderRecords is created only when the subnode block is valid; otherwise
+                            // SubNodes is created only when the subnode block is valid; otherwise
                             // it is left as the new DescriptorEntry.Properties set it.
-                            objPSTDataInformation.HeaderRecords = new System.Collections.Generic.Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
+                            objPSTDataInformation.SubNodes = new System.Collections.Generic.Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
                             readBTreeBlock(ref iBlockpoint, ref objBTTable1, ref objPSTDataInformation);
                         }
                         
                         DataFill(ref objPSTDataInformation, iOffset);
                         // The raw bytes are released once the row is filled, so memory does not
                         // build up across nodes.
-                        objPSTDataInformation.itemProperties = null;
+                        objPSTDataInformation.heapPages = null;
                         if (this.ContactsFound != null)
                         {
                             iPercent += 1;
@@ -527,15 +527,15 @@ namespace PrinoVex.Recovery.Email
                     string sStr = string.Empty;
                     if (this._dicPidToPropID.TryGetValue(ipidtag, out objMapinfo))
                     {
-                        // An itemSize of -1 marks a named property that carries its own string name;
+                        // An iPid of -1 marks a named property that carries its own string name;
                         // any other value replaces the tag before the name lookup.
-                        if (objMapinfo.itemSize != -1)
+                        if (objMapinfo.iPid != -1)
                         {
-                            ipidtag = objMapinfo.itemSize;
+                            ipidtag = objMapinfo.iPid;
                         }
                         else
                         {
-                            sStr = objMapinfo.sItemResult;
+                            sStr = objMapinfo.sName;
                         }
                     }
                     if ((sStr == string.Empty) && (!GetPropertyName(ipidtag, ref sStr)))
@@ -1048,9 +1048,9 @@ namespace PrinoVex.Recovery.Email
 
                     objParseNode = obj;
                     // Properties of type 258 are skipped and get no column.
-                    if (objParseNode.valueCode != 258)
+                    if (objParseNode.wPropType != 258)
                     {
-                        sColName = objParseNode.TypeCode.ToString("x");
+                        sColName = objParseNode.wPropId.ToString("x");
                         if (_tblContacts.Columns.IndexOf(sColName) == -1)
                         {
                             _tblContacts.Columns.Add(sColName);
