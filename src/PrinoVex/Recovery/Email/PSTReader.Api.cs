@@ -525,7 +525,7 @@ namespace PrinoVex.Recovery.Email
         /// The first failing step makes the method return false.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readCompressibleBCBlock(ref int dwCountRef, ref FileOffsetEntry objBPref,
+        private bool readCompressibleBCBlock(ref int itemClass, ref FileOffsetEntry objBPref,
             ref DescriptorEntry.Properties objCompBlock)
         {
             try
@@ -544,7 +544,7 @@ namespace PrinoVex.Recovery.Email
                     return false;
                 }
                 objCompBlock.recordCount = objCompBlock.recordCount + 1;
-                if (!extractDataFromPropertyRecord(ref dwCountRef, ref objCompBlock))
+                if (!extractDataFromPropertyRecord(ref itemClass, ref objCompBlock))
                 {
                     return false;
                 }
@@ -563,7 +563,7 @@ namespace PrinoVex.Recovery.Email
         /// Any exception is logged with the block offset.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readStrongBCBlock(ref int dwCountRef, ref FileOffsetEntry objBPref, ref DescriptorEntry.Properties objCompBlock)
+        private bool readStrongBCBlock(ref int itemClass, ref FileOffsetEntry objBPref, ref DescriptorEntry.Properties objCompBlock)
         {
             try
             {
@@ -575,7 +575,7 @@ namespace PrinoVex.Recovery.Email
                 if (readPageMetaData(0, ref objCompBlock) == false)
                     return false;
                 objCompBlock.recordCount = objCompBlock.recordCount + 1;
-                if (extractDataFromPropertyRecord(ref dwCountRef, ref objCompBlock) == false)
+                if (extractDataFromPropertyRecord(ref itemClass, ref objCompBlock) == false)
                     return false;
                 return true;
             }

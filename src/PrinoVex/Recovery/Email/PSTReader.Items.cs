@@ -29,10 +29,10 @@ namespace PrinoVex.Recovery.Email
             DescriptorEntry.Properties.PropertyEntry eProperty;
             byte[] arrEntry = null;
             byte[] arrNames = null;
-            Stream s2 = null;
-            BinaryReader br2 = null;
-            Stream s3 = null;
-            BinaryReader br3 = null;
+            Stream entryStream = null;
+            BinaryReader entryReader = null;
+            Stream nameStream = null;
+            BinaryReader nameReader = null;
             int cntEntry = 0, cntNames = 0, itemClass = 0, blockType = 0, noOfMappings = 0;
             long descOffset = 0, nidOffset = 0;
             object objValue = new object();
@@ -102,58 +102,58 @@ namespace PrinoVex.Recovery.Email
                 {
                     noOfMappings = arrEntry.Length / 8;
 
-                    s2 = new MemoryStream(arrEntry);
-                    br2 = new BinaryReader(s2);
-                    s3 = new MemoryStream(arrNames);
-                    br3 = new BinaryReader(s3);
+                    entryStream = new MemoryStream(arrEntry);
+                    entryReader = new BinaryReader(entryStream);
+                    nameStream = new MemoryStream(arrNames);
+                    nameReader = new BinaryReader(nameStream);
 
-                    s2.Position = 0;
-                    s3.Position = 0;
+                    entryStream.Position = 0;
+                    nameStream.Position = 0;
 
                     for (int cntr = 0; cntr < noOfMappings; cntr++)
                     {
-                        MapInfo rpilength;
-                        rpilength = new MapInfo();
+                        MapInfo mapInfo;
+                        mapInfo = new MapInfo();
 
                         // Each entry is laid out as a 2-byte reference, 2 bytes that are skipped,
                         // a 2-byte type word and a 2-byte index.
-                        rpilength.refIdCode = br2.ReadUInt16() & 0xffff;
-                        s2.Position = s2.Position + 2;
-                        rpilength.refTypeCode = br2.ReadUInt16() & 0xffff;
+                        mapInfo.refIdCode = entryReader.ReadUInt16() & 0xffff;
+                        entryStream.Position = entryStream.Position + 2;
+                        mapInfo.refTypeCode = entryReader.ReadUInt16() & 0xffff;
                         // Stored indexes are relative to 0x8000, so a stored word of 5 becomes map
                         // key 0x8005.
-                        rpilength.MapIndex = (br2.ReadUInt16() & 0xffff) + 32768;
+                        mapInfo.MapIndex = (entryReader.ReadUInt16() & 0xffff) + 32768;
                         // When bit 0 of the type word is set, refIdCode is a byte offset into the
                         // name stream. When it is clear, refIdCode is kept as a numeric value in
                         // iPid.
-                        if ((rpilength.refTypeCode & 0x0001) == 0x0001)
+                        if ((mapInfo.refTypeCode & 0x0001) == 0x0001)
                         {
                             int datalen = 0;
                             // The 4-byte length prefix is read only when all of it lies inside the
                             // name stream. Otherwise datalen stays 0 and no name is set.
-                            if (rpilength.refIdCode >= 0 && rpilength.refIdCode + 4 < arrNames.Length)
+                            if (mapInfo.refIdCode >= 0 && mapInfo.refIdCode + 4 < arrNames.Length)
                             {
-                                s3.Position = rpilength.refIdCode;
-                                datalen = br3.ReadInt32();
+                                nameStream.Position = mapInfo.refIdCode;
+                                datalen = nameReader.ReadInt32();
                             }
 
                             // The name is UTF-16, and datalen is its length in bytes. For example,
                             // an offset of 8 with a length of 10 needs 22 bytes in the stream and
                             // yields 5 characters read from byte 12.
-                            if (datalen > 0 && rpilength.refIdCode >= 0 && rpilength.refIdCode + datalen + 4 <= arrNames.Length)
+                            if (datalen > 0 && mapInfo.refIdCode >= 0 && mapInfo.refIdCode + datalen + 4 <= arrNames.Length)
                             {
-                                rpilength.sName = String.Empty;
-                                rpilength.iPid = -1;
-                                rpilength.sName = Encoding.Unicode.GetString(arrNames, rpilength.refIdCode + 4, datalen);
+                                mapInfo.sName = String.Empty;
+                                mapInfo.iPid = -1;
+                                mapInfo.sName = Encoding.Unicode.GetString(arrNames, mapInfo.refIdCode + 4, datalen);
                             }
                         }
                         else
                         {/* itemReference.wRefIdCode contains the variable type attribute */
-                            rpilength.iPid = rpilength.refIdCode;
+                            mapInfo.iPid = mapInfo.refIdCode;
                         }
                         // Dictionary.Add throws on a repeated MapIndex. That exception is not
                         // caught in this method.
-                        _dicPidToPropID.Add(rpilength.MapIndex, rpilength);
+                        _dicPidToPropID.Add(mapInfo.MapIndex, mapInfo);
                     }
                     // The CSV trace is written only when the debug folder exists. Any failure
                     // while writing it is ignored, so it never changes the result.
@@ -341,7 +341,7 @@ namespace PrinoVex.Recovery.Email
         /// Any other type fails.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool recoverData(ref int itemClass, ref int blockType, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        private bool recoverData(ref int itemClass, ref int blockType, ref FileOffsetEntry entry, ref DescriptorEntry.Properties cProps)
         {
             bool retValue = true;
             try
@@ -354,28 +354,28 @@ namespace PrinoVex.Recovery.Email
                 }
                 if (blockType == 3)
                 {
-                    if (!readArrayBlock(ref itemClass, ref entry, ref crops))
+                    if (!readArrayBlock(ref itemClass, ref entry, ref cProps))
                     {
                         retValue = false;
                     }
                 }
                 else if (blockType == 0)
                 {
-                    if (!recoverNormal(ref itemClass, ref entry, ref crops))
+                    if (!recoverNormal(ref itemClass, ref entry, ref cProps))
                     {
                         retValue = false;
                     }
                 }
                 else if (blockType == 1)
                 {
-                    if (!readCompressibleBCBlock(ref itemClass, ref entry, ref crops))
+                    if (!readCompressibleBCBlock(ref itemClass, ref entry, ref cProps))
                     {
                         retValue = false;
                     }
                 }
                 else if (blockType == 2)
                 {
-                    if (!readStrongBCBlock(ref itemClass, ref entry, ref crops))
+                    if (!readStrongBCBlock(ref itemClass, ref entry, ref cProps))
                     {
                         retValue = false;
                     }
@@ -398,26 +398,26 @@ namespace PrinoVex.Recovery.Email
         #region readNormalBCBlock
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool recoverNormal(ref int itemClass, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        private bool recoverNormal(ref int itemClass, ref FileOffsetEntry entry, ref DescriptorEntry.Properties cProps)
         {
             try
             {
-                crops.heapPages = new ArrayList();
+                cProps.heapPages = new ArrayList();
                 // A normal block has a single page, so both the value data and the record offsets
                 // are read from page 0.
-                if (decryptNodePage(0, entry, ref crops) == false)
+                if (decryptNodePage(0, entry, ref cProps) == false)
                     return false;
 
-                crops.recordCount = 0;
-                crops.heapPageMaps = new ArrayList();
-                if (readPageMetaData(0, ref crops) == false)
+                cProps.recordCount = 0;
+                cProps.heapPageMaps = new ArrayList();
+                if (readPageMetaData(0, ref cProps) == false)
                     return false;
 
                 // recordCount is set to 1 for the single page. extractDataFromPropertyRecord then
                 // replaces it with the number of property entries.
-                crops.recordCount += 1;
+                cProps.recordCount += 1;
 
-                if (extractDataFromPropertyRecord(ref itemClass, ref crops) == false)
+                if (extractDataFromPropertyRecord(ref itemClass, ref cProps) == false)
                     return false;
                 return true;
             }
@@ -432,11 +432,11 @@ namespace PrinoVex.Recovery.Email
         #region readBTreeBlock
 
         /// <summary>
-        /// Parses a subnode index block into crops.indexEntries and crops.SubNodes. passCount
+        /// Parses a subnode index block into cProps.indexEntries and cProps.SubNodes. encryptionType
         /// is passed by ref, so a reset made here is also seen by the caller.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readBTreeBlock(ref int passCount, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        private bool readBTreeBlock(ref int encryptionType, ref FileOffsetEntry entry, ref DescriptorEntry.Properties cProps)
         {
             fsBuff.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
             brBuff.ReadByte();
@@ -462,8 +462,8 @@ namespace PrinoVex.Recovery.Email
                 FileOffsetEntry wrdDescRec;
                 wrdDescRec = new FileOffsetEntry();
 
-                crops.indexEntries = new ArrayList();
-                ArrayList arl = crops.indexEntries;
+                cProps.indexEntries = new ArrayList();
+                ArrayList arl = cProps.indexEntries;
                 bool blnData = false, blnDesc = false;
 
                 long pos = entry.DataBlockOffset + 8;
@@ -499,21 +499,21 @@ namespace PrinoVex.Recovery.Email
                     if ((index.propertyID & 0xf) == 0xf)
                     {
                         wPropValue.recordValue = null;
-                        // A passCount of 3 or 4 is reset to 1 before the value is read.
-                        if (passCount == 3 || passCount == 4)
-                            passCount = 1;
+                        // An encryptionType of 3 or 4 is reset to 1 before the value is read.
+                        if (encryptionType == 3 || encryptionType == 4)
+                            encryptionType = 1;
 
                         int datItemType = 0;
                         getEncryptionType(ref datItemType, ref wrdDataRec);
                         if (datItemType == 3)
                         {
-                            readArrayBlock(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
+                            readArrayBlock(encryptionType, wrdDataRec, ref cProps, ref wPropValue.recordValue);
                         }
                         else
-                            decryptNodePage(passCount, wrdDataRec, ref crops, ref wPropValue.recordValue);
+                            decryptNodePage(encryptionType, wrdDataRec, ref cProps, ref wPropValue.recordValue);
                     }
                     // SubNodes.Add throws on a repeated property id.
-                    crops.SubNodes.Add(index.propertyID, wPropValue);
+                    cProps.SubNodes.Add(index.propertyID, wPropValue);
                 }
                 // Returns true even when the scan stopped early, as long as the header was valid.
                 return true;
@@ -528,13 +528,13 @@ namespace PrinoVex.Recovery.Email
         /// with the layout type of the first child.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool readArrayBlock(ref int itemClass, ref FileOffsetEntry entry, ref DescriptorEntry.Properties crops)
+        private bool readArrayBlock(ref int itemClass, ref FileOffsetEntry entry, ref DescriptorEntry.Properties cProps)
         {
-            FileOffsetEntry wrd, wrd3;
-            ArrayList wRA = null;
+            FileOffsetEntry childEntry, firstChild;
+            ArrayList childBlocks = null;
             int cLevel = 0, cEnt = 0;
             long bidRef = 0;
-            int tmp2 = 0, tmp3 = 0;
+            int childIndex = 0, childEncryptionType = 0;
             try {
                 fsBuff.Seek(entry.DataBlockOffset, SeekOrigin.Begin);
 
@@ -543,28 +543,28 @@ namespace PrinoVex.Recovery.Email
                 // bytes are the entry count stored in nEntries.
                 cLevel = brBuff.ReadInt16() & 65535;
                 cEnt = brBuff.ReadInt32();
-                crops.nEntries = cEnt;
-                crops.blockList = new ArrayList();
-                wRA = crops.blockList;
+                cProps.nEntries = cEnt;
+                cProps.blockList = new ArrayList();
+                childBlocks = cProps.blockList;
 
-                for (tmp2 = 0; tmp2 < cLevel && fsBuff.Position + 8 <= fsBuff.Length; tmp2++)
+                for (childIndex = 0; childIndex < cLevel && fsBuff.Position + 8 <= fsBuff.Length; childIndex++)
                 {
                     bidRef = 0;
-                    wrd = new FileOffsetEntry();
+                    childEntry = new FileOffsetEntry();
                     bidRef = brBuff.ReadInt64();
-                    if (bidRef <= 0 || !_dicNodeBBT.TryGetValue(bidRef, out wrd))
+                    if (bidRef <= 0 || !_dicNodeBBT.TryGetValue(bidRef, out childEntry))
                         break;                    
-                    wRA.Add(wrd);
+                    childBlocks.Add(childEntry);
                 }
                 // The item is rejected unless every one of the cLevel references resolved.
-                if (wRA != null && wRA.Count != cLevel)
+                if (childBlocks != null && childBlocks.Count != cLevel)
                 {
                     return false;
                 }
-                if ((wRA != null) && (wRA.Count >= 1))
+                if ((childBlocks != null) && (childBlocks.Count >= 1))
                 {
-                    wrd3 = (FileOffsetEntry)wRA[0];
-                    getEncryptionType(ref tmp3, ref wrd3); 
+                    firstChild = (FileOffsetEntry)childBlocks[0];
+                    getEncryptionType(ref childEncryptionType, ref firstChild); 
                 }
                 else
                 {
@@ -572,37 +572,37 @@ namespace PrinoVex.Recovery.Email
                 }
                 // Only layouts 0, 1 and 2 are read from child pages. A nested array block is
                 // rejected.
-                if (tmp3 != 1 && tmp3 != 2 && tmp3 != 0)
+                if (childEncryptionType != 1 && childEncryptionType != 2 && childEncryptionType != 0)
                 {
                     return false;
                 }
-                if (crops.heapPages == null)
+                if (cProps.heapPages == null)
                 {
-                    crops.heapPages = new ArrayList();
+                    cProps.heapPages = new ArrayList();
                 }
-                if (cLevel == wRA.Count)
+                if (cLevel == childBlocks.Count)
                 {
-                    foreach (FileOffsetEntry wref in wRA)
+                    foreach (FileOffsetEntry wref in childBlocks)
                     {
-                        if (!decryptNodePage(tmp3, wref, ref crops))
+                        if (!decryptNodePage(childEncryptionType, wref, ref cProps))
                             return false;
                     }
                 }
 
-                if (wRA.Count == cLevel)
+                if (childBlocks.Count == cLevel)
                 {
-                    crops.recordCount = 0;
-                    crops.heapPageMaps = new ArrayList();
+                    cProps.recordCount = 0;
+                    cProps.heapPageMaps = new ArrayList();
                     // One record-offset list is built for each page loaded above, in the same
                     // order, so page n's offsets sit at heapPageMaps[n].
-                    for (int cntRec = 0; cntRec < crops.heapPages.Count; cntRec++)
+                    for (int cntRec = 0; cntRec < cProps.heapPages.Count; cntRec++)
                     {
-                        if (readPageMetaData(cntRec, ref crops) == false)
+                        if (readPageMetaData(cntRec, ref cProps) == false)
                             return false;
-                        crops.recordCount += 1;
+                        cProps.recordCount += 1;
                     }
 
-                    if (extractDataFromPropertyRecord(ref itemClass, ref crops) == false)
+                    if (extractDataFromPropertyRecord(ref itemClass, ref cProps) == false)
                         return false;
                     return true;
                 }
@@ -623,51 +623,51 @@ namespace PrinoVex.Recovery.Email
         /// This method reads the property entries of the current map record and determines the item's IPM class.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool extractDataFromPropertyRecord(ref int itemClass, ref DescriptorEntry.Properties crops)
+        private bool extractDataFromPropertyRecord(ref int itemClass, ref DescriptorEntry.Properties cProps)
         {
-            int tmp1 = 0;
-            int tmp2 = 0;
-            int tmp3 = 0;
+            int entryCount = 0;
+            int recordStart = 0;
+            int recordEnd = 0;
             int tmp4 = 0;
 
-            byte[] tmp_array = null;
-            Stream ss_p = null;
-            BinaryReader br_p = null;
+            byte[] pageData = null;
+            Stream pageStream = null;
+            BinaryReader pageReader = null;
             System.IO.StreamWriter p_objClassTrace = null;
 
             try
             {
-                if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.heapPages.Count && crops.mapPageNo < crops.heapPageMaps.Count)
+                if (cProps.mapPageNo >= 0 && cProps.mapPageNo < cProps.heapPages.Count && cProps.mapPageNo < cProps.heapPageMaps.Count)
                 {
-                    if (crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets.Count)
+                    if (cProps.mapRecordNo >= 0 && cProps.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets.Count)
                     {
-                        tmp_array = (byte[])crops.heapPages[crops.mapPageNo];
-                        ss_p = new MemoryStream(tmp_array);
-                        br_p = new BinaryReader(ss_p);
+                        pageData = (byte[])cProps.heapPages[cProps.mapPageNo];
+                        pageStream = new MemoryStream(pageData);
+                        pageReader = new BinaryReader(pageStream);
 
-                        tmp1 = 0;
-                        tmp2 = 0;
-                        tmp3 = 0;
+                        entryCount = 0;
+                        recordStart = 0;
+                        recordEnd = 0;
 
-                        ss_p.Position = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo];
-                        tmp2 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                        pageStream.Position = (int)((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets[cProps.mapRecordNo];
+                        recordStart = (int)((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets[cProps.mapRecordNo];
                         // The end of the record is the next record's start offset. For the last
-                        // record tmp3 stays 0, so the count is not positive and no entries are
+                        // record recordEnd stays 0, so the count is not positive and no entries are
                         // read.
-                        if (crops.mapRecordNo + 1 < ((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets.Count)
+                        if (cProps.mapRecordNo + 1 < ((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets.Count)
                         {
-                            tmp3 = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo + 1];
+                            recordEnd = (int)((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets[cProps.mapRecordNo + 1];
                         }
 
                         // Each entry takes 8 bytes. For example, offsets 12 and 60 give 6 entries.
-                        tmp1 = (tmp3 - tmp2) / 8;
-                        crops.recordCount = tmp1;
+                        entryCount = (recordEnd - recordStart) / 8;
+                        cProps.recordCount = entryCount;
 
-                        crops.eProperties = new System.Collections.ArrayList();
+                        cProps.eProperties = new System.Collections.ArrayList();
                         // The trace file is opened only when the debug folder exists.
                         if (System.IO.Directory.Exists("c:\\Prinovex-Debug-Point-AddressBook"))
                         {
-                            string p_strFileName = "C:\\Prinovex-Debug-Point-AddressBook\\temp_MapRecord" + crops.nodeId.ToString("x") + ".csv";
+                            string p_strFileName = "C:\\Prinovex-Debug-Point-AddressBook\\temp_MapRecord" + cProps.nodeId.ToString("x") + ".csv";
                             System.IO.FileInfo p_objFileInfoTrace = new System.IO.FileInfo(p_strFileName);
                             p_objClassTrace = p_objFileInfoTrace.CreateText();
                             if (p_objClassTrace != null)
@@ -679,23 +679,23 @@ namespace PrinoVex.Recovery.Email
                         // itemClass starts at 0. When several 0x1A entries are present, the last
                         // one decides the class.
                         itemClass = 0;
-                        for (int tmp22 = 0; tmp22 < tmp1; tmp22++)
+                        for (int entryIndex = 0; entryIndex < entryCount; entryIndex++)
                         {
-                            tmp2 = 0;
-                            tmp3 = 0;
+                            recordStart = 0;
+                            recordEnd = 0;
 
                             DescriptorEntry.Properties.PropertyEntry popt = new DescriptorEntry.Properties.PropertyEntry();
-                            popt.IndexNo = (short)(tmp22 & 0xffff);
+                            popt.IndexNo = (short)(entryIndex & 0xffff);
                             // The entry layout is a 2-byte property id, a 2-byte property type and 4
                             // bytes of inline value or reference.
-                            popt.wPropId = br_p.ReadInt16();
-                            popt.wPropType = br_p.ReadInt16();
-                            tmp4 = br_p.ReadInt32();
+                            popt.wPropId = pageReader.ReadInt16();
+                            popt.wPropType = pageReader.ReadInt16();
+                            tmp4 = pageReader.ReadInt32();
                             popt.refValue = tmp4;
-                            crops.eProperties.Add(popt);
+                            cProps.eProperties.Add(popt);
                             if (popt.wPropId == 0x1A)
                             {
-                                ClassifyIPMFolders(ref itemClass, ref crops, ref popt);
+                                ClassifyIPMFolders(ref itemClass, ref cProps, ref popt);
                             }
                         }
                         if (p_objClassTrace != null)
@@ -720,7 +720,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     p_objClassTrace.Close();
                 }
-                m_objLogFile.Fatal("readMappingRecord : Exception reading Map record(MapPageNo,MapRecordNo)=(" + crops.mapPageNo + "," + crops.mapRecordNo + "); Exception : " + e.Message);
+                m_objLogFile.Fatal("readMappingRecord : Exception reading Map record(MapPageNo,MapRecordNo)=(" + cProps.mapPageNo + "," + cProps.mapRecordNo + "); Exception : " + e.Message);
                 return false;
             }
         }
@@ -729,14 +729,14 @@ namespace PrinoVex.Recovery.Email
         /// This method maps the IPM message class of an item to its item class code.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ClassifyIPMFolders(ref int itemClass, ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry popt)
+        private void ClassifyIPMFolders(ref int itemClass, ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry popt)
         {
             string tmps = String.Empty;
             object obj = new object();
             itemClass = 0;
             try
             {
-                GetItemValue(ref crops, ref popt, ref obj);
+                GetItemValue(ref cProps, ref popt, ref obj);
                 tmps = (String)obj;
                 string p_strIPMClassType = tmps;
                 switch (p_strIPMClassType)
@@ -794,7 +794,7 @@ namespace PrinoVex.Recovery.Email
         /// This method gets the value of the passed property from the properties stream passed.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void GetItemValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref object valueObject)
+        private void GetItemValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref object valueObject)
         {
             String sTypeCodeValue = String.Empty;
             valueObject = null;
@@ -813,22 +813,22 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (pOption.wPropType == 0x04)
                 {
-                    ReadFloatValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadFloatValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x05)
                 {
-                    ReadDoubleValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadDoubleValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x06)
                 {
-                    ReadUInt64Value(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadUInt64Value(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x07)
                 {
-                    ReadDateValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadDateValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x0A)
@@ -846,33 +846,33 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (pOption.wPropType == 0x14)
                 {
-                    ReadInt64Value(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadInt64Value(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x1E)
                 {
-                    ReadAnsiStringValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadAnsiStringValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x1F)
                 {
-                    ReadUnicodeStringValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadUnicodeStringValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x40)
                 {
-                    ReadTimeValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadTimeValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x48)
                 {
-                    ReadGuidValue(ref crops, ref pOption, ref sTypeCodeValue);
+                    ReadGuidValue(ref cProps, ref pOption, ref sTypeCodeValue);
                     valueObject = sTypeCodeValue;
                 }
                 else if (pOption.wPropType == 0x102)
                 {
                     byte[] binaryValue = new byte[0];
-                    ReadBinaryValue(ref crops, ref pOption, ref binaryValue);
+                    ReadBinaryValue(ref cProps, ref pOption, ref binaryValue);
                     valueObject = binaryValue;
                 }
             }
@@ -890,19 +890,19 @@ namespace PrinoVex.Recovery.Email
         /// the record or entry is out of range.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void ReadFloatValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        private static void ReadFloatValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
         {
             float temp_val_flt = 0;
-            if (crops.mapPageNo >= 0 && crops.mapPageNo < crops.heapPages.Count && crops.mapPageNo < crops.heapPageMaps.Count &&
-                 crops.mapRecordNo >= 0 && crops.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets.Count)
+            if (cProps.mapPageNo >= 0 && cProps.mapPageNo < cProps.heapPages.Count && cProps.mapPageNo < cProps.heapPageMaps.Count &&
+                 cProps.mapRecordNo >= 0 && cProps.mapRecordNo < ((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets.Count)
             {
-                int dataBegin = (int)((DescriptorEntry.Properties.RecordOffsets)crops.heapPageMaps[crops.mapPageNo]).Offsets[crops.mapRecordNo];
+                int dataBegin = (int)((DescriptorEntry.Properties.RecordOffsets)cProps.heapPageMaps[cProps.mapPageNo]).Offsets[cProps.mapRecordNo];
                 if ((dataBegin + pOption.IndexNo * 8) >= 0 &&
-                    (dataBegin + pOption.IndexNo * 8) + 8 < ((Byte[])crops.heapPages[crops.mapPageNo]).Length)
+                    (dataBegin + pOption.IndexNo * 8) + 8 < ((Byte[])cProps.heapPages[cProps.mapPageNo]).Length)
                 {
                     // With a record start of 16 and IndexNo 3, the entry starts at 40 and the
                     // float is read from 44.
-                    temp_val_flt = BitConverter.ToSingle(((Byte[])crops.heapPages[crops.mapPageNo]),
+                    temp_val_flt = BitConverter.ToSingle(((Byte[])cProps.heapPages[cProps.mapPageNo]),
                         dataBegin + pOption.IndexNo * 8 + 4);
                 }
             }
@@ -915,16 +915,16 @@ namespace PrinoVex.Recovery.Email
         /// left bigValue null. Otherwise, or when the position is out of range, the result is "0".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ReadDoubleValue(ref DescriptorEntry.Properties crops, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        private void ReadDoubleValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
         {
             double lvalue = 0;
 
             sTypeCodeValue = String.Empty;
-            ResolvePropertyLocation(ref crops, ref pOption);
-            if (pOption.bigValue == null && pOption.BlockIndex >= 0 && pOption.BlockIndex < crops.heapPages.Count &&
-                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])crops.heapPages[(int)pOption.BlockIndex]).Length)
+            ResolvePropertyLocation(ref cProps, ref pOption);
+            if (pOption.bigValue == null && pOption.BlockIndex >= 0 && pOption.BlockIndex < cProps.heapPages.Count &&
+                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])cProps.heapPages[(int)pOption.BlockIndex]).Length)
             {
-                lvalue = System.BitConverter.ToDouble((byte[])crops.heapPages[(int)pOption.BlockIndex], (int)pOption.DataBeginOffset);
+                lvalue = System.BitConverter.ToDouble((byte[])cProps.heapPages[(int)pOption.BlockIndex], (int)pOption.DataBeginOffset);
             }
 
             sTypeCodeValue = lvalue.ToString();

@@ -161,7 +161,7 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool decryptNodePage(int p_isLastDesc, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData)
+        bool decryptNodePage(int p_intEncryptionType, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData)
         {
             byte[] byheader = null;
             Stream p_ContactDataStream = null;
@@ -173,12 +173,12 @@ namespace PrinoVex.Recovery.Email
 
                 // Only modes 0 (raw), 1 (compressible) and 2 (strong) are handled. Any other mode
                 // adds no page.
-                if (p_isLastDesc != 0 && p_isLastDesc != 1 && p_isLastDesc != 2)
+                if (p_intEncryptionType != 0 && p_intEncryptionType != 1 && p_intEncryptionType != 2)
                 {
                     return false;
                 }
 
-                if (p_isLastDesc == 0)
+                if (p_intEncryptionType == 0)
                 {
                     byheader = brBuff.ReadBytes(p_Node.DataSize);
                     // A short or failed read is stored as an empty array rather than skipped, so
@@ -189,7 +189,7 @@ namespace PrinoVex.Recovery.Email
                     }
                     p_sData.heapPages.Add(byheader);
                 }
-                else if (p_isLastDesc == 1)
+                else if (p_intEncryptionType == 1)
                 {
                     // When decoding fails, nothing is added and false is returned. The page list
                     // is then one shorter than the nodes visited.
@@ -203,7 +203,7 @@ namespace PrinoVex.Recovery.Email
                     }
                     p_sData.heapPages.Add(byheader);
                 }
-                else if (p_isLastDesc == 2)
+                else if (p_intEncryptionType == 2)
                 {
                     if (!strongDecryption(p_Node.DataSize, out byheader, out p_ContactDataStream, out p_ContactDataReader))
                     {
@@ -228,7 +228,7 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool readArrayBlock(int p_isLastDesc, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_BlockData)
+        bool readArrayBlock(int p_intEncryptionType, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_BlockData)
         {
             FileOffsetEntry objChildNode;
             ArrayList blockNodeOffsets = null;
@@ -280,7 +280,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     return false;
                 }
-                if (p_isLastDesc != 1 && p_isLastDesc != 2 && p_isLastDesc != 0)
+                if (p_intEncryptionType != 1 && p_intEncryptionType != 2 && p_intEncryptionType != 0)
                 {
                     return false;
                 }
@@ -295,7 +295,7 @@ namespace PrinoVex.Recovery.Email
                     // The result can be shorter than the sum of the node sizes.
                     foreach (FileOffsetEntry n in blockNodeOffsets)
                     {
-                        if (decryptNodePage(p_isLastDesc, n, ref p_sData, ref byData))
+                        if (decryptNodePage(p_intEncryptionType, n, ref p_sData, ref byData))
                         {
                             byArrayList.Add(byData);
                             iTotal += byData.Length;
@@ -325,7 +325,7 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool decryptNodePage(int p_isLastDesc, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_Data)
+        bool decryptNodePage(int p_intEncryptionType, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_Data)
         {
             Stream p_ContactDataStream = null;
             BinaryReader p_ContactDataReader = null;
@@ -336,14 +336,14 @@ namespace PrinoVex.Recovery.Email
             {
                 fsBuff.Seek(p_Node.DataBlockOffset, SeekOrigin.Begin);
 
-                if (p_isLastDesc != 0 && p_isLastDesc != 1 && p_isLastDesc != 2)
+                if (p_intEncryptionType != 0 && p_intEncryptionType != 1 && p_intEncryptionType != 2)
                 {
                     return false;
                 }
 
                 // Same decoding as the overload above, but the bytes are returned through p_Data
                 // instead of being appended to the contact's pages.
-                if (p_isLastDesc == 0)
+                if (p_intEncryptionType == 0)
                 {
                     p_Data = brBuff.ReadBytes(p_Node.DataSize);
                     if (p_Data == null || p_Data.Length != p_Node.DataSize)
@@ -351,7 +351,7 @@ namespace PrinoVex.Recovery.Email
                         p_Data = new byte[0];
                     }
                 }
-                else if (p_isLastDesc == 1)
+                else if (p_intEncryptionType == 1)
                 {
                     if (!compressibleDecryption(p_Node.DataSize, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
                     {
@@ -362,7 +362,7 @@ namespace PrinoVex.Recovery.Email
                         p_Data = new byte[0];
                     }
                 }
-                else if (p_isLastDesc == 2)
+                else if (p_intEncryptionType == 2)
                 {
                     if (!strongDecryption(p_Node.DataSize, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
                     {
@@ -385,7 +385,7 @@ namespace PrinoVex.Recovery.Email
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool getEncryptionType(ref int p_isLastDesc, ref FileOffsetEntry p_Node)
+        bool getEncryptionType(ref int p_intEncryptionType, ref FileOffsetEntry p_Node)
         {
             int intEncryptionType, dwTemp, intEncryptionType1;
             try
@@ -409,25 +409,25 @@ namespace PrinoVex.Recovery.Email
                 // ranges is tagged 3 even if its second word would match a later branch.
                 if (intEncryptionType == 0x101 && dwTemp > 0x1ff0 && dwTemp < 0x7F6030 && intEncryptionType1 > 0 && intEncryptionType1 < 0x3fd)
                 {
-                    p_isLastDesc = 3;
+                    p_intEncryptionType = 3;
                 }
                 else if (intEncryptionType1 == 0xbcec)
                 {
-                    p_isLastDesc = 0; // normal
+                    p_intEncryptionType = 0; // normal
                 }
                 else if (intEncryptionType1 == 0x93FF)
                 {
-                    p_isLastDesc = 1; // compressible decryption
+                    p_intEncryptionType = 1; // compressible decryption
                 }
                 else if (intEncryptionType1 == 0xFFFF)
                 {
-                    p_isLastDesc = 2; // strong decryption.
+                    p_intEncryptionType = 2; // strong decryption.
                 }
                 else
                 {
                     // 4 marks an unrecognised header. decryptNodePage and readArrayBlock accept
                     // only 0, 1 and 2, so pages tagged 3 or 4 are rejected there.
-                    p_isLastDesc = 4;
+                    p_intEncryptionType = 4;
                 }
                 return true;
             }
@@ -995,11 +995,11 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool validateDescNode()
         {
-            int intBTHSig, intGenIndSig, intN1Test, intChecksum = 0, intKeySize = 0, intStart, intEntrySize, intTotalNodes;
+            int intEntryCount, intMaxEntries, intLevel, intChecksum = 0, intEntrySize = 0, intStart, intFinalCount, intInitialCount;
             BlockLeafNodeBTHPageProperty objBlockLeafNodeBTHPageProperty;
             try
             {
-                intTotalNodes = nodePageMarkers.Count;
+                intInitialCount = nodePageMarkers.Count;
                 intStart = nodePageMarkers.Count - 1;
                 // This walk includes index 0.
                 for (int intCheck = intStart; intCheck >= 0; intCheck--)
@@ -1012,37 +1012,37 @@ namespace PrinoVex.Recovery.Email
                             nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        intBTHSig = 0;
-                        intGenIndSig = 0;
-                        intKeySize = 0;
-                        intN1Test = -1;
+                        intEntryCount = 0;
+                        intMaxEntries = 0;
+                        intEntrySize = 0;
+                        intLevel = -1;
                         intChecksum = 0;
 
                         // The trailer sits 8 bytes before the marker: an entry count of 0..15,
                         // 0x0F, an entry size of 0x20 and a level of 0. Any other value drops the
                         // candidate.
                         fsBuff.Position = (long)nodePageMarkers[intCheck] - 8;
-                        intBTHSig = brBuff.ReadByte();
-                        if (intBTHSig < 0 || intBTHSig > 0xF)
+                        intEntryCount = brBuff.ReadByte();
+                        if (intEntryCount < 0 || intEntryCount > 0xF)
                         {
                             nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
 
-                        intGenIndSig = brBuff.ReadByte();
-                        if (intGenIndSig != 0xF)
+                        intMaxEntries = brBuff.ReadByte();
+                        if (intMaxEntries != 0xF)
                         {
                             nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        intKeySize = brBuff.ReadByte();
-                        if (intKeySize != 0x20)
+                        intEntrySize = brBuff.ReadByte();
+                        if (intEntrySize != 0x20)
                         {
                             nodePageMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        intN1Test = brBuff.ReadByte();
-                        if (intN1Test != 0)
+                        intLevel = brBuff.ReadByte();
+                        if (intLevel != 0)
                         {
                             nodePageMarkers.RemoveAt(intCheck);
                             continue;
@@ -1055,10 +1055,10 @@ namespace PrinoVex.Recovery.Email
                         // Read Leaf Node at page offset.
                         fsBuff.Position = (long)nodePageMarkers[intCheck] - 496;
                         objBlockLeafNodeBTHPageProperty.lFileOffset = fsBuff.Position;
-                        objBlockLeafNodeBTHPageProperty.intLevel = intN1Test;
+                        objBlockLeafNodeBTHPageProperty.intLevel = intLevel;
                         // The trailer count is passed as the item count. readDescLeafNode refuses
                         // counts above 20.
-                        objBlockLeafNodeBTHPageProperty.intItemCount = intBTHSig;
+                        objBlockLeafNodeBTHPageProperty.intItemCount = intEntryCount;
                         objBlockLeafNodeBTHPageProperty.intChecksum = intChecksum;
                         objBlockLeafNodeBTHPageProperty.collEntries = new ArrayList();
                         objBlockLeafNodeBTHPageProperty.byData = brBuff.ReadBytes(512);
@@ -1072,8 +1072,8 @@ namespace PrinoVex.Recovery.Email
                         nodePageMarkers.RemoveAt(intCheck);
                     }
                 }
-                intEntrySize = nodePageMarkers.Count;
-                m_objLogFile.Info("validateDescNode : Desc nodes validated successfully; Initial Count = " + intTotalNodes.ToString() + " Final Count = " + intEntrySize.ToString() + " Rejected Node = " + (intTotalNodes - intEntrySize).ToString());
+                intFinalCount = nodePageMarkers.Count;
+                m_objLogFile.Info("validateDescNode : Desc nodes validated successfully; Initial Count = " + intInitialCount.ToString() + " Final Count = " + intFinalCount.ToString() + " Rejected Node = " + (intInitialCount - intFinalCount).ToString());
             }
             catch (Exception p_Exception)
             {

@@ -390,8 +390,8 @@ namespace PrinoVex.Recovery.Email
             int iCnt = 0;
             int iPercent = 0;
 
-            int iBlockpoint = 0;
-            int iOffset = 0;
+            int iBlockType = 0;
+            int iItemClass = 0;
             Int64 ilocalBBTptr = 0;
             Int64 ilocalNBTptr = 0;
             try
@@ -430,7 +430,7 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         objNodeinfo = objNode.Value;
-                        iOffset = 0;
+                        iItemClass = 0;
                         // Each node gives a data-tree block id and a subnode block id; each one is
                         // read only if it is positive, found in the block table, and its block
                         // ends inside the file.
@@ -441,20 +441,20 @@ namespace PrinoVex.Recovery.Email
 
                         if (ilocalBBTptr > 0 && (this._dicNodeBBT).TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.fsBuff.Length)
                         {
-                            // iOffset starts at 0 for every node and is set here; DataFill adds a
+                            // iItemClass starts at 0 for every node and is set here; DataFill adds a
                             // row only when it comes back as 1 or 3, so a node whose data block is
                             // skipped adds no row.
-                            recoverData(ref iOffset, ref iBlockpoint, ref objBTTable, ref objPSTDataInformation);
+                            recoverData(ref iItemClass, ref iBlockType, ref objBTTable, ref objPSTDataInformation);
                         }                       
                         if (ilocalNBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.fsBuff.Length)
                         {
                             // SubNodes is created only when the subnode block is valid; otherwise
                             // it is left as the new DescriptorEntry.Properties set it.
                             objPSTDataInformation.SubNodes = new System.Collections.Generic.Dictionary<int, DescriptorEntry.Properties.RecordPropertyIndexData>();
-                            readBTreeBlock(ref iBlockpoint, ref objBTTable1, ref objPSTDataInformation);
+                            readBTreeBlock(ref iBlockType, ref objBTTable1, ref objPSTDataInformation);
                         }
                         
-                        DataFill(ref objPSTDataInformation, iOffset);
+                        DataFill(ref objPSTDataInformation, iItemClass);
                         // The raw bytes are released once the row is filled, so memory does not
                         // build up across nodes.
                         objPSTDataInformation.heapPages = null;
@@ -1027,22 +1027,22 @@ namespace PrinoVex.Recovery.Email
         /// <summary>
         /// Method of Filling the datarow
         /// </summary>
-        /// <param name="objParseNode1">source parsed property group</param>
-        /// <param name="o">source type </param> 
-        private void DataFill(ref DescriptorEntry.Properties objParseNode1, int o)
+        /// <param name="objItemProperties">source parsed property group</param>
+        /// <param name="itemClass">item class</param> 
+        private void DataFill(ref DescriptorEntry.Properties objItemProperties, int itemClass)
         {
             string sName = string.Empty;
             object oColumnValue = new object();
             DataRow dr = _tblContacts.NewRow();
             DescriptorEntry.Properties.PropertyEntry objParseNode;
             objParseNode = new DescriptorEntry.Properties.PropertyEntry();
-            // Only items whose type value is 1 or 3 become rows; for any other value the row made
+            // Only items of class 1 or 3 become rows; for any other value the row made
             // above is never added.
-            if (o == 1 || o == 3)
+            if (itemClass == 1 || itemClass == 3)
             {
                 dr = _tblContacts.NewRow();
                 string sColName = string.Empty;
-                foreach (DescriptorEntry.Properties.PropertyEntry obj in objParseNode1.eProperties)
+                foreach (DescriptorEntry.Properties.PropertyEntry obj in objItemProperties.eProperties)
                 {
                     sName = string.Empty;
 
@@ -1058,7 +1058,7 @@ namespace PrinoVex.Recovery.Email
 
                         if (_tblContacts.Columns.IndexOf(sColName) != -1)
                         {
-                            GetItemValue(ref objParseNode1, ref objParseNode, ref oColumnValue);
+                            GetItemValue(ref objItemProperties, ref objParseNode, ref oColumnValue);
                             // The value is cast to string, so GetItemValue must hand back a
                             // string or null; any other type throws, and the caller then stops the
                             // whole recovery.
