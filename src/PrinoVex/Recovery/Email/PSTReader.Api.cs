@@ -398,7 +398,7 @@ namespace PrinoVex.Recovery.Email
                                 // become user properties.
                                 try
                                 {
-                                    int tryParseValue = int.Parse(strTempColName);
+                                    int.Parse(strTempColName);
                                     break;
                                 }
                                 catch (System.Exception)
@@ -415,7 +415,7 @@ namespace PrinoVex.Recovery.Email
                                 // non-numeric text reaches the user property.
                                 try
                                 {
-                                    int tryParseValue = int.Parse(objCList[strTempColName].ToString());
+                                    int.Parse(objCList[strTempColName].ToString());
                                     break;
                                 }
                                 catch (System.Exception)

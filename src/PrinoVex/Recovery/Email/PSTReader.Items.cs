@@ -112,8 +112,7 @@ namespace PrinoVex.Recovery.Email
 
                     for (int cntr = 0; cntr < noOfMappings; cntr++)
                     {
-                        MapInfo mapInfo;
-                        mapInfo = new MapInfo();
+                        MapInfo mapInfo = new MapInfo();
 
                         // Each entry is laid out as a 2-byte reference, 2 bytes that are skipped,
                         // a 2-byte type word and a 2-byte index.
@@ -202,24 +201,19 @@ namespace PrinoVex.Recovery.Email
             // of them failed.
             bool retValue = true;
             try {
-                bool initContactTablePass = initContactTable();
-                if (initContactTablePass == false)
+                if (initContactTable() == false)
                 { retValue = false; }
 
-                bool initMailTablePass = initMailTable();
-                if (initMailTablePass == false)
+                if (initMailTable() == false)
                 { retValue = false; }
 
-                bool initCalenderTablePass = initCalenderTable();
-                if (initCalenderTablePass == false)
+                if (initCalenderTable() == false)
                 { retValue = false; }
 
-                bool initTaskTablePass = initTaskTable();
-                if (initTaskTablePass == false)
+                if (initTaskTable() == false)
                 { retValue = false; }
 
-                bool initNotesTablePass = initNotesTable();
-                if (initNotesTablePass == false)
+                if (initNotesTable() == false)
                 { retValue = false; }
 
                 // This line is logged whenever no exception occurs, even when retValue is false.
@@ -628,7 +622,6 @@ namespace PrinoVex.Recovery.Email
             int entryCount = 0;
             int recordStart = 0;
             int recordEnd = 0;
-            int tmp4 = 0;
 
             byte[] pageData = null;
             Stream pageStream = null;
@@ -690,8 +683,7 @@ namespace PrinoVex.Recovery.Email
                             // bytes of inline value or reference.
                             popt.wPropId = pageReader.ReadInt16();
                             popt.wPropType = pageReader.ReadInt16();
-                            tmp4 = pageReader.ReadInt32();
-                            popt.refValue = tmp4;
+                            popt.refValue = pageReader.ReadInt32();
                             cProps.eProperties.Add(popt);
                             if (popt.wPropId == 0x1A)
                             {
@@ -731,15 +723,12 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClassifyIPMFolders(ref int itemClass, ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry popt)
         {
-            string tmps = String.Empty;
             object obj = new object();
             itemClass = 0;
             try
             {
                 GetItemValue(ref cProps, ref popt, ref obj);
-                tmps = (String)obj;
-                string p_strIPMClassType = tmps;
-                switch (p_strIPMClassType)
+                switch ((String)obj)
                 {
                     case "IPM.Contact":
                         itemClass = 1;
@@ -922,9 +911,9 @@ namespace PrinoVex.Recovery.Email
             sTypeCodeValue = String.Empty;
             ResolvePropertyLocation(ref cProps, ref pOption);
             if (pOption.bigValue == null && pOption.BlockIndex >= 0 && pOption.BlockIndex < cProps.heapPages.Count &&
-                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])cProps.heapPages[(int)pOption.BlockIndex]).Length)
+                pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])cProps.heapPages[pOption.BlockIndex]).Length)
             {
-                lvalue = System.BitConverter.ToDouble((byte[])cProps.heapPages[(int)pOption.BlockIndex], (int)pOption.DataBeginOffset);
+                lvalue = System.BitConverter.ToDouble((byte[])cProps.heapPages[pOption.BlockIndex], (int)pOption.DataBeginOffset);
             }
 
             sTypeCodeValue = lvalue.ToString();

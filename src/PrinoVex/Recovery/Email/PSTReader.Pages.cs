@@ -534,11 +534,9 @@ namespace PrinoVex.Recovery.Email
                 {
                     for (int ii = 0; ii < 512 && intIndex + ii < np_intPageSize; ii++)
                     {
-                        // A byte is always 0..255, so the modulo never changes it and the slot is
-                        // the byte's own value. Each byte is replaced independently through one
-                        // table, and the 512-byte outer step only splits the walk into chunks.
-                        int slot = obArray[intIndex + ii] % 512;
-                        obArray[intIndex + ii] = baTable3[slot];
+                        // Each byte is replaced independently through one table, and the 512-byte
+                        // outer step only splits the walk into chunks.
+                        obArray[intIndex + ii] = baTable3[obArray[intIndex + ii]];
                     }
                 }
                 p_objStream = new MemoryStream(obArray);
@@ -687,7 +685,7 @@ namespace PrinoVex.Recovery.Email
                             compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = (long)dwRootIndex;
+                        objStreamData.Position = dwRootIndex;
                         allocCount = objBinaryDataReader.ReadInt16();
                         // The table holds count+2 words. With a count of 3 that is 5 words, or 10
                         // bytes, so the check word sits at offset+10.
@@ -698,7 +696,7 @@ namespace PrinoVex.Recovery.Email
                         {
                             continue;
                         }
-                        objStreamData.Position = (long)rootIndex;
+                        objStreamData.Position = rootIndex;
                         firstHeapIndex = objBinaryDataReader.ReadInt16();
                         // The word after the table must be one below the table offset. The normal
                         // variant also accepts an exact match.
@@ -727,7 +725,7 @@ namespace PrinoVex.Recovery.Email
                         {
                             continue;
                         }
-                        objStreamData.Position = (long)(dwRootIndex + 2);
+                        objStreamData.Position = dwRootIndex + 2;
                         intTest = false;
                         // Every table word must lie between 0 and the table offset. One value
                         // outside that range drops the marker.
@@ -832,9 +830,9 @@ namespace PrinoVex.Recovery.Email
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = (long)dwRootIndex;
+                        objStreamData.Position = dwRootIndex;
                         allocCount = objBinaryDataReader.ReadInt16();
-                        allocCount = (short)allocCount + 0x2;
+                        allocCount = allocCount + 0x2;
                         intAllocTest = allocCount * 0x2;
                         rootIndex = dwRootIndex + intAllocTest;
                         if (rootIndex < 0 || rootIndex > pktSize)
@@ -842,7 +840,7 @@ namespace PrinoVex.Recovery.Email
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = (long)rootIndex;
+                        objStreamData.Position = rootIndex;
                         firstHeapIndex = objBinaryDataReader.ReadInt16();
                         // Accepts a check word equal to the table offset or one below it.
                         if ((dwRootIndex - 1) != firstHeapIndex && dwRootIndex != firstHeapIndex)
@@ -870,7 +868,7 @@ namespace PrinoVex.Recovery.Email
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = (long)(dwRootIndex + 2);
+                        objStreamData.Position = dwRootIndex + 2;
                         intTest = false;
                         for (int i = 0; i < allocCount; i++)
                         {

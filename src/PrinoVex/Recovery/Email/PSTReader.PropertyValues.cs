@@ -122,7 +122,7 @@ namespace PrinoVex.Recovery.Email
             // A value too large for the heap is stored in a sub-node.
             if (entry.bigValue != null)
             {
-                value = Encoding.GetEncoding(1252).GetString((byte[])entry.bigValue, 0, entry.Size);
+                value = Encoding.GetEncoding(1252).GetString(entry.bigValue, 0, entry.Size);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)] private void ReadUnicodeStringValue(ref DescriptorEntry.Properties context, ref DescriptorEntry.Properties.PropertyEntry entry, ref string value)
@@ -140,7 +140,7 @@ namespace PrinoVex.Recovery.Email
             // sub-node's array length.
             if (entry.bigValue != null)
             {
-                value = Encoding.Unicode.GetString((byte[])entry.bigValue, 0, entry.Size);
+                value = Encoding.Unicode.GetString(entry.bigValue, 0, entry.Size);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)] private void ReadDateValue(ref DescriptorEntry.Properties context, ref DescriptorEntry.Properties.PropertyEntry entry, ref string value)
@@ -186,7 +186,7 @@ namespace PrinoVex.Recovery.Email
             {
                 // Returns the sub-node's array itself, not a copy, so changes to it also change
                 // the entry's bigValue.
-                value = (byte[])entry.bigValue;
+                value = entry.bigValue;
             }
         }
     }

@@ -263,7 +263,7 @@ namespace PrinoVex.Recovery.Email {
                   // buffer. The second test keeps it from reading past lFileLength.
                   for (;((offset < (buffer.Length - 2)) && (((fsBuff.Position - buffer.Length) + offset) < (lFileLength - 2)));
                      offset++) {
-                     bufferStream.Position = ((long) offset);
+                     bufferStream.Position = offset;
                      value = bufferReader.ReadUInt16();
                      // At any one offset, only the first matching marker is recorded, checked in
                      // the order index, node, heap, compressible heap.

@@ -298,17 +298,15 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 // Only the high 16 bits go to iref; for example 0x00030040 gives iref 3.
-                int iBlockIndex1 = (int)(iRefValue & 0xffff0000L);
-                iBlockIndex1 = (int)(iBlockIndex1 >> 16);
-                iref = iBlockIndex1;
+                iref = (int)(iRefValue & 0xffff0000L) >> 16;
                 // The low 16 bits are the index within the block; inids stays -1 unless the low
                 // four bits are all zero.
-                int iindex = (int)(iRefValue & 0x0000ffff);
+                int iindex = iRefValue & 0x0000ffff;
                 if ((iRefValue & 0x0000000f) == 0)
                 {
                     // With the low four bits clear, the index is shifted right by 4 and then
                     // halved, so 0x0040 becomes 4 and then 2.
-                    iindex = (int)(iindex >> 4);
+                    iindex = iindex >> 4;
                     inids = iindex / 2;
                 }
                 return true;
@@ -439,7 +437,7 @@ namespace PrinoVex.Recovery.Email
 
                         DescriptorEntry.Properties objPSTDataInformation = new DescriptorEntry.Properties();
 
-                        if (ilocalBBTptr > 0 && (this._dicNodeBBT).TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.fsBuff.Length)
+                        if (ilocalBBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.fsBuff.Length)
                         {
                             // iItemClass starts at 0 for every node and is set here; DataFill adds a
                             // row only when it comes back as 1 or 3, so a node whose data block is
