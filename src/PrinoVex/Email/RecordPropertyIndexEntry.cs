@@ -8,8 +8,8 @@ namespace PrinoVex.Email
     struct RecordPropertyIndexEntry
     {
         internal long offset;
-        internal int propertyID;
-        internal long dataOffset;
-        internal long descOffset;
+        internal int nodeId;
+        internal long descId;
+        internal long listId;
     }
 }

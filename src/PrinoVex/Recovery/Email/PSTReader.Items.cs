@@ -34,11 +34,11 @@ namespace PrinoVex.Recovery.Email
             Stream nameStream = null;
             BinaryReader nameReader = null;
             int cntEntry = 0, cntNames = 0, itemClass = 0, blockType = 0, noOfMappings = 0;
-            long descOffset = 0, nidOffset = 0;
+            long descId = 0, listId = 0;
             object objValue = new object();
 
-            descOffset = nameIdNode.DescID;
-            nidOffset = nameIdNode.ListID;
+            descId = nameIdNode.DescID;
+            listId = nameIdNode.ListID;
             cProps = new DescriptorEntry.Properties();
             arrEntry = new Byte[0];
             arrNames = new Byte[0];
@@ -46,7 +46,7 @@ namespace PrinoVex.Recovery.Email
             bAppendUni = false;
 
             /* read properties */
-            if (descOffset > 0 && _dicNodeBBT.TryGetValue(descOffset, out descEntry) &&
+            if (descId > 0 && _dicNodeBBT.TryGetValue(descId, out descEntry) &&
                 descEntry.DataBlockOffset + descEntry.DataSize <= fsBuff.Length)
             {
                 if (!recoverData(ref itemClass, ref blockType, ref descEntry, ref cProps))
@@ -58,7 +58,7 @@ namespace PrinoVex.Recovery.Email
             // A zero subnode offset means the node has no subnode and is allowed. A non-zero
             // offset that cannot be resolved, or that runs past the end of the file, rejects the
             // whole map.
-            if (nidOffset > 0 && _dicNodeBBT.TryGetValue(nidOffset, out nidEntry) &&
+            if (listId > 0 && _dicNodeBBT.TryGetValue(listId, out nidEntry) &&
                 nidEntry.DataBlockOffset + nidEntry.DataSize <= fsBuff.Length)
             {
                 // SubNodes must exist before readBTreeBlock runs, because it adds one record
@@ -69,7 +69,7 @@ namespace PrinoVex.Recovery.Email
             }
             else
             {
-                if (nidOffset != 0)
+                if (listId != 0)
                     return false;
             }
 
@@ -462,8 +462,8 @@ namespace PrinoVex.Recovery.Email
 
                 long pos = entry.DataBlockOffset + 8;
 
-                // Each entry is 24 bytes: a 4-byte id, 4 skipped bytes, an 8-byte data offset and
-                // an 8-byte descriptor offset. For example, entry 2 starts at block offset + 8 +
+                // Each entry is 24 bytes: a 4-byte id, 4 skipped bytes, an 8-byte data block id and
+                // an 8-byte subnode block id. For example, entry 2 starts at block offset + 8 +
                 // 48.
                 for (cntLevel = 0; cntLevel < cEnt && pos + 24 <= fsBuff.Length; cntLevel++)
                 {
@@ -471,17 +471,17 @@ namespace PrinoVex.Recovery.Email
 
                     RecordPropertyIndexEntry index = new RecordPropertyIndexEntry();
                     index.offset = fsBuff.Position;
-                    index.propertyID = brBuff.ReadInt32();
+                    index.nodeId = brBuff.ReadInt32();
                     brBuff.ReadInt32();
-                    index.dataOffset = brBuff.ReadInt64();
-                    index.descOffset = brBuff.ReadInt64();
+                    index.descId = brBuff.ReadInt64();
+                    index.listId = brBuff.ReadInt64();
 
                     pos +=  24;
                     
-                    blnData = (index.dataOffset > 0) ? _dicNodeBBT.TryGetValue(index.dataOffset, out wrdDataRec) : false;
-                    // A descriptor offset of 0 is accepted. A data offset that does not resolve
+                    blnData = (index.descId > 0) ? _dicNodeBBT.TryGetValue(index.descId, out wrdDataRec) : false;
+                    // A subnode block id of 0 is accepted. A data block id that does not resolve
                     // ends the scan, and the entries before it are kept.
-                    blnDesc = (index.descOffset != 0) ? _dicNodeBBT.TryGetValue(index.descOffset, out wrdDescRec) : true;
+                    blnDesc = (index.listId != 0) ? _dicNodeBBT.TryGetValue(index.listId, out wrdDescRec) : true;
                     if (!blnData || !blnDesc)
                     {
                         break;
@@ -490,7 +490,7 @@ namespace PrinoVex.Recovery.Email
                     DescriptorEntry.Properties.RecordPropertyIndexData wPropValue = new DescriptorEntry.Properties.RecordPropertyIndexData();
                     // Only ids whose low nibble is 0xf get their value read now. The others are
                     // stored with a null recordValue.
-                    if ((index.propertyID & 0xf) == 0xf)
+                    if ((index.nodeId & 0xf) == 0xf)
                     {
                         wPropValue.recordValue = null;
                         // An encryptionType of 3 or 4 is reset to 1 before the value is read.
@@ -507,7 +507,7 @@ namespace PrinoVex.Recovery.Email
                             decryptNodePage(encryptionType, wrdDataRec, ref cProps, ref wPropValue.recordValue);
                     }
                     // SubNodes.Add throws on a repeated property id.
-                    cProps.SubNodes.Add(index.propertyID, wPropValue);
+                    cProps.SubNodes.Add(index.nodeId, wPropValue);
                 }
                 // Returns true even when the scan stopped early, as long as the header was valid.
                 return true;

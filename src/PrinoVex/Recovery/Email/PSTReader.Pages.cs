@@ -15,21 +15,21 @@ namespace PrinoVex.Recovery.Email
     {
         #region Functions
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool readPageMetaData(int p_Index, ref DescriptorEntry.Properties p_Contact)
+        bool readPageMetaData(int p_Index, ref DescriptorEntry.Properties p_Properties)
         {
-            int HeapSig, TableClientSig, intTest = 0, dwRootIndex, intHid, intBlockIndex = 0, intHeapIndex = 0;
+            int HeapSig, TableClientSig, intLastOffset = 0, intOffset, intHid, intBlockIndex = 0, intHeapIndex = 0;
             byte[] arr;
-            Stream p_ContactDataStream;
-            BinaryReader p_ContactDataReader;
+            Stream p_PageStream;
+            BinaryReader p_PageReader;
             try
             {
-                if (p_Index < 0 || p_Index >= p_Contact.heapPages.Count)
+                if (p_Index < 0 || p_Index >= p_Properties.heapPages.Count)
                 {
                     return false;
                 }
-                arr = (byte[])p_Contact.heapPages[p_Index];
-                p_ContactDataStream = new MemoryStream(arr);
-                p_ContactDataReader = new BinaryReader(p_ContactDataStream);
+                arr = (byte[])p_Properties.heapPages[p_Index];
+                p_PageStream = new MemoryStream(arr);
+                p_PageReader = new BinaryReader(p_PageStream);
                 // Pages shorter than 8 bytes cannot hold the signature words and heap id read
                 // below.
                 if (arr != null && arr.Length < 8)
@@ -38,27 +38,27 @@ namespace PrinoVex.Recovery.Email
                 }
                 DescriptorEntry.Properties.RecordOffsets pageinfoHeapPage = new DescriptorEntry.Properties.RecordOffsets();
 
-                p_ContactDataStream.Seek(0, SeekOrigin.Begin);
-                p_ContactDataReader.ReadByte();
-                p_ContactDataReader.ReadByte();
+                p_PageStream.Seek(0, SeekOrigin.Begin);
+                p_PageReader.ReadByte();
+                p_PageReader.ReadByte();
 
-                p_ContactDataStream.Seek(0, SeekOrigin.Begin);
+                p_PageStream.Seek(0, SeekOrigin.Begin);
                 // The first word is the offset of the allocation table inside this page. It is
                 // also kept as the heap signature.
-                pageinfoHeapPage.ibData = (short)(p_ContactDataReader.ReadUInt16() & 0xffff);
+                pageinfoHeapPage.ibData = (short)(p_PageReader.ReadUInt16() & 0xffff);
                 HeapSig = pageinfoHeapPage.ibData;
                 // The second word is the client signature. Only 0xBCEC pages fill the contact
                 // header further down.
-                TableClientSig = p_ContactDataReader.ReadUInt16() & 0xffff;
-                intHid = p_ContactDataReader.ReadInt32();
+                TableClientSig = p_PageReader.ReadUInt16() & 0xffff;
+                intHid = p_PageReader.ReadInt32();
 
 
                 // The table offset must leave room for the 16-bit count read at it. Otherwise the
                 // page is rejected before anything else is parsed.
                 if (pageinfoHeapPage.ibData >= 0 && pageinfoHeapPage.ibData < arr.Length - 1 - 2)
                 {
-                    p_ContactDataStream.Seek(pageinfoHeapPage.ibData, SeekOrigin.Begin);
-                    pageinfoHeapPage.cAlloc = (short)(p_ContactDataReader.ReadInt16() & 0xffff);
+                    p_PageStream.Seek(pageinfoHeapPage.ibData, SeekOrigin.Begin);
+                    pageinfoHeapPage.cAlloc = (short)(p_PageReader.ReadInt16() & 0xffff);
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace PrinoVex.Recovery.Email
                 // entry n lines up with heap index n.
                 if (pageinfoHeapPage.ibData + 4 < arr.Length)
                 {
-                    p_ContactDataStream.Seek((pageinfoHeapPage.ibData + 4), SeekOrigin.Begin);
+                    p_PageStream.Seek((pageinfoHeapPage.ibData + 4), SeekOrigin.Begin);
                     pageinfoHeapPage.Offsets.Add(0);
                 }
                 else
@@ -83,20 +83,20 @@ namespace PrinoVex.Recovery.Email
 
                 // Reads up to cAlloc+1 further words and stops early at the end of the page. With
                 // cAlloc = 3 the list should end with 5 entries.
-                for (int intCheck = 1; intCheck < (pageinfoHeapPage.cAlloc + 2) && p_ContactDataStream.Position + 2 <= p_ContactDataStream.Length; intCheck++)
+                for (int intCheck = 1; intCheck < (pageinfoHeapPage.cAlloc + 2) && p_PageStream.Position + 2 <= p_PageStream.Length; intCheck++)
                 {
-                    dwRootIndex = p_ContactDataReader.ReadInt16() & 0xffff;
+                    intOffset = p_PageReader.ReadInt16() & 0xffff;
                     if (intCheck == 1)
                     {
-                        intTest = dwRootIndex;
+                        intLastOffset = intOffset;
                     }
                     // After the first word, an entry is kept only if it is positive, no greater
                     // than the table offset, and not smaller than the last kept entry. Rejected
                     // words still use up a loop slot.
-                    if (dwRootIndex > 0 && dwRootIndex <= pageinfoHeapPage.ibData && intTest <= dwRootIndex || intCheck == 1)
+                    if (intOffset > 0 && intOffset <= pageinfoHeapPage.ibData && intLastOffset <= intOffset || intCheck == 1)
                     {
-                        intTest = dwRootIndex;
-                        pageinfoHeapPage.Offsets.Add(dwRootIndex);
+                        intLastOffset = intOffset;
+                        pageinfoHeapPage.Offsets.Add(intOffset);
                     }
                 }
                 // Any dropped or missing entry leaves the count short, and the whole page is
@@ -114,47 +114,47 @@ namespace PrinoVex.Recovery.Email
                 // See if the heap is ready for extraction.
                 if (TableClientSig == 0xBCEC)
                 {
-                    p_Contact.HeapSig = HeapSig;
-                    p_Contact.TableClientSig = TableClientSig;
-                    p_Contact.hNID = intHid;
+                    p_Properties.HeapSig = HeapSig;
+                    p_Properties.TableClientSig = TableClientSig;
+                    p_Properties.hNID = intHid;
 
                     // Normal Contact's BC Header.
-                    GetvaluesFromRef(p_Contact.hNID, ref intBlockIndex, ref intHeapIndex);
+                    GetvaluesFromRef(p_Properties.hNID, ref intBlockIndex, ref intHeapIndex);
                     // The header is read only when both split indices are in range. Otherwise the
                     // header keeps whatever values it already held, and only the signature check
                     // below decides.
-                    if (intBlockIndex >= 0 && intBlockIndex < p_Contact.heapPages.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.Offsets.Count)
+                    if (intBlockIndex >= 0 && intBlockIndex < p_Properties.heapPages.Count && intHeapIndex >= 0 && intHeapIndex < pageinfoHeapPage.Offsets.Count)
                     {
                         // The heap index is mapped to a byte offset through the allocation list
                         // built above.
-                        p_ContactDataStream.Position = (int)pageinfoHeapPage.Offsets[intHeapIndex];
-                        p_Contact.objNormalBCHeader.dwSig = p_ContactDataReader.ReadByte();
-                        p_Contact.objNormalBCHeader.cIndexSize = p_ContactDataReader.ReadByte();
-                        p_Contact.objNormalBCHeader.bIndexLevel = p_ContactDataReader.ReadByte();
-                        p_Contact.objNormalBCHeader.bFiller = p_ContactDataReader.ReadByte();
-                        p_Contact.objNormalBCHeader.dwHidRoot = p_ContactDataReader.ReadInt32();
+                        p_PageStream.Position = (int)pageinfoHeapPage.Offsets[intHeapIndex];
+                        p_Properties.objNormalBCHeader.dwSig = p_PageReader.ReadByte();
+                        p_Properties.objNormalBCHeader.cIndexSize = p_PageReader.ReadByte();
+                        p_Properties.objNormalBCHeader.bIndexLevel = p_PageReader.ReadByte();
+                        p_Properties.objNormalBCHeader.bFiller = p_PageReader.ReadByte();
+                        p_Properties.objNormalBCHeader.dwHidRoot = p_PageReader.ReadInt32();
                     }
 
                     // The Contact's Normal BC header must exist.
-                    if (p_Contact.objNormalBCHeader.dwSig != 0xB5)
+                    if (p_Properties.objNormalBCHeader.dwSig != 0xB5)
                     {
                         return false;
                     }
                     // The root heap id is split into block and heap index and kept for the
                     // contact's later table reads.
-                    GetvaluesFromRef(p_Contact.objNormalBCHeader.dwHidRoot, ref intBlockIndex, ref intHeapIndex);
-                    p_Contact.mapPageNo = intBlockIndex;
-                    p_Contact.mapRecordNo = intHeapIndex;
+                    GetvaluesFromRef(p_Properties.objNormalBCHeader.dwHidRoot, ref intBlockIndex, ref intHeapIndex);
+                    p_Properties.mapPageNo = intBlockIndex;
+                    p_Properties.mapRecordNo = intHeapIndex;
                 }
                 // The page info is added only on success. heapPageMaps therefore holds
                 // entries only for pages that parsed.
-                p_Contact.heapPageMaps.Add(pageinfoHeapPage);
+                p_Properties.heapPageMaps.Add(pageinfoHeapPage);
                 return true;
             }
 
             catch (Exception p_Exception)
             {
-                m_objLogFile.Fatal("readPageMetaData : Exception reading page Metadata(PageIndex,Contact'sFileOffset)=(" + p_Index.ToString() + "," + p_Contact.FileOffset.ToString() + "); Exception : " + p_Exception.Message);
+                m_objLogFile.Fatal("readPageMetaData : Exception reading page Metadata(PageIndex,Contact'sFileOffset)=(" + p_Index.ToString() + "," + p_Properties.FileOffset.ToString() + "); Exception : " + p_Exception.Message);
                 return false;
             }
         }
@@ -164,8 +164,8 @@ namespace PrinoVex.Recovery.Email
         bool decryptNodePage(int p_intEncryptionType, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData)
         {
             byte[] byheader = null;
-            Stream p_ContactDataStream = null;
-            BinaryReader p_ContactDataReader = null;
+            Stream p_PageStream = null;
+            BinaryReader p_PageReader = null;
             // decrypt page if need be and get page meta data.
             try
             {
@@ -193,7 +193,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     // When decoding fails, nothing is added and false is returned. The page list
                     // is then one shorter than the nodes visited.
-                    if (!compressibleDecryption(p_Node.DataSize, out byheader, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!compressibleDecryption(p_Node.DataSize, out byheader, out p_PageStream, out p_PageReader))
                     {
                         return false;
                     }
@@ -205,7 +205,7 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (p_intEncryptionType == 2)
                 {
-                    if (!strongDecryption(p_Node.DataSize, out byheader, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!strongDecryption(p_Node.DataSize, out byheader, out p_PageStream, out p_PageReader))
                     {
                         return false;
                     }
@@ -327,8 +327,8 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool decryptNodePage(int p_intEncryptionType, FileOffsetEntry p_Node, ref DescriptorEntry.Properties p_sData, ref byte[] p_Data)
         {
-            Stream p_ContactDataStream = null;
-            BinaryReader p_ContactDataReader = null;
+            Stream p_PageStream = null;
+            BinaryReader p_PageReader = null;
             // Cleared first, so a caller never sees a stale buffer when false is returned.
             p_Data = null;
             // decrypt page if need be and get page meta data.
@@ -353,7 +353,7 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (p_intEncryptionType == 1)
                 {
-                    if (!compressibleDecryption(p_Node.DataSize, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!compressibleDecryption(p_Node.DataSize, out p_Data, out p_PageStream, out p_PageReader))
                     {
                         return false;
                     }
@@ -364,7 +364,7 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (p_intEncryptionType == 2)
                 {
-                    if (!strongDecryption(p_Node.DataSize, out p_Data, out p_ContactDataStream, out p_ContactDataReader))
+                    if (!strongDecryption(p_Node.DataSize, out p_Data, out p_PageStream, out p_PageReader))
                     {
                         return false;
                     }
@@ -634,9 +634,9 @@ namespace PrinoVex.Recovery.Email
         {
             // check the structures and heap information to validate the marker
             // we just need a preliminary pass.
-            int hdrMapSig = 0, dwRootIndex = 0, allocCount = 0, firstHeapIndex = 0, intAllocTest = 0, start = 0, rootIndex = 0;
+            int userRootHid = 0, tableOffset = 0, allocCount = 0, tableWord = 0, tableSize = 0, start = 0, checkWordOffset = 0;
             int intActualBlockCount = 0, afterCount = 0;
-            bool intTest = false;
+            bool outOfRange = false;
             byte[] byarray = null;
             Stream objStreamData = null;
             BinaryReader objBinaryDataReader = null;
@@ -671,36 +671,36 @@ namespace PrinoVex.Recovery.Email
                             // A page that cannot be decoded is skipped but kept in the list.
                             continue;
                         }
-                        dwRootIndex = 0;
+                        tableOffset = 0;
                         allocCount = 0;
-                        firstHeapIndex = 0;
-                        intAllocTest = 0;
-                        rootIndex = 0;
+                        tableWord = 0;
+                        tableSize = 0;
+                        checkWordOffset = 0;
                         objStreamData.Position = 0;
                         // The first word is the table offset. It must fall inside the decoded
                         // page.
-                        dwRootIndex = objBinaryDataReader.ReadInt16();
-                        if (dwRootIndex < 0 || dwRootIndex > pktSize)
+                        tableOffset = objBinaryDataReader.ReadInt16();
+                        if (tableOffset < 0 || tableOffset > pktSize)
                         {
                             compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = dwRootIndex;
+                        objStreamData.Position = tableOffset;
                         allocCount = objBinaryDataReader.ReadInt16();
                         // The table holds count+2 words. With a count of 3 that is 5 words, or 10
                         // bytes, so the check word sits at offset+10.
                         allocCount = allocCount + 0x2;
-                        intAllocTest = allocCount * 0x2;
-                        rootIndex = dwRootIndex + intAllocTest;
-                        if (rootIndex < 0 || rootIndex > pktSize)
+                        tableSize = allocCount * 0x2;
+                        checkWordOffset = tableOffset + tableSize;
+                        if (checkWordOffset < 0 || checkWordOffset > pktSize)
                         {
                             continue;
                         }
-                        objStreamData.Position = rootIndex;
-                        firstHeapIndex = objBinaryDataReader.ReadInt16();
+                        objStreamData.Position = checkWordOffset;
+                        tableWord = objBinaryDataReader.ReadInt16();
                         // The word after the table must be one below the table offset. The normal
                         // variant also accepts an exact match.
-                        if ((dwRootIndex - 1) != firstHeapIndex)
+                        if ((tableOffset - 1) != tableWord)
                         {
                             compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
@@ -708,11 +708,11 @@ namespace PrinoVex.Recovery.Email
                         objStreamData.Position = 4;
                         // The 32-bit value at offset 4 must have a zero low nibble. Shifted right
                         // by 4, it must not exceed the table's byte size.
-                        hdrMapSig = objBinaryDataReader.ReadInt32();
-                        if ((hdrMapSig & 0xf) == 0)
+                        userRootHid = objBinaryDataReader.ReadInt32();
+                        if ((userRootHid & 0xf) == 0)
                         {
-                            hdrMapSig >>= 4;
-                            if (hdrMapSig <= intAllocTest)
+                            userRootHid >>= 4;
+                            if (userRootHid <= tableSize)
                             {
                                 // header.
                             }
@@ -725,20 +725,20 @@ namespace PrinoVex.Recovery.Email
                         {
                             continue;
                         }
-                        objStreamData.Position = dwRootIndex + 2;
-                        intTest = false;
+                        objStreamData.Position = tableOffset + 2;
+                        outOfRange = false;
                         // Every table word must lie between 0 and the table offset. One value
                         // outside that range drops the marker.
                         for (int i = 0; i < allocCount; i++)
                         {
-                            firstHeapIndex = objBinaryDataReader.ReadInt16();
-                            if (firstHeapIndex < 0 || firstHeapIndex > dwRootIndex)
+                            tableWord = objBinaryDataReader.ReadInt16();
+                            if (tableWord < 0 || tableWord > tableOffset)
                             {
-                                intTest = true;
+                                outOfRange = true;
                                 break;
                             }
                         }
-                        if (intTest)
+                        if (outOfRange)
                         {
                             compressibleHeapMarkers.RemoveAt(intCheck);
                             continue;
@@ -766,9 +766,9 @@ namespace PrinoVex.Recovery.Email
         {
             // check the structures and heap information to validate the marker
             // we just need a preliminary pass.
-            int hdrMapSig = 0, dwRootIndex = 0, allocCount = 0, firstHeapIndex = 0, intAllocTest = 0, start = 0, rootIndex = 0;
+            int userRootHid = 0, tableOffset = 0, allocCount = 0, tableWord = 0, tableSize = 0, start = 0, checkWordOffset = 0;
             int intActualBlockCount, afterCount = 0;
-            bool intTest = false;
+            bool outOfRange = false;
             byte[] byarray = null;
             Stream objStreamData = null;
             BinaryReader objBinaryDataReader = null;
@@ -815,45 +815,45 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        dwRootIndex = 0;
+                        tableOffset = 0;
                         allocCount = 0;
-                        firstHeapIndex = 0;
-                        intAllocTest = 0;
-                        rootIndex = 0;
+                        tableWord = 0;
+                        tableSize = 0;
+                        checkWordOffset = 0;
 
                         objStreamData.Position = 0;
-                        dwRootIndex = objBinaryDataReader.ReadInt16();
+                        tableOffset = objBinaryDataReader.ReadInt16();
                         // 8 bytes are reserved after the table offset for the count and following
                         // words, so this bound is tighter than in the compressible pass.
-                        if (dwRootIndex < 0 || dwRootIndex > (pktSize - 2 - 6))
+                        if (tableOffset < 0 || tableOffset > (pktSize - 2 - 6))
                         {
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = dwRootIndex;
+                        objStreamData.Position = tableOffset;
                         allocCount = objBinaryDataReader.ReadInt16();
                         allocCount = allocCount + 0x2;
-                        intAllocTest = allocCount * 0x2;
-                        rootIndex = dwRootIndex + intAllocTest;
-                        if (rootIndex < 0 || rootIndex > pktSize)
+                        tableSize = allocCount * 0x2;
+                        checkWordOffset = tableOffset + tableSize;
+                        if (checkWordOffset < 0 || checkWordOffset > pktSize)
                         {
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = rootIndex;
-                        firstHeapIndex = objBinaryDataReader.ReadInt16();
+                        objStreamData.Position = checkWordOffset;
+                        tableWord = objBinaryDataReader.ReadInt16();
                         // Accepts a check word equal to the table offset or one below it.
-                        if ((dwRootIndex - 1) != firstHeapIndex && dwRootIndex != firstHeapIndex)
+                        if ((tableOffset - 1) != tableWord && tableOffset != tableWord)
                         {
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
                         objStreamData.Position = 4;
-                        hdrMapSig = objBinaryDataReader.ReadInt32();
-                        if ((hdrMapSig & 0xf) == 0)
+                        userRootHid = objBinaryDataReader.ReadInt32();
+                        if ((userRootHid & 0xf) == 0)
                         {
-                            hdrMapSig >>= 4;
-                            if (hdrMapSig <= intAllocTest)
+                            userRootHid >>= 4;
+                            if (userRootHid <= tableSize)
                             {
                                 // header.
                             }
@@ -868,18 +868,18 @@ namespace PrinoVex.Recovery.Email
                             heapMarkers.RemoveAt(intCheck);
                             continue;
                         }
-                        objStreamData.Position = dwRootIndex + 2;
-                        intTest = false;
+                        objStreamData.Position = tableOffset + 2;
+                        outOfRange = false;
                         for (int i = 0; i < allocCount; i++)
                         {
-                            firstHeapIndex = objBinaryDataReader.ReadInt16();
-                            if (firstHeapIndex < 0 || firstHeapIndex > dwRootIndex)
+                            tableWord = objBinaryDataReader.ReadInt16();
+                            if (tableWord < 0 || tableWord > tableOffset)
                             {
-                                intTest = true;
+                                outOfRange = true;
                                 break;
                             }
                         }
-                        if (intTest)
+                        if (outOfRange)
                         {
                             heapMarkers.RemoveAt(intCheck);
                             continue;
