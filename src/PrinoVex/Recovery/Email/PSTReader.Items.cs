@@ -785,7 +785,7 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetItemValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref object valueObject)
         {
-            String sTypeCodeValue = String.Empty;
+            String sValue = String.Empty;
             valueObject = null;
 
             try
@@ -802,23 +802,23 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (pOption.wPropType == 0x04)
                 {
-                    ReadFloatValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadFloatValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x05)
                 {
-                    ReadDoubleValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadDoubleValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x06)
                 {
-                    ReadUInt64Value(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadUInt64Value(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x07)
                 {
-                    ReadDateValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadDateValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x0A)
                 {
@@ -828,35 +828,35 @@ namespace PrinoVex.Recovery.Email
                 {
                     // Only bit 0 of the inline value is used as the boolean, giving "1" or "0".
                     if ((pOption.refValue & 1) == 1)
-                        sTypeCodeValue = "1";
+                        sValue = "1";
                     else
-                        sTypeCodeValue = "0";
-                    valueObject = sTypeCodeValue;
+                        sValue = "0";
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x14)
                 {
-                    ReadInt64Value(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadInt64Value(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x1E)
                 {
-                    ReadAnsiStringValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadAnsiStringValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x1F)
                 {
-                    ReadUnicodeStringValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadUnicodeStringValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x40)
                 {
-                    ReadTimeValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadTimeValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x48)
                 {
-                    ReadGuidValue(ref cProps, ref pOption, ref sTypeCodeValue);
-                    valueObject = sTypeCodeValue;
+                    ReadGuidValue(ref cProps, ref pOption, ref sValue);
+                    valueObject = sValue;
                 }
                 else if (pOption.wPropType == 0x102)
                 {
@@ -879,7 +879,7 @@ namespace PrinoVex.Recovery.Email
         /// the record or entry is out of range.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void ReadFloatValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        private static void ReadFloatValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sValue)
         {
             float temp_val_flt = 0;
             if (cProps.mapPageNo >= 0 && cProps.mapPageNo < cProps.heapPages.Count && cProps.mapPageNo < cProps.heapPageMaps.Count &&
@@ -895,7 +895,7 @@ namespace PrinoVex.Recovery.Email
                         dataBegin + pOption.IndexNo * 8 + 4);
                 }
             }
-            sTypeCodeValue = temp_val_flt.ToString();
+            sValue = temp_val_flt.ToString();
         }
 
 
@@ -904,11 +904,11 @@ namespace PrinoVex.Recovery.Email
         /// left bigValue null. Otherwise, or when the position is out of range, the result is "0".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ReadDoubleValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sTypeCodeValue)
+        private void ReadDoubleValue(ref DescriptorEntry.Properties cProps, ref DescriptorEntry.Properties.PropertyEntry pOption, ref String sValue)
         {
             double lvalue = 0;
 
-            sTypeCodeValue = String.Empty;
+            sValue = String.Empty;
             ResolvePropertyLocation(ref cProps, ref pOption);
             if (pOption.bigValue == null && pOption.BlockIndex >= 0 && pOption.BlockIndex < cProps.heapPages.Count &&
                 pOption.DataBeginOffset >= 0 && pOption.DataBeginOffset + 8 < ((byte[])cProps.heapPages[pOption.BlockIndex]).Length)
@@ -916,7 +916,7 @@ namespace PrinoVex.Recovery.Email
                 lvalue = System.BitConverter.ToDouble((byte[])cProps.heapPages[pOption.BlockIndex], (int)pOption.DataBeginOffset);
             }
 
-            sTypeCodeValue = lvalue.ToString();
+            sValue = lvalue.ToString();
         }
         #endregion
 

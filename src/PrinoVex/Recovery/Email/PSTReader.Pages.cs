@@ -235,7 +235,7 @@ namespace PrinoVex.Recovery.Email
 
             int intHdrVersion = 0, intTotalEntries = 0, intCurrentEntryIndex = 0, intIndex = 0;
 
-            long intFileOffset = 0;
+            long lBlockId = 0;
             // decrypt page if need be and get page meta data.
 
             try
@@ -259,14 +259,14 @@ namespace PrinoVex.Recovery.Email
                 // Each entry is an 8-byte id looked up in the index dictionary.
                 for (; intIndex < intTotalEntries && fsBuff.Position + 8 <= fsBuff.Length; intIndex++)
                 {
-                    intFileOffset = 0;
+                    lBlockId = 0;
                     objChildNode = new FileOffsetEntry();
-                    intFileOffset = brBuff.ReadInt64();
+                    lBlockId = brBuff.ReadInt64();
 
                     // A zero id or an id missing from the dictionary ends the walk. A partial list
                     // then fails the count check below.
-                    if (intFileOffset > 0 &&
-                        _dicNodeBBT.TryGetValue(intFileOffset, out objChildNode))
+                    if (lBlockId > 0 &&
+                        _dicNodeBBT.TryGetValue(lBlockId, out objChildNode))
                     {
                         blockNodeOffsets.Add(objChildNode);
                     }
@@ -387,7 +387,7 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool getEncryptionType(ref int p_intEncryptionType, ref FileOffsetEntry p_Node)
         {
-            int intEncryptionType, dwTemp, intEncryptionType1;
+            int intFirstWord, intTotalSize, intSecondWord;
             try
             {
                 // The first two bytes are read and then the stream is rewound, so all three fields
@@ -401,25 +401,25 @@ namespace PrinoVex.Recovery.Email
 
                 // Both words are masked to 0..0xFFFF so they compare against unsigned signatures
                 // such as 0xBCEC.
-                intEncryptionType = brBuff.ReadUInt16() & 0xffff;
-                intEncryptionType1 = brBuff.ReadUInt16() & 0xffff;
-                dwTemp = brBuff.ReadInt32();
+                intFirstWord = brBuff.ReadUInt16() & 0xffff;
+                intSecondWord = brBuff.ReadUInt16() & 0xffff;
+                intTotalSize = brBuff.ReadInt32();
 
                 // This test runs before the signature tests below, so a page matching these header
                 // ranges is tagged 3 even if its second word would match a later branch.
-                if (intEncryptionType == 0x101 && dwTemp > 0x1ff0 && dwTemp < 0x7F6030 && intEncryptionType1 > 0 && intEncryptionType1 < 0x3fd)
+                if (intFirstWord == 0x101 && intTotalSize > 0x1ff0 && intTotalSize < 0x7F6030 && intSecondWord > 0 && intSecondWord < 0x3fd)
                 {
                     p_intEncryptionType = 3;
                 }
-                else if (intEncryptionType1 == 0xbcec)
+                else if (intSecondWord == 0xbcec)
                 {
                     p_intEncryptionType = 0; // normal
                 }
-                else if (intEncryptionType1 == 0x93FF)
+                else if (intSecondWord == 0x93FF)
                 {
                     p_intEncryptionType = 1; // compressible decryption
                 }
-                else if (intEncryptionType1 == 0xFFFF)
+                else if (intSecondWord == 0xFFFF)
                 {
                     p_intEncryptionType = 2; // strong decryption.
                 }
@@ -567,7 +567,7 @@ namespace PrinoVex.Recovery.Email
             {
                 int intIndex = 0;
                 UInt16 wKey = 0;
-                byte bXorHelper64 = 0, bXorHelperFF = 0, bToDecrypt = 0;
+                byte bKeyHigh = 0, bKeyLow = 0, bToDecrypt = 0;
 
                 wKey = 0;
                 // Same size rule as the compressible decoder: 1..8176 bytes, or false with null
@@ -586,25 +586,25 @@ namespace PrinoVex.Recovery.Email
                 for (intIndex = 0; intIndex < np_intPageSize; intIndex++)
                 {
                     // The key is the byte's position in the page: low byte and high byte are split
-                    // out. At index 300 (0x012C) the low helper is 0x2C and the high helper is
+                    // out. At index 300 (0x012C) the low key byte is 0x2C and the high key byte is
                     // 0x01.
-                    bXorHelperFF = (byte)(wKey & 0x00FF);
-                    bXorHelper64 = (byte)((wKey & 0xFF00) >> 8);
+                    bKeyLow = (byte)(wKey & 0x00FF);
+                    bKeyHigh = (byte)((wKey & 0xFF00) >> 8);
 
                     bToDecrypt = obArray[intIndex];
 
                     // Byte arithmetic wraps modulo 256, so add, look up, add, look up, subtract,
                     // look up, subtract must run in exactly this order and with these tables.
-                    bToDecrypt += bXorHelperFF;
+                    bToDecrypt += bKeyLow;
                     bToDecrypt = baTable1[bToDecrypt];
 
-                    bToDecrypt += bXorHelper64;
+                    bToDecrypt += bKeyHigh;
                     bToDecrypt = baTable2[bToDecrypt];
 
-                    bToDecrypt -= bXorHelper64;
+                    bToDecrypt -= bKeyHigh;
                     bToDecrypt = baTable3[bToDecrypt];
 
-                    bToDecrypt -= bXorHelperFF;
+                    bToDecrypt -= bKeyLow;
                     obArray[intIndex] = bToDecrypt;
 
 

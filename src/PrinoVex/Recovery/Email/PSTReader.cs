@@ -385,13 +385,13 @@ namespace PrinoVex.Recovery.Email
             DescriptorNode objNodeinfo;
             FileOffsetEntry objBTTable, objBTTable1;
 
-            int iCnt = 0;
-            int iPercent = 0;
+            int iProgress = 0;
+            int iNodesDone = 0;
 
             int iBlockType = 0;
             int iItemClass = 0;
-            Int64 ilocalBBTptr = 0;
-            Int64 ilocalNBTptr = 0;
+            Int64 lDataBlockId = 0;
+            Int64 lSubNodeBlockId = 0;
             try
             {
                 // The node table has to be loaded before anything below can look nodes up; if it
@@ -432,19 +432,19 @@ namespace PrinoVex.Recovery.Email
                         // Each node gives a data-tree block id and a subnode block id; each one is
                         // read only if it is positive, found in the block table, and its block
                         // ends inside the file.
-                        ilocalBBTptr = objNodeinfo.DescID;
-                        ilocalNBTptr = objNodeinfo.ListID;
+                        lDataBlockId = objNodeinfo.DescID;
+                        lSubNodeBlockId = objNodeinfo.ListID;
 
                         DescriptorEntry.Properties objPSTDataInformation = new DescriptorEntry.Properties();
 
-                        if (ilocalBBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalBBTptr, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.fsBuff.Length)
+                        if (lDataBlockId > 0 && this._dicNodeBBT.TryGetValue(lDataBlockId, out objBTTable) && objBTTable.DataBlockOffset + objBTTable.DataSize <= this.fsBuff.Length)
                         {
                             // iItemClass starts at 0 for every node and is set here; DataFill adds a
                             // row only when it comes back as 1 or 3, so a node whose data block is
                             // skipped adds no row.
                             recoverData(ref iItemClass, ref iBlockType, ref objBTTable, ref objPSTDataInformation);
                         }                       
-                        if (ilocalNBTptr > 0 && this._dicNodeBBT.TryGetValue(ilocalNBTptr, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.fsBuff.Length)
+                        if (lSubNodeBlockId > 0 && this._dicNodeBBT.TryGetValue(lSubNodeBlockId, out objBTTable1) && objBTTable1.DataBlockOffset + objBTTable1.DataSize <= this.fsBuff.Length)
                         {
                             // SubNodes is created only when the subnode block is valid; otherwise
                             // it is left as the new DescriptorEntry.Properties set it.
@@ -458,11 +458,11 @@ namespace PrinoVex.Recovery.Email
                         objPSTDataInformation.heapPages = null;
                         if (this.ContactsFound != null)
                         {
-                            iPercent += 1;
-                            // iPercent counts processed nodes, so progress grows linearly up to
+                            iNodesDone += 1;
+                            // iNodesDone counts processed nodes, so progress grows linearly up to
                             // 100; for example, 50 of 200 nodes gives 35 + 50*65/200 = 51.
-                            iCnt = 35 + iPercent * 65 / _dicNodeNBT.Count;
-                            this.ContactsFound(iCnt, _tblContacts.Rows.Count);
+                            iProgress = 35 + iNodesDone * 65 / _dicNodeNBT.Count;
+                            this.ContactsFound(iProgress, _tblContacts.Rows.Count);
                         }
                     }
                     catch (Exception ex)
@@ -480,8 +480,8 @@ namespace PrinoVex.Recovery.Email
                 AddOtherColumns();
                 if (this.ContactsFound != null)
                 {
-                    iCnt = 100;
-                    this.ContactsFound(iCnt, _tblContacts.Rows.Count);
+                    iProgress = 100;
+                    this.ContactsFound(iProgress, _tblContacts.Rows.Count);
                 }
                 // This line reads _tblContacts.Rows.Count, so it assumes the table was set up
                 // before this method was called.
