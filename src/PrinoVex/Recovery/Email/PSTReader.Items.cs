@@ -506,7 +506,7 @@ namespace PrinoVex.Recovery.Email
                         else
                             decryptNodePage(encryptionType, wrdDataRec, ref cProps, ref wPropValue.recordValue);
                     }
-                    // SubNodes.Add throws on a repeated property id.
+                    // SubNodes.Add throws on a repeated subnode id.
                     cProps.SubNodes.Add(index.nodeId, wPropValue);
                 }
                 // Returns true even when the scan stopped early, as long as the header was valid.
